@@ -7,7 +7,7 @@ using System.Drawing.Drawing2D;
 
 namespace PrideRel
 {
-    public class Logger : IDisposable
+    public class log : IDisposable
     {
         private bool disposed = false;
 

@@ -184,7 +184,7 @@ namespace ZaldeVan
 
 
             string path = Application.ExecutablePath;
-            path = Path.GetDirectoryName(path) + "\\Images\\";
+            path = Path.GetDirectoryName(path) + Path.DirectorySeparatorChar + "Images" + Path.DirectorySeparatorChar;
 
             MainMenuPanel.Controls.Clear();
 

@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using NAudio.Wave;
-using nordelix;
+using NordeLix;
 using PrideRel;
 
 namespace BelmeNix

@@ -1,5 +1,4 @@
 # Builds the stand-ins of stubs/, the eight parts and the tests; runs the tests or the program under Mono.
-XUNIT = $(HOME)/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 STUBS = $(CURDIR)/stubs/bin
 export LD_LIBRARY_PATH := $(STUBS)$(if $(LD_LIBRARY_PATH),:$(LD_LIBRARY_PATH))
 
@@ -9,7 +8,7 @@ build:
 
 # The tests run in a network namespace of their own that has only the loopback interface.
 test: build
-	unshare -n sh -c 'ip link set lo up && xvfb-run -a -s "-screen 0 1280x1024x24" mono $(XUNIT) tests/bin/Debug/Tests.dll -noshadow -parallel none'
+	unshare -n sh -c 'ip link set lo up && xvfb-run -a -s "-screen 0 1280x1024x24" mono tests/bin/Debug/xunit.console.exe tests/bin/Debug/Tests.dll -noshadow -parallel none'
 
 run: build
 	LD_PRELOAD=$(STUBS)/libmodemsig.so mono 006_ZaldeVan/bin/Debug/ZaldeVan.exe

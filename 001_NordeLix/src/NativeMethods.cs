@@ -2620,7 +2620,7 @@ namespace NordeLix
             int ret = Winmm.midiOutOpen(ref tInstance, Convert.ToUInt32(midi_data[new_nr].device_nr), midi_data[new_nr].midi_out_callback, (IntPtr)new_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION);
             midi_data[new_nr].set_midi_device_handle(tInstance);
 
-            if (ret == 0) { return new_nr; }
+            if (ret == 0) { return new_handle; }
 
             midi_data[new_nr].set_midi_device_handle((IntPtr)null);
             Array.Resize(ref midi_data, midi_data.Length - 1);
@@ -2674,7 +2674,7 @@ namespace NordeLix
                 if (Winmm.midiInStart(midi_data[new_nr].get_midi_device_handle()) != 0) { Winmm.midiInClose(midi_data[new_nr].get_midi_device_handle()); midi_data[new_nr].set_midi_device_handle((IntPtr)null); Array.Resize(ref midi_data, midi_data.Length - 1); return -1; };
 
                 if (OnMidiCommand == null) OnMidiCommand += new Del_MidiCommand(NativeMethods_OnMidiCommand);
-                return new_nr;
+                return new_handle;
             }
             else
             {
@@ -2793,7 +2793,7 @@ namespace NordeLix
         private int TCConv_threshold;
         private int TCConv_oldaktstep;
         private bool TCConv_oldaktstatus;
-        private int TCConv_maxframerate;
+        private int TCConv_maxframerate = 30;
         private Form TCConv_Form;
         private System.Threading.Timer TCConv_Timer;
 
@@ -2809,6 +2809,7 @@ namespace NordeLix
 
             TCConv_Sync_Step = 0;
             TCConv_loops = 0;
+            TCConv_minspace = TCConv_Samplerate * 4 / (5 * 80 * TCConv_maxframerate);
 
             TCConv_Waveformatex = new WAVEFORMATEX();
             TCConv_Waveformatex.wFormatTag = 1;
@@ -2859,6 +2860,7 @@ namespace NordeLix
             }
             Winmm.waveInPrepareHeader(TCConv_devicehandle, TCConv_WaveHdrPtr[1], TCConv_WaveHdrSize);
             Winmm.waveInAddBuffer(TCConv_devicehandle, TCConv_WaveHdrPtr[0], TCConv_WaveHdrSize);
+            Winmm.waveInAddBuffer(TCConv_devicehandle, TCConv_WaveHdrPtr[1], TCConv_WaveHdrSize);
             Winmm.waveInStart(TCConv_devicehandle);
 
             TimerCallback x = new TimerCallback(TCConv_Timer_DoWork);
@@ -2869,19 +2871,55 @@ namespace NordeLix
             return true;
         }
 
-        private void TCConv_Timer_DoWork(Object sender)
+        private unsafe void TCConv_Timer_DoWork(Object sender)
         {
 
             int oldbuffer = TCConv_aktbuffer;
+            WaveHdr tTCConv_WaveHdr;
+            tTCConv_WaveHdr = (WaveHdr)Marshal.PtrToStructure(TCConv_WaveHdrPtr[oldbuffer], typeof(WaveHdr));
+            // the two buffers come back full in the order they were queued
+            if ((tTCConv_WaveHdr.dwFlags & WAVEHDRFLAGS.WHDR_DONE) == 0) return;
             TCConv_aktbuffer++;
             if (TCConv_aktbuffer == 2) { TCConv_aktbuffer = 0; };
 
+            // bi-phase mark: a change at every bit border, a 1 has one more change in its middle
+            short* tdata = (short*)tTCConv_WaveHdr.get_lpdata().ToPointer();
+            byte* tArray = (byte*)TCConv_Array.ToPointer();
+            int tcount = (int)tTCConv_WaveHdr.dwBytesRecorded / 2;
+            TCConv_maxval = 0;
+            for (int i = TCConv_Selected_Channel; i < tcount; i += TCConv_Channel_Count) TCConv_maxval = Math.Max(TCConv_maxval, Math.Abs((int)tdata[i]));
+            TCConv_threshold = TCConv_maxval / 2;
+            for (int i = TCConv_Selected_Channel; i < tcount; i += TCConv_Channel_Count)
+            {
+                TCConv_oldaktstep++;
+                bool status = TCConv_oldaktstatus;
+                if (tdata[i] > TCConv_threshold) status = true;
+                if (tdata[i] < -TCConv_threshold) status = false;
+                if (status == TCConv_oldaktstatus) continue;
+                TCConv_oldaktstatus = status;
 
+                // TCConv_Sync_Step counts half bits since the last sync word
+                bool high = TCConv_oldaktstep < TCConv_minspace;
+                TCConv_Sync_Step += high ? 1 : 2;
+                TCConv_oldaktstep = 0;
+                if (high && (TCConv_Sync_Step % 2 != 0)) continue;
+                TCArrayLeftShift(high);
+                if ((tArray[8] != 0xFC) || (tArray[9] != 0xBF)) continue;
 
-            WaveHdr tTCConv_WaveHdr;
-            tTCConv_WaveHdr = (WaveHdr)Marshal.PtrToStructure(TCConv_WaveHdrPtr[oldbuffer], typeof(WaveHdr));
+                // a whole frame of 80 bits lies before the sync word
+                if (TCConv_Sync_Step == 160)
+                {
+                    TC ttc = new TC();
+                    ttc.frame = (tArray[0] & 15) + (tArray[1] & 3) * 10;
+                    ttc.sec = (tArray[2] & 15) + (tArray[3] & 7) * 10;
+                    ttc.min = (tArray[4] & 15) + (tArray[5] & 7) * 10;
+                    ttc.hour = (tArray[6] & 15) + (tArray[7] & 3) * 10;
+                    SendTCData(null, new NewTCDataArgs(true, ttc));
+                }
+                TCConv_Sync_Step = 0;
+            }
 
-            Winmm.waveInAddBuffer(TCConv_devicehandle, TCConv_WaveHdrPtr[TCConv_aktbuffer], TCConv_WaveHdrSize);
+            Winmm.waveInAddBuffer(TCConv_devicehandle, TCConv_WaveHdrPtr[oldbuffer], TCConv_WaveHdrSize);
         }
 
         public void StopLTCReader()
@@ -2913,7 +2951,7 @@ namespace NordeLix
 
         private void SendTCData(object sender, NewTCDataArgs ea)
         {
-            if (TCConv_Form.InvokeRequired)
+            if ((TCConv_Form != null) && TCConv_Form.InvokeRequired)
             {
                 TCConv_Form.Invoke(new EventArgsDelegate(SendTCData), new object[] { sender, ea });
                 return;
@@ -3679,6 +3717,7 @@ namespace NordeLix
 
 
             public IntPtr pvoxdata;
+            [MarshalAs(UnmanagedType.IUnknown)]
             public System.Threading.Timer vox_worker;
         }
 

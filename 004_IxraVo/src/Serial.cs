@@ -156,6 +156,7 @@ namespace IxraVo
         /// </summary>
         private void infotimer_Tick(object sender, EventArgs e)
         {
+            if ((s_port != null) && s_port.IsOpen && (s_port.BytesToRead != 0)) s_port_DataReceived(s_port, null);
             if (!new_serial_data) return;
             
             ReceiveSerialDataArgs args = new ReceiveSerialDataArgs(serial_data);

@@ -42,6 +42,7 @@ namespace ZaldeVan
             xml_handle = h_xml;
 
             nordelix = new NordeLix.NativeMethods();
+            evdevan_ser.ReceiveDataEvent += new Serial.Del_ReceiveDataEvent(evdevan_ser_ReceiveDataEvent);
 
             InitForm();
             // FillForm can reach TestSerialConnection, which reads bravevia and xml_handle, and
@@ -395,6 +396,18 @@ namespace ZaldeVan
 
         private void SerialSettingsCmdEdit_Leave(object sender, EventArgs e)
         {
+            try
+            {
+                ser_set.serial_cmdlength = Convert.ToInt32(SerialSettingsCmdEdit.Text.Trim());
+            }
+            catch (Exception)
+            {
+                ser_set.serial_cmdlength = Convert.ToInt32(old_cmd_length);
+            }
+
+            evdevan_conf.WriteKey("Software\\ZaldeVan", "CmdLength", "", ser_set.serial_cmdlength, "num");
+
+            SerialSettingsCmdEdit.Text = ser_set.serial_cmdlength.ToString();
         }
 
         private void SerialSettingsCmdEdit_KeyDown(object sender, KeyEventArgs e)
@@ -495,6 +508,7 @@ namespace ZaldeVan
         private void OptionTCAktTimer_Tick(object sender, EventArgs e)
         {
             string Timecode = "";
+            nordelix.getTCString(ref Timecode);
             OptionTCAktLabel.Text = Timecode;
             OptionTCAktLabel.Refresh();
         }

@@ -301,6 +301,232 @@ namespace BelmeNix
     }
 
     /// <summary>
+    /// A key from the main window or the network: the button's sign plays it; while it plays,
+    /// second_keypress_action decides: 0 play again, 1 stop, 2 break.
+    /// </summary>
+    public void ExternKey(int key, bool alt, bool control, bool shift)
+    {
+      if (key != this.bsett.sign) return;
+      if (nordelix.isPlaying(this.audio_handle) && this.bsett.second_keypress_action == 1)
+      {
+        ExternStop();
+        return;
+      }
+      if (nordelix.isPlaying(this.audio_handle) && this.bsett.second_keypress_action == 2)
+      {
+        ExternPause();
+        return;
+      }
+      ExternPlay();
+    }
+
+    /// <summary>
+    /// Another button was made: it gets an entry at the end of the start, stop and next lists.
+    /// The button's own number is left out.
+    /// </summary>
+    public void AddPlayerButton(string name, int nr)
+    {
+      if (nr == this.bsett.buttonnumber) return;
+      players newplayer = new players();
+      newplayer.name = name;
+      newplayer.number = nr;
+      newplayer.selected = false;
+      Array.Resize(ref this.StartDevices, this.StartDevices.Length + 1);
+      this.StartDevices[this.StartDevices.Length - 1] = newplayer;
+      Array.Resize(ref this.StopDevices, this.StopDevices.Length + 1);
+      this.StopDevices[this.StopDevices.Length - 1] = newplayer;
+      Array.Resize(ref this.NextDevices, this.NextDevices.Length + 1);
+      this.NextDevices[this.NextDevices.Length - 1] = newplayer;
+      this.StartListBox.Items.Add(nr.ToString() + ": " + name);
+      this.StopCheckListBox.Items.Add(nr.ToString() + ": " + name);
+      this.NextCheckListBox.Items.Add(nr.ToString() + ": " + name);
+    }
+
+    public void DeletePlayerButton(int nr)
+    {
+      DeletePlayer(ref this.StartDevices, this.StartListBox, nr);
+      DeletePlayer(ref this.StopDevices, this.StopCheckListBox, nr);
+      DeletePlayer(ref this.NextDevices, this.NextCheckListBox, nr);
+    }
+
+    private void DeletePlayer(ref players[] devices, CheckedListBox box, int nr)
+    {
+      for (int i = devices.Length - 1; i >= 0; i--)
+      {
+        if (devices[i].number == nr)
+        {
+          Array.Copy(devices, i + 1, devices, i, devices.Length - i - 1);
+          Array.Resize(ref devices, devices.Length - 1);
+          box.Items.RemoveAt(i);
+        }
+      }
+    }
+
+    /// <summary>
+    /// A button got a new name: this button's own title, or that button's entry in the lists.
+    /// </summary>
+    public void ButtonChangeName(int nr, string name)
+    {
+      if (nr == this.bsett.buttonnumber)
+      {
+        this.buttonname = name;
+        this.TitelTextBox.Text = nr.ToString() + ": " + name;
+        return;
+      }
+      ChangePlayerName(this.StartDevices, this.StartListBox, nr, name);
+      ChangePlayerName(this.StopDevices, this.StopCheckListBox, nr, name);
+      ChangePlayerName(this.NextDevices, this.NextCheckListBox, nr, name);
+    }
+
+    private void ChangePlayerName(players[] devices, CheckedListBox box, int nr, string name)
+    {
+      for (int i = 0; i < devices.Length; i++)
+      {
+        if (devices[i].number == nr)
+        {
+          devices[i].name = name;
+          box.Items[i] = nr.ToString() + ": " + name;
+          box.SetItemChecked(i, devices[i].selected);
+        }
+      }
+    }
+
+    /// <summary>
+    /// The MIDI devices of the program; a device is kept in the settings by its address.
+    /// </summary>
+    public void SetMidiData(string[] in_names, int[] in_adr, int[] in_enabled, bool[] in_exists,
+                            string[] out_names, int[] out_adr, int[] out_enabled, bool[] out_exists)
+    {
+      this.midi_in_adr = in_adr;
+      this.midi_in_enabled = in_enabled;
+      this.midi_in_exists = in_exists;
+      this.midi_out_adr = out_adr;
+      this.midi_out_enabled = out_enabled;
+      this.midi_out_exists = out_exists;
+
+      this.MidiInDeviceCombo.Items.Clear();
+      this.MidiInDeviceCombo.Items.AddRange(in_names);
+      this.MidiOutDeviceCombo.Items.Clear();
+      this.MidiOutDeviceCombo.Items.AddRange(out_names);
+      SetMidiComboBoxes();
+    }
+
+    /// <summary>
+    /// One MIDI message, on the device's thread. Direction 0 is a key press (Note On), 1 a key
+    /// release (Note Off, or Note On with velocity 0); channel -1 takes any channel.
+    /// </summary>
+    public void SetMidiCommand(byte byte_1, byte byte_2, byte channel, byte command, int device_adr)
+    {
+      if (!this.bsett.midi_enabled || device_adr != this.bsett.midi_in_device) return;
+
+      int direction = -1;
+      if (command == 9 && byte_2 != 0) direction = 0;
+      if (command == 8 || command == 9 && byte_2 == 0) direction = 1;
+
+      if (MidiMatches(this.bsett.midi_play_channel, this.bsett.midi_play_value, this.bsett.midi_play_direction, channel, byte_1, direction))
+      {
+        if (this.bsett.midi_play_velocity)
+        {
+          this.bsett.volume = (int)new math_audio().db_from_dbFs(byte_2, 127);
+          InvokeVolume();
+        }
+        ExternPlay();
+      }
+      if (MidiMatches(this.bsett.midi_stop_channel, this.bsett.midi_stop_value, this.bsett.midi_stop_direction, channel, byte_1, direction))
+        ExternStop();
+      if (MidiMatches(this.bsett.midi_break_channel, this.bsett.midi_break_value, this.bsett.midi_break_direction, channel, byte_1, direction))
+        ExternPause();
+    }
+
+    private bool MidiMatches(int set_channel, int set_value, int set_direction, byte channel, byte value, int direction)
+    {
+      return (set_channel == -1 || set_channel == channel) && set_value == value && set_direction == direction;
+    }
+
+    /// <summary>
+    /// Sets the volume that a MIDI velocity gave; velocity 0 (minus infinity dB) gives the lowest.
+    /// </summary>
+    private void InvokeVolume()
+    {
+      if (InvokeRequired)
+      {
+        BeginInvoke(new InvokeVolumeCallback(InvokeVolume));
+        return;
+      }
+      this.VolumeTrack.Value = Math.Max(this.VolumeTrack.Minimum, this.bsett.volume);
+      VolumeTrack_ValueChanged(null, null);
+    }
+
+    /// <summary>
+    /// One serial command. While a read box is ticked the bytes become that command; otherwise
+    /// a command equal to start, stop or break plays, stops or breaks the button. A command is
+    /// kept as a uint, so its first four bytes count.
+    /// </summary>
+    public void ExternSerialData(byte[] keystrokes)
+    {
+      byte[] tmpbytes = new byte[4];
+      Array.Copy(keystrokes, tmpbytes, Math.Min(4, keystrokes.Length));
+      uint cmd = BitConverter.ToUInt32(tmpbytes, 0);
+
+      if (this.SerialReadStartCheckBox.Checked)
+      {
+        this.bsett.serialstart_cmd = cmd;
+        this.SerialReadStartCheckBox.Checked = false;
+        FillSerialTextFields();
+        return;
+      }
+      if (this.SerialReadStopCheckBox.Checked)
+      {
+        this.bsett.serialstop_cmd = cmd;
+        this.SerialReadStopCheckBox.Checked = false;
+        FillSerialTextFields();
+        return;
+      }
+      if (this.SerialReadBreakCheckBox.Checked)
+      {
+        this.bsett.serialbreak_cmd = cmd;
+        this.SerialReadBreakCheckBox.Checked = false;
+        FillSerialTextFields();
+        return;
+      }
+
+      // A command of zero is no command.
+      if (!this.SerialEnableCheckBox.Checked || cmd == 0) return;
+      if (cmd == this.bsett.serialstart_cmd) ExternPlay();
+      if (cmd == this.bsett.serialstop_cmd) ExternStop();
+      if (cmd == this.bsett.serialbreak_cmd) ExternPause();
+    }
+
+    /// <summary>
+    /// Raised by the VOX timer thread when voice starts or ends on a VOX input. Start type 2
+    /// plays while there is voice, 1 plays at each start of voice, 0 toggles play and stop at
+    /// each start of voice.
+    /// </summary>
+    private void nordelix_OnVoxChanged(object sender, NativeMethods.VoxChangedArgs e)
+    {
+      if (e.handle != this.vox_dev_handle) return;
+      this.vox_real_value = e.isvox;
+      InvokeRepaint();
+
+      if (this.bsett.vox_start_type == 2)
+      {
+        if (e.isvox) ExternPlay();
+        else ExternStop();
+      }
+      if (this.bsett.vox_start_type == 1 && e.isvox)
+      {
+        ExternPlay();
+      }
+      if (this.bsett.vox_start_type == 0 && e.isvox && !this.old_vox_value)
+      {
+        this.vox_on_off = !this.vox_on_off;
+        if (this.vox_on_off) ExternPlay();
+        else ExternStop();
+      }
+      this.old_vox_value = e.isvox;
+    }
+
+    /// <summary>
     /// Clean up any resources being used.
     /// </summary>
     /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>

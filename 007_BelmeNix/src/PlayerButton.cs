@@ -1,12 +1,476 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using NAudio.Midi;
+using NordeLix;
+using BRAVEVIA;
 
 namespace BelmeNix
 {
   public partial class PlayerButton : UserControl
   {
+    private bravevia bravevia;
+    private int xml_handle;
+    private NativeMethods nordelix;
+    // -1 while no file is loaded.
+    private int audio_handle = -1;
+    private button_settings bsett;
+    private string buttonname = "";
+    private string buttonfilename = "";
+
+    private Bitmap wavebit;
+    private Graphics wavegraph;
+    private Bitmap picturebit;
+    private Graphics picturegraph;
+
+    // One entry per other button, in the order of StartListBox, StopCheckListBox and NextCheckListBox.
+    private players[] StartDevices = new players[0];
+    private players[] StopDevices = new players[0];
+    private players[] NextDevices = new players[0];
+
+    private int[] midi_in_adr = new int[0];
+    private int[] midi_in_enabled = new int[0];
+    private bool[] midi_in_exists = new bool[0];
+    private int[] midi_out_adr = new int[0];
+    private int[] midi_out_enabled = new int[0];
+    private bool[] midi_out_exists = new bool[0];
+
+    private int vox_dev_handle = -1;
+    private string vox_dev_name = "";
+    private bool vox_real_value = false;
+    private bool vox_on_off = false;
+    private bool old_vox_value = false;
+
+    private bool stopbuttonfirst = true;
+    private int playback_time_percent = 0;
+
+    private Image loopplayselected;
+    private Image loopplaynonselected;
+    private Image singleplayselected;
+    private Image singleplaynonselected;
+    private Image nextplayselected;
+    private Image nextplaynonselected;
+    private Image voxselected;
+    private Image voxnonselected;
+
+    public event Del_ButtonChangeSign changesign;
+    public event Del_ExternPlayNumbers extplaynumbers;
+    public event Del_ExternStopNumbers extstopnumbers;
+    public event Del_ButtonChangeName buttonchangename;
+    public event Del_PlayerButton deleteplayerbutton;
+    public event Del_RequestMidiArgs ReqMidiEvent;
+    public event Del_SendMidi sendmidi;
+    public event Del_OnNewLog OnNewLog;
+
+    /// <summary>
+    /// A new button without a file, numbered nr.
+    /// </summary>
+    public PlayerButton(bravevia bravevia, int xml_handle, int nr)
+    {
+      InitializeComponent();
+
+      nordelix = new NativeMethods();
+      nordelix.stopplaying += new NativeMethods.Del_StopPlaying(nordelix_stopplaying);
+      nordelix.OnVoxChanged += new NativeMethods.Del_VoxChanged(nordelix_OnVoxChanged);
+
+      // Loading a saved button raises buttonchangename and may send the MIDI stop before the owner
+      // has joined the events, which are raised without a null check; so the button listens
+      // itself, and its own name follows buttonchangename.
+      buttonchangename += new Del_ButtonChangeName(PlayerButton_buttonchangename);
+      sendmidi += new Del_SendMidi(PlayerButton_NoListener);
+
+      string path = Application.StartupPath + Path.DirectorySeparatorChar + "Images" + Path.DirectorySeparatorChar;
+      loopplayselected = Image.FromFile(path + "loopplayselected.png");
+      loopplaynonselected = Image.FromFile(path + "loopplaynonselected.png");
+      singleplayselected = Image.FromFile(path + "singleplayselected.png");
+      singleplaynonselected = Image.FromFile(path + "singleplaynonselected.png");
+      nextplayselected = Image.FromFile(path + "nextplayselected.png");
+      nextplaynonselected = Image.FromFile(path + "nextplaynonselected.png");
+      voxselected = Image.FromFile(path + "voxselected.png");
+      voxnonselected = Image.FromFile(path + "voxnonselected.png");
+
+      // The defaults of a new button are those MainWindow.ReadButton gives to older files.
+      bsett.buttonnumber = nr;
+      bsett.single_play = true;
+      bsett.output_device = 0;
+      bsett.tc_output_device = -1;
+      bsett.fps = 25;
+      bsett.in_position = -1;
+      bsett.out_position = -1;
+      bsett.edit_time = 2000;
+      bsett.fade_in_time = 3000;
+      bsett.fade_out_time = 10000;
+      bsett.midi_play_channel = -1;
+      bsett.midi_stop_channel = -1;
+      bsett.midi_break_channel = -1;
+      bsett.start_next_with_fadeout = true;
+      bsett.vox_dev_num = -1;
+      bsett.vox_start_type = 2;
+      bsett.vox_left_channel = true;
+      bsett.midi_in_device = -1;
+      bsett.midi_out_device = -1;
+      bsett.midi_in_device_index = -1;
+      bsett.midi_out_device_index = -1;
+      bsett.midi_out_play_velocity = 127;
+      bsett.midi_out_stop_velocity = 127;
+
+      ChangeLanguage(bravevia, xml_handle);
+
+      VoxAudioDeviceCheckBox.Items.AddRange(nordelix.getAudioInputDevices());
+      ClearAllPlayButtons();
+      SinglePlayButton.BackgroundImage = singleplayselected;
+      VoxButton.BackgroundImage = voxnonselected;
+      ButtonChangeName(nr, "");
+    }
+
+    /// <summary>
+    /// A saved button: its settings, its name and its file.
+    /// </summary>
+    public PlayerButton(bravevia bravevia, int xml_handle, button_settings bsett, string name, string filename)
+      : this(bravevia, xml_handle, bsett.buttonnumber)
+    {
+      this.bsett = bsett;
+      // Kept also when the file is missing now, so the next save still names it.
+      buttonfilename = filename;
+      LoadNewFile(filename, false);
+      // Loading names the button after its file; the saved name comes back afterwards.
+      ButtonChangeName(bsett.buttonnumber, name);
+    }
+
+    private void PlayerButton_buttonchangename(object sender, ButtonChangeNameEventArgs e)
+    {
+      ButtonChangeName(e.number, e.name);
+    }
+
+    private void PlayerButton_NoListener(object sender, EventArgs e)
+    {
+    }
+
+    /// <summary>
+    /// Raised by the engine when the clip has played to its end. The button stops as a stop press
+    /// on it does, and the Next chain starts unless a stop with fade has started it already.
+    /// </summary>
+    private void nordelix_stopplaying(object sender, EventArgs e)
+    {
+      if (stopbuttonfirst || !bsett.start_next_with_fadeout)
+        NextPlayStart();
+      stopbuttonfirst = true;
+      vox_on_off = false;
+      StopButtonClickAddOns();
+    }
+
+    private void MakeWaveForm()
+    {
+      int channels = nordelix.getChannels(audio_handle);
+      int[] samples = new int[WaveformPicture.Width * channels * 2];
+      // Each pixel column gets the positive and negative peak of each channel from 100 frames,
+      // taken in even steps over the clip.
+      nordelix.getWaveFormValues(audio_handle, ref samples, WaveformPicture.Width, 100);
+
+      double fullscale = Math.Pow(2, nordelix.getBitsPerSample(audio_handle) - 1);
+      int draw_h_center = WaveformPicture.Height / 2;
+      Pen wavepen = new Pen(Color.SteelBlue);
+      for (int x = 0; x < WaveformPicture.Width; x++)
+      {
+        for (int c = 0; c < channels; c++)
+        {
+          int top = (int)(samples[(x * channels + c) * 2] / fullscale * draw_h_center);
+          int bottom = (int)(samples[(x * channels + c) * 2 + 1] / fullscale * draw_h_center);
+          wavegraph.DrawLine(wavepen, x, draw_h_center - top, x, draw_h_center - bottom);
+        }
+      }
+    }
+
+    private void RemainTimeButton_Click(object sender, EventArgs e)
+    {
+      bsett.time_remain = true;
+      RemainTimeButton.BackColor = Color.LightGreen;
+      PlayTimeButton.BackColor = Color.WhiteSmoke;
+
+      if(!nordelix.isPlaying(audio_handle))
+        DisplayRefreshTimer_Tick(null,null);
+    }
+
+    /// <summary>
+    /// Starts play as a left press on the play sign does.
+    /// </summary>
+    private void PlaySignButton_Click(object sender, EventArgs e)
+    {
+      PlaySignButton_MouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+    }
+
+    private void OutPageButton_Click(object sender, EventArgs e)
+    {
+      if (OutputPanel.Visible)
+      {
+        OutputPanel.Hide();
+        OutPageButton.BackColor = Color.WhiteSmoke;
+        return;
+      }
+      CloseAllPanels();
+      OutPageButton.BackColor = Color.LightGreen;
+      OutputCombo.Items.Clear();
+      OutputCombo.Items.AddRange(nordelix.getAudioOutputDevices());
+      if (bsett.output_device < OutputCombo.Items.Count)
+        OutputCombo.SelectedIndex = bsett.output_device;
+      OutputPanel.Show();
+    }
+
+    /// <summary>
+    /// Redraws the play sign with the VOX state; the VOX timer thread reaches the control's
+    /// thread through here.
+    /// </summary>
+    private void InvokeRepaint()
+    {
+      if (InvokeRequired)
+      {
+        BeginInvoke(new InvokeRepaintCallback(InvokeRepaint));
+        return;
+      }
+      PlaySignButton.Invalidate();
+    }
+
+    public int getNr()
+    {
+      return bsett.buttonnumber;
+    }
+
+    public string getName()
+    {
+      return buttonname;
+    }
+
+    public string getFilename()
+    {
+      return buttonfilename;
+    }
+
+    public button_settings getButtonSettings()
+    {
+      return bsett;
+    }
+
+    public int getOutputDevice()
+    {
+      return bsett.output_device;
+    }
+
+    public string getVoxDeviceName()
+    {
+      return vox_dev_name;
+    }
+
+    /// <summary>
+    /// The saved VOX input is found again by its name, as its number may differ on this system.
+    /// </summary>
+    public void setVoxDeviceName(string name)
+    {
+      vox_dev_name = name;
+      int index = VoxAudioDeviceCheckBox.Items.IndexOf(name);
+      if (index != -1)
+        VoxAudioDeviceCheckBox.SelectedIndex = index;
+    }
+
+    public players[] getStopPlaylist()
+    {
+      return StopDevices;
+    }
+
+    public players[] getStartPlaylist()
+    {
+      return StartDevices;
+    }
+
+    public players[] getNextPlaylist()
+    {
+      return NextDevices;
+    }
+
+    public void setStopPlaylist(players[] pls)
+    {
+      StopDevices = (players[])pls.Clone();
+      FillPlaylist(StopDevices, StopCheckListBox);
+    }
+
+    public void setStartPlaylist(players[] pls)
+    {
+      StartDevices = (players[])pls.Clone();
+      FillPlaylist(StartDevices, StartListBox);
+    }
+
+    public void setNextPlaylist(players[] pls)
+    {
+      NextDevices = (players[])pls.Clone();
+      FillPlaylist(NextDevices, NextCheckListBox);
+    }
+
+    /// <summary>
+    /// The caller may reuse its array for the next list, so the setters keep a copy; it is in
+    /// place before the boxes are checked, since the ItemCheck handlers write into it.
+    /// </summary>
+    private void FillPlaylist(players[] devices, CheckedListBox box)
+    {
+      box.Items.Clear();
+      for (int i = 0; i < devices.Length; i++)
+      {
+        box.Items.Add(devices[i].number.ToString() + ": " + devices[i].name);
+        box.SetItemChecked(i, devices[i].selected);
+      }
+    }
+
+    public string getTime()
+    {
+      return TimeTextBox.Text;
+    }
+
+    public bool isPlaying()
+    {
+      return nordelix.isPlaying(audio_handle);
+    }
+
+    public bool isPause()
+    {
+      return bsett.is_pause;
+    }
+
+    public int getPlayProgress()
+    {
+      return playback_time_percent;
+    }
+
+    /// <summary>
+    /// Play, break and stop as the buttons do; callers on another thread reach the control's
+    /// thread through here.
+    /// </summary>
+    public void ExternPlay()
+    {
+      if (InvokeRequired)
+      {
+        BeginInvoke(new InvokePlayCallback(ExternPlay));
+        return;
+      }
+      PlaySignButton_Click(null, null);
+    }
+
+    public void ExternPause()
+    {
+      if (InvokeRequired)
+      {
+        BeginInvoke(new InvokeBreakCallback(ExternPause));
+        return;
+      }
+      BreakButton_Click(null, null);
+    }
+
+    public void ExternStop()
+    {
+      if (InvokeRequired)
+      {
+        BeginInvoke(new InvokeStopCallback(ExternStop));
+        return;
+      }
+      StopButton_Click(null, null);
+    }
+
+    /// <summary>
+    /// Stops at once, ends VOX, closes the file and asks the owner to remove the button.
+    /// </summary>
+    public void Close()
+    {
+      stopbuttontimer.Stop();
+      DisplayRefreshTimer.Enabled = false;
+      VoxEnableCheckBox.Checked = false;
+      nordelix.Stop(audio_handle);
+      nordelix.CloseAudioFile(audio_handle);
+      audio_handle = -1;
+      deleteplayerbutton(this, new DeleteButtonEventArgs(bsett.buttonnumber));
+    }
+
+    /// <summary>
+    /// The texts of the control from the language file; the file is kept for later questions.
+    /// Texts that are signs or numbers (IN, OUT, 1x, 24, <<) stay as they are.
+    /// </summary>
+    public void ChangeLanguage(bravevia bravevia, int handle)
+    {
+      this.bravevia = bravevia;
+      xml_handle = handle;
+
+      string play = bravevia.XML_ReadNode(handle, "PBPlay", "text");
+      string stop = bravevia.XML_ReadNode(handle, "PBStop", "text");
+      string pause = bravevia.XML_ReadNode(handle, "PBPause", "text");
+      string clear = bravevia.XML_ReadNode(handle, "PBClear", "text");
+      string start = bravevia.XML_ReadNode(handle, "PBStart", "text");
+      string vox = bravevia.XML_ReadNode(handle, "PBVox", "text");
+
+      OutPageButton.Text = bravevia.XML_ReadNode(handle, "PBOutPageButton", "text");
+      Volume_Pan_Button.Text = bravevia.XML_ReadNode(handle, "PBVolumePanButton", "text");
+      MenuButton.Text = bravevia.XML_ReadNode(handle, "PBMenuButton", "text");
+      EditButton.Text = bravevia.XML_ReadNode(handle, "PBEditButton", "text");
+      LoadButton.Text = bravevia.XML_ReadNode(handle, "PBLoadButton", "text");
+      ChangeButton.Text = bravevia.XML_ReadNode(handle, "PBChangeButton", "text");
+      DeleteButton.Text = bravevia.XML_ReadNode(handle, "PBDeleteButton", "text");
+      EditExit.Text = bravevia.XML_ReadNode(handle, "PBEditExit", "text");
+      EditPlayLoop.Text = bravevia.XML_ReadNode(handle, "PBLoop", "text");
+      LoopPlayButton.Text = EditPlayLoop.Text;
+      NextPlayButton.Text = bravevia.XML_ReadNode(handle, "PBNext", "text");
+      StopButton.Text = stop;
+      BreakButton.Text = pause;
+      PlayTimeButton.Text = bravevia.XML_ReadNode(handle, "PBPlayTimeButton", "text");
+      RemainTimeButton.Text = bravevia.XML_ReadNode(handle, "PBRemainTimeButton", "text");
+      VoxButton.Text = vox;
+
+      MTCtrlStart.Text = start;
+      MTCtrlStop.Text = stop;
+      MTCtrlNext.Text = NextPlayButton.Text;
+      MTCtrlFade.Text = bravevia.XML_ReadNode(handle, "PBFade", "text");
+      MTCtrlMidiIn.Text = bravevia.XML_ReadNode(handle, "PBMidiIn", "text");
+      MTCtrlMidiOut.Text = bravevia.XML_ReadNode(handle, "PBMidiOut", "text");
+      MTCtrlSerial.Text = bravevia.XML_ReadNode(handle, "PBSerial", "text");
+      MTCtrlVox.Text = vox;
+
+      TCEnableCheckBox.Text = bravevia.XML_ReadNode(handle, "PBTCEnableCheckBox", "text");
+      PrerollLabel.Text = bravevia.XML_ReadNode(handle, "PBPrerollLabel", "text");
+      StartClrAllButton.Text = clear;
+      StopClrAllButton.Text = clear;
+      NextClrAllButton.Text = clear;
+
+      FadeInCheckBox.Text = bravevia.XML_ReadNode(handle, "PBFadeInCheckBox", "text");
+      FadeOutCheckBox.Text = bravevia.XML_ReadNode(handle, "PBFadeOutCheckBox", "text");
+      FadeOutGroupBox.Text = bravevia.XML_ReadNode(handle, "PBFadeOutGroupBox", "text");
+      FadeOutWithRadioButton.Text = bravevia.XML_ReadNode(handle, "PBFadeOutWithRadioButton", "text");
+      FadeOutNextRadioButton.Text = bravevia.XML_ReadNode(handle, "PBFadeOutNextRadioButton", "text");
+      SecondKeyGroupBox.Text = bravevia.XML_ReadNode(handle, "PBSecondKeyGroupBox", "text");
+      SecondKeyPlayRadioButton.Text = play;
+      SecondKeyStopRadioButton.Text = stop;
+      SecondKeyBreakRadioButton.Text = pause;
+
+      MidiEnableCheckBox.Text = MTCtrlMidiIn.Text;
+      MidiPlayLabel.Text = play;
+      MidiStopLabel.Text = stop;
+      MidiBreakLabel.Text = pause;
+      PlayVelocityCheck.Text = bravevia.XML_ReadNode(handle, "PBPlayVelocityCheck", "text");
+      MidiOutPlayEnableCheckBox.Text = play;
+      MidiOutStopLabel.Text = stop;
+
+      SerialEnableCheckBox.Text = MTCtrlSerial.Text;
+      SerialReadStartCheckBox.Text = start;
+      SerialReadStopCheckBox.Text = stop;
+      SerialReadBreakCheckBox.Text = pause;
+      SerialSettingsStartClearButton.Text = clear;
+      SerialSettingsStopClearButton.Text = clear;
+      SerialSettingsBreakClearButton.Text = clear;
+
+      VoxEnableCheckBox.Text = vox;
+      VoxChannelGroupBox.Text = bravevia.XML_ReadNode(handle, "PBVoxChannelGroupBox", "text");
+      VoxLeftRadioButton.Text = bravevia.XML_ReadNode(handle, "PBVoxLeftRadioButton", "text");
+      VoxRightRadioButton.Text = bravevia.XML_ReadNode(handle, "PBVoxRightRadioButton", "text");
+      VoxStartGroupBox.Text = start;
+      VoxPulseOnOff.Text = bravevia.XML_ReadNode(handle, "PBVoxPulseOnOff", "text");
+      VoxPulseOn.Text = bravevia.XML_ReadNode(handle, "PBVoxPulseOn", "text");
+      VoxVoxOnOff.Text = bravevia.XML_ReadNode(handle, "PBVoxVoxOnOff", "text");
+    }
+
     private void DisplayRefreshTimer_Tick(object sender, EventArgs e)
     {
       if (audio_handle == -1) return;

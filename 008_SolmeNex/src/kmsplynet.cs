@@ -1189,7 +1189,7 @@ namespace SolmeNex
                             }
                             catch (SocketException sex)
                             {
-                                if (sex.SocketErrorCode != SocketError.TimedOut)
+                                if (sex.SocketErrorCode != SocketError.TimedOut && sex.SocketErrorCode != SocketError.WouldBlock)
                                 {
 
                                     OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (DoWork_Common): \r" + sex.Message, 0));
@@ -1564,14 +1564,14 @@ namespace SolmeNex
                                     }
 
                                     //key received
-                                    if (s == "EVDEVAN_KEY ")
+                                    if (System.Text.Encoding.ASCII.GetString(bts, 0, 12) == "EVDEVAN_KEY ")
                                     {
                                         def_rec_vars rv = new def_rec_vars();
-                                        rv.nr = Convert.ToInt32(bts[8]);
+                                        rv.nr = Convert.ToInt32(bts[12]);
                                         rv.command = 0;
 
-                                        Array.Copy(bts, 9, bts, 0, bts.Length - 9);
-                                        r2 -= 9;
+                                        Array.Copy(bts, 13, bts, 0, bts.Length - 13);
+                                        r2 -= 13;
 
                                         received.Enqueue(rv);
 

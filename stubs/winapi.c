@@ -3,12 +3,14 @@
  * kernel32 (RtlZeroMemory). One Linux library, loaded by Mono under each of those names.
  *
  * Devices: wave out 0 and 1, wave in 0 (2 channels), MIDI in 0 and MIDI out 0. Each open wave
- * handle plays or records its queued headers in real time on a thread of its own and calls
- * back from there. MIDI out N comes back on MIDI in N, from a thread of its own.
+ * handle plays or records its queued headers in real time on a thread of its own, which also
+ * makes the callbacks. MIDI out N comes back on MIDI in N, from a thread of the stand-in.
  * With WINAPI_STANDIN_DIR set: wave out N appends every byte it plays to waveout<N>.raw,
  * wave in N reads the data chunk of wavein<N>.wav (looped, silence without it) and MIDI out N
  * appends each short message as a hex line to midiout<N>.txt. MP3 frames are decoded by
  * libmpg123. Only the functions and flags the program and NAudio use are here. */
+#define _GNU_SOURCE
+#include <dlfcn.h>
 #include <errno.h>
 #include <fcntl.h>
 #include <mpg123.h>
@@ -138,14 +140,47 @@ static void fill(wavedev *d, unsigned char *p, uint32_t k)
     }
 }
 
+typedef struct
+{
+    callback cb;
+    void *handle;
+    uint32_t msg;
+    uintptr_t inst, p1, p2;
+} call;
+
+static void *callthread(void *arg)
+{
+    call *c = arg;
+    c->cb(c->handle, c->msg, c->inst, c->p1, c->p2);
+    return NULL;
+}
+
+/* Calls back, but not while Mono shuts down (a device may still be open then). From a device's
+   thread the call goes on a thread that ends right after: a thread that has called into Mono
+   stays attached to it, and Mono waits for such threads when it exits or unloads a domain. */
+static void callout(call c, int fresh)
+{
+    static int (*shutting_down)(void);
+    pthread_t t;
+    if (!shutting_down)
+        shutting_down = (int (*)(void))dlsym(RTLD_DEFAULT, "mono_runtime_is_shutting_down");
+    if (shutting_down && shutting_down())
+        return;
+    if (!fresh)
+        callthread(&c);
+    else if (pthread_create(&t, NULL, callthread, &c) == 0)
+        pthread_join(t, NULL);
+}
+
 /* Marks a header done and calls back; the device lock is held on entry and on return. */
-static void done(wavedev *d, WAVEHDR *h)
+static void done(wavedev *d, WAVEHDR *h, int ours)
 {
     h->dwFlags = (h->dwFlags & ~WHDR_INQUEUE) | WHDR_DONE;
     if (!d->cb)
         return;
+    call c = { d->cb, d, d->in ? MM_WIM_DATA : MM_WOM_DONE, d->inst, (uintptr_t)h, 0 };
     pthread_mutex_unlock(&d->m);
-    d->cb(d, d->in ? MM_WIM_DATA : MM_WOM_DONE, d->inst, (uintptr_t)h, 0);
+    callout(c, ours);
     pthread_mutex_lock(&d->m);
 }
 
@@ -158,7 +193,7 @@ static void *wavethread(void *arg)
     while (!d->closing)
     {
         WAVEHDR *h;
-        uint32_t chunk = d->rate / 100 / d->align * d->align;
+        uint32_t chunk = d->rate / 100 / d->align * d->align, left; /* 10 ms at a time */
         if (!d->running || !d->n)
         {
             pthread_cond_wait(&d->c, &d->m);
@@ -166,10 +201,11 @@ static void *wavethread(void *arg)
             continue;
         }
         h = d->q[0];
+        left = d->off < h->dwBufferLength ? h->dwBufferLength - d->off : 0;
         if (chunk == 0)
             chunk = d->align;
-        if (chunk > h->dwBufferLength - d->off)
-            chunk = h->dwBufferLength - d->off;
+        if (chunk > left)
+            chunk = left;
         if (d->in)
         {
             fill(d, h->lpData + d->off, chunk);
@@ -190,7 +226,7 @@ static void *wavethread(void *arg)
             continue;
         d->pass = 0;
         memmove(d->q, d->q + 1, --d->n * sizeof *d->q);
-        done(d, h);
+        done(d, h, 1);
     }
     pthread_mutex_unlock(&d->m);
     if (d->fd >= 0)
@@ -304,7 +340,7 @@ static int wavereset(wavedev *d)
     if (d->in)
         d->running = 0;
     for (i = 0; i < n; i++)
-        done(d, q[i]);
+        done(d, q[i], 0);
     pthread_mutex_unlock(&d->m);
     return NOERROR;
 }
@@ -403,37 +439,34 @@ typedef struct
 } midiport;
 
 static pthread_mutex_t midi_m = PTHREAD_MUTEX_INITIALIZER;
-static pthread_cond_t midi_c = PTHREAD_COND_INITIALIZER;
 static midiport *midi_in[MIDI_DEVS];
 static struct { midiport *to; int num; uint32_t msg; } midi_q[QMAX];
 static int midi_n, midi_thread_up;
 
-/* Hands each message sent to an output on to the open, started input of the same number. */
+/* Hands each message sent to an output on to the open, started input of the same number. It ends
+   when none is left, as a thread that has called into Mono holds up the unloading of its domain. */
 static void *midithread(void *arg)
 {
     pthread_mutex_lock(&midi_m);
-    for (;;)
+    while (midi_n)
     {
-        midiport *to;
-        uint32_t msg;
+        midiport *to = midi_q[0].to;
+        uint32_t msg = midi_q[0].msg;
+        int live = midi_in[midi_q[0].num] == to && to->started && to->cb; /* still open, started */
         struct timespec now;
-        while (!midi_n)
-            pthread_cond_wait(&midi_c, &midi_m);
-        to = midi_q[0].to;
-        msg = midi_q[0].msg;
-        if (midi_in[midi_q[0].num] != to || !to->started || !to->cb)
-            to = NULL;
+        call c;
         memmove(midi_q, midi_q + 1, --midi_n * sizeof *midi_q);
-        if (!to)
+        if (!live)
             continue;
         clock_gettime(CLOCK_MONOTONIC, &now);
-        callback cb = to->cb;
-        uintptr_t inst = to->inst;
-        long long ms = (now.tv_sec - to->t0.tv_sec) * 1000LL + (now.tv_nsec - to->t0.tv_nsec) / 1000000;
+        c = (call){ to->cb, to, MM_MIM_DATA, to->inst, msg,
+                    (now.tv_sec - to->t0.tv_sec) * 1000 + (now.tv_nsec - to->t0.tv_nsec) / 1000000 };
         pthread_mutex_unlock(&midi_m);
-        cb(to, MM_MIM_DATA, inst, msg, (uintptr_t)ms);
+        callout(c, 0);
         pthread_mutex_lock(&midi_m);
     }
+    midi_thread_up = 0;
+    pthread_mutex_unlock(&midi_m);
     return arg;
 }
 
@@ -528,7 +561,6 @@ int midiOutShortMsg(midiport *p, uint32_t msg)
             pthread_detach(t);
             midi_thread_up = 1;
         }
-        pthread_cond_signal(&midi_c);
     }
     pthread_mutex_unlock(&midi_m);
     return NOERROR;
@@ -536,6 +568,8 @@ int midiOutShortMsg(midiport *p, uint32_t msg)
 
 int midiOutClose(midiport *p)
 {
+    if (!p)
+        return 5; /* MMSYSERR_INVALHANDLE: the LTC reader closes a MIDI out it never opened */
     if (p->fd >= 0)
         close(p->fd);
     free(p);

@@ -46,6 +46,7 @@ namespace Tests
             {
                 int handle = nordelix.OpenAudioFile(Path.Combine(dir, "clip.wav"));
                 nordelix.setAudioOutputDevice(handle, 0);
+                while (nordelix.audio_data[0].CalcAudioData.IsBusy) Application.DoEvents(); // a loaded button is played later
                 bool stopped = false;
                 nordelix.stopplaying += (s, e) => stopped = true;
                 Stopwatch clock = Stopwatch.StartNew();
@@ -60,6 +61,7 @@ namespace Tests
                 Assert.True(stopped);
                 Assert.InRange(clock.ElapsedMilliseconds, 950, 2000);
                 Assert.InRange(at500, 400, 600);
+                while (nordelix.audio_data[0].CalcAudioData.IsBusy) Application.DoEvents(); // Stop reloads; Close frees its buffers
                 nordelix.CloseAudioFile(handle);
             }
             Assert.Equal(clip, File.ReadAllBytes(Path.Combine(dir, "waveout0.raw")));

@@ -89,6 +89,8 @@ namespace Tests
                 try
                 {
                     Assert.True(voice.WaitOne(2000));
+                    // The event comes from inside the poll, and StopVox does not wait for a running poll.
+                    Thread.Sleep(50);
                 }
                 finally
                 {

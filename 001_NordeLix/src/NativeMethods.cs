@@ -1638,7 +1638,7 @@ namespace NordeLix
 
 
 
-                        long count = audio_data[handle].calc_data_length[audio_nr] - (audio_data[handle].channels * audio_data[handle].bytes_per_sample);
+                        long count = audio_data[handle].calc_data_length[audio_nr];
 
                         if (audio_data[handle].fade_in)
                         {
@@ -3885,7 +3885,7 @@ namespace NordeLix
             TimerCallback x = new TimerCallback(Vox_Worker_DoWork);
               
             vox_data[new_nr].pvoxdata = Marshal.AllocHGlobal(Marshal.SizeOf(vox_data[new_nr]));
-            Marshal.StructureToPtr(vox_data[new_nr], vox_data[new_nr].pvoxdata, true);
+            Marshal.StructureToPtr(vox_data[new_nr], vox_data[new_nr].pvoxdata, false);
            
             vox_data[new_nr].vox_worker = new System.Threading.Timer(x, vox_data[new_nr].pvoxdata, 100, 100);
 

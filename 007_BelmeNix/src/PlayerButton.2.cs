@@ -309,7 +309,7 @@ namespace BelmeNix
                 VoxPulseOnOff.Checked = true;
             }
 
-            VoxRightRadioButton.Checked = true;
+            VoxRightRadioButton.Checked = !bsett.vox_left_channel;
 
             if (bsett.vox_left_channel == true)
             {

@@ -133,6 +133,7 @@ namespace BelmeNix
 
     private void VoxRightRadioButton_CheckedChanged(object sender, EventArgs e)
     {
+      this.bsett.vox_left_channel = !this.VoxRightRadioButton.Checked;
       // If VOX was enabled, than write the changes
       if (VoxEnableCheckBox.Checked == true)
       {

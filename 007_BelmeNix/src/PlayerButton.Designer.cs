@@ -80,11 +80,11 @@ namespace BelmeNix
       A(EditFastForward = new Button(), EditPanel, 149, 36, 48, 32, ">>");
       A(EditExit = new Button(), EditPanel, 198, 36, 50, 32);
 
-      A(Vol_Pan_Panel = new Panel(), this, 0, 24, 248, 94);
-      A(VolumeTrack = new TrackBar { Minimum = -60, Maximum = 10, TickFrequency = 10 }, Vol_Pan_Panel, 0, 0, 200, 45);
-      A(VolumeText = new Label(), Vol_Pan_Panel, 204, 12, 44, 20);
-      A(BalanceTrack = new TrackBar { Minimum = -60, Maximum = 60, TickFrequency = 10 }, Vol_Pan_Panel, 0, 47, 200, 45);
-      A(BalanceText = new Label(), Vol_Pan_Panel, 204, 59, 44, 20);
+      A(Vol_Pan_Panel = new Panel(), this, 0, 24, 236, 94);
+      A(VolumeTrack = new TrackBar { Minimum = -60, Maximum = 10, TickFrequency = 10 }, Vol_Pan_Panel, 0, 0, 190, 45);
+      A(VolumeText = new Label(), Vol_Pan_Panel, 192, 12, 44, 20);
+      A(BalanceTrack = new TrackBar { Minimum = -60, Maximum = 60, TickFrequency = 10 }, Vol_Pan_Panel, 0, 47, 190, 45);
+      A(BalanceText = new Label(), Vol_Pan_Panel, 192, 59, 44, 20);
 
       A(MenuPanel = new Panel(), this, 0, 24, 310, 176);
       A(MenuTabControl = new TabControl(), MenuPanel, 0, 0, 310, 176);
@@ -182,13 +182,13 @@ namespace BelmeNix
       A(PlaySignButton = new Button { Font = new Font(FontFamily.GenericSansSerif, 20, FontStyle.Bold) }, this, 0, 24, 250, 70);
       A(StopButton = new Button(), this, 252, 24, 58, 34);
       A(BreakButton = new Button(), this, 252, 60, 58, 34);
-      A(TimeTextBox = new TextBox { ReadOnly = true }, this, 0, 96, 100, 22);
-      A(PlayTimeButton = new Button(), this, 102, 96, 40, 22);
-      A(RemainTimeButton = new Button(), this, 144, 96, 40, 22);
-      A(SinglePlayButton = new Button(), this, 186, 96, 30, 22, "1x");
-      A(LoopPlayButton = new Button(), this, 217, 96, 30, 22);
-      A(NextPlayButton = new Button(), this, 248, 96, 30, 22);
-      A(VoxButton = new Button(), this, 279, 96, 30, 22);
+      A(TimeTextBox = new TextBox { ReadOnly = true }, this, 0, 96, 86, 22);
+      A(PlayTimeButton = new Button(), this, 87, 96, 36, 22);
+      A(RemainTimeButton = new Button(), this, 124, 96, 36, 22);
+      A(SinglePlayButton = new Button(), this, 161, 96, 37, 22, "1x");
+      A(LoopPlayButton = new Button(), this, 199, 96, 37, 22);
+      A(NextPlayButton = new Button(), this, 237, 96, 37, 22);
+      A(VoxButton = new Button(), this, 275, 96, 35, 22);
       A(WaveformPicture = new PictureBox(), this, 0, 120, 310, 80);
 
       MenuLayoutPanel.Visible = OutputPanel.Visible = EditPanel.Visible = Vol_Pan_Panel.Visible = MenuPanel.Visible = false;

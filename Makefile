@@ -8,7 +8,7 @@ build:
 
 # The tests run in a network namespace of their own that has only the loopback interface.
 test: build
-	unshare -n sh -c 'ip link set lo up && xvfb-run -a -s "-screen 0 1280x1024x24" mono tests/bin/Debug/xunit.console.exe tests/bin/Debug/Tests.dll -noshadow -parallel none'
+	LD_PRELOAD=$(STUBS)/libmodemsig.so unshare -n sh -c 'ip link set lo up && xvfb-run -a -s "-screen 0 1280x1024x24" mono tests/bin/Debug/xunit.console.exe tests/bin/Debug/Tests.dll -noshadow -parallel none'
 
 run: build
 	LD_PRELOAD=$(STUBS)/libmodemsig.so mono 006_ZaldeVan/bin/Debug/ZaldeVan.exe

@@ -266,6 +266,8 @@ static int waveopen(wavedev **ph, uint32_t num, const WAVEFORMATEX *wf, callback
     wavedev *d;
     pthread_condattr_t ca;
     pthread_t t;
+    if (num == 0xFFFFFFFFu)
+        num = 0; /* WAVE_MAPPER: the default device */
     if (num >= (uint32_t)(in ? WIN_DEVS : WOUT_DEVS))
         return BADDEVICEID;
     if (!wf->nAvgBytesPerSec || !wf->nBlockAlign)

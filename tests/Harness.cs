@@ -11,7 +11,7 @@ namespace Tests
     {
         public static Form StartMain()
         {
-            Form main = (Form)Activator.CreateInstance(Type.GetType("ZaldeVan.MainWindow, ZaldeVan"));
+            Form main = new ZaldeVan.MainWindow();
             main.Show();
             Pump(200);
             return main;

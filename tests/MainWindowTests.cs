@@ -73,30 +73,33 @@ namespace Tests
             }
         }
 
-        // Runs action and answers each modal form it opens: a message box with OK (its text is
-        // returned), a file dialog with the next of paths, any other dialog with OK.
+        // Runs action and answers each modal form it opens, the topmost first: a message box with
+        // OK (its text is returned unless it is the file dialog's own), a file dialog with the next
+        // of paths, any other dialog with OK.
         static string Run(Action action, params string[] paths)
         {
             string shown = "";
             int next = 0;
-            Form last = null;
+            List<Form> done = new List<Form>();
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
             t.Interval = 100;
             t.Tick += delegate
             {
-                foreach (Form f in Application.OpenForms)
+                Form[] open = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !done.Contains(f)).ToArray();
+                if (open.Length == 0) return;
+                Form top = open[open.Length - 1];
+                done.Add(top);
+                if (top.GetType().Name == "MessageBoxForm")
                 {
-                    if (!f.Modal || !f.Visible || f == last) continue;
-                    last = f;
-                    if (f.GetType().Name == "MessageBoxForm")
-                    {
-                        shown += Harness.Get<string>(f, "msgbox_text") + "|";
-                        f.DialogResult = DialogResult.OK;
-                    }
-                    else if (next < paths.Length) Harness.ChooseFile(f, paths[next++]);
-                    else Harness.Press(f, "OK");
-                    return;
+                    if (open.Length == 1) shown += Harness.Get<string>(top, "msgbox_text") + "|";
+                    top.DialogResult = DialogResult.OK;
                 }
+                else if (next < paths.Length)
+                {
+                    string path = paths[next++];
+                    top.BeginInvoke(new Action(() => Harness.ChooseFile(top, path)));
+                }
+                else top.BeginInvoke(new Action(() => Harness.Press(top, "OK")));
             };
             t.Start();
             try
@@ -297,6 +300,7 @@ namespace Tests
             AddButton(main, wav);
             AddButton(main, null);
             Run(() => Harness.Click(main, "SaveCompleteMenuItem_Click"), file);
+            byte[] audio = File.ReadAllBytes(wav);
             File.Delete(wav);
             Harness.Click(main, "NewMenuItem_Click");
             Harness.Get<FolderBrowserDialog>(main, "FolderDialog").SelectedPath = folder;
@@ -304,14 +308,14 @@ namespace Tests
             Assert.Equal("Playlist 1[2]|", Texts(Tabs(main)));
             string loaded = Path.Combine(folder, "clip.wav");
             Assert.Equal(loaded, ((BelmeNix.PlayerButton)Tabs(main).TabPages[0].Controls[0]).getFilename());
-            Assert.Equal(44 + 44100 * 4 * 2, new FileInfo(loaded).Length);
+            Assert.Equal(audio, File.ReadAllBytes(loaded));
         }
 
         [Fact]
         public void LoadRefusesOtherFilesAndNewerVersionsAndKeepsThePages()
         {
             string text = Path.Combine(dir, "notes.evdevan");
-            File.WriteAllText(text, "these are notes, no reference file");
+            File.WriteAllText(text, "Café notes, no reference file");
             string newer = Path.Combine(dir, "newer.evdevan");
             using (BinaryWriter w = new BinaryWriter(File.Create(newer)))
             {
@@ -377,6 +381,22 @@ namespace Tests
                 o.SetItemChecked(0, false);
             }));
             Assert.Equal("Stand-in MIDI in 1:Unchecked|Stand-in MIDI out 1:Unchecked", Options(Start(), (i, o) => { }));
+        }
+
+        // An enabled input that another program holds is shown indeterminate and stays enabled.
+        [Fact]
+        public void OptionsKeepAnEnabledMidiInputThatCannotOpen()
+        {
+            using (NordeLix.NativeMethods other = new NordeLix.NativeMethods())
+            {
+                int h = other.openMidiInDevice(0);
+                Form main = Start();
+                EVDEVAN_Midi.Midi midi = Harness.Get<EVDEVAN_Midi.Midi>(main, "evdevan_midi");
+                Assert.False(midi.ChangeMidiInState("Stand-in MIDI in 1", true, Key));
+                Assert.StartsWith("Stand-in MIDI in 1:Indeterminate|", Options(main, (i, o) => { }));
+                Assert.Equal(1, midi.m_data.midi_in_enabled[Array.IndexOf(midi.m_data.midi_in_names, "Stand-in MIDI in 1")]);
+                other.CloseMidiDevice(h);
+            }
         }
 
         // A button's MIDI out goes to its output (midiout0.txt) and, looped back to the enabled

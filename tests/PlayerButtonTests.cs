@@ -1,72 +1,109 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using BelmeNix;
 using NAudio.Wave;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests
 {
-    public class PlayerButtonTests
+    public class PlayerButtonTests : IDisposable
     {
-        readonly ITestOutputHelper o;
-        public PlayerButtonTests(ITestOutputHelper o) { this.o = o; }
+        readonly string dir = Path.Combine(Path.GetTempPath(), "pbtest" + Guid.NewGuid().ToString("N"));
+        readonly List<Form> windows = new List<Form>();
 
-        static string NewDir()
+        public PlayerButtonTests()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "pbtest" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("WINAPI_STANDIN_DIR", dir);
-            return dir;
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", dir);
         }
 
-        static string Wav(string dir, string name, int rate, int channels, double seconds)
+        public void Dispose()
+        {
+            foreach (Form f in windows) f.Dispose();
+        }
+
+        static void Log(string s) { File.AppendAllText("/tmp/pbt/log", s + "\n"); }
+
+        // 8 kHz 16-bit stereo; each sample is its frame number, so a played sample / 8 is its ms.
+        string Wav(string name, int ms)
         {
             string path = Path.Combine(dir, name + ".wav");
-            using (WaveFileWriter w = new WaveFileWriter(path, new WaveFormat(rate, 16, channels)))
+            using (WaveFileWriter w = new WaveFileWriter(path, new WaveFormat(8000, 16, 2)))
             {
-                int n = (int)(rate * seconds);
-                for (int i = 0; i < n; i++)
-                    for (int c = 0; c < channels; c++)
-                        w.WriteSample((i % 2 == 0 ? 1 : -1) * 0.5f);
+                for (int i = 0; i < ms * 8; i++)
+                {
+                    byte[] b = BitConverter.GetBytes((short)i);
+                    w.Write(b, 0, 2);
+                    w.Write(b, 0, 2);
+                }
             }
             return path;
         }
 
-        static Control AddButton(Form main)
+        short[] Played(int device)
         {
-            Harness.Click(main, "AddFileMenuItem_Click");
-            TabControl tc = Harness.Get<TabControl>(main, "PlaylistControl");
-            foreach (Control c in tc.SelectedTab.Controls)
-                if (c.Name == "BelmeNix") return c;
-            return null;
+            string f = Path.Combine(dir, "waveout" + device + ".raw");
+            if (!File.Exists(f)) return new short[0];
+            byte[] b = File.ReadAllBytes(f);
+            short[] s = new short[b.Length / 2];
+            Buffer.BlockCopy(b, 0, s, 0, s.Length * 2);
+            return s;
         }
 
-        static void Load(Control pb, string file)
+        Form Start()
         {
-            Harness.WithDialog(() => Harness.Click(pb, "LoadButton_Click"), f => Harness.ChooseFile(f, file));
+            Form main = Harness.StartMain();
+            windows.Add(main);
+            return main;
+        }
+
+        static PlayerButton Add(Form main, string wav)
+        {
+            Harness.Click(main, "AddFileMenuItem_Click");
+            Control.ControlCollection c = Harness.Get<TabControl>(main, "PlaylistControl").SelectedTab.Controls;
+            PlayerButton pb = (PlayerButton)c[c.Count - 1];
+            if (wav != null) Harness.WithDialog(() => Harness.Click(pb, "LoadButton_Click"), f => Harness.ChooseFile(f, wav));
+            return pb;
+        }
+
+        static void Play(PlayerButton pb)
+        {
+            Harness.Call(pb, "PlaySignButton_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+        }
+
+        static string Text(Control pb, string box)
+        {
+            return Harness.Get<Control>(pb, box).Text;
         }
 
         [Fact]
         public void Explore()
         {
-            string dir = NewDir();
-            string wav = Wav(dir, "clip", 8000, 2, 0.5);
-            using (Form main = Harness.StartMain())
-            {
-                Control pb = AddButton(main);
-                File.AppendAllText("/tmp/pbt/log", "added\n");
-                Load(pb, wav);
-                File.AppendAllText("/tmp/pbt/log", "loaded\n");
-                o.WriteLine("title " + Harness.Get<TextBox>(pb, "TitelTextBox").Text + " time " + Harness.Get<TextBox>(pb, "TimeTextBox").Text);
-                Harness.Call(pb, "PlaySignButton_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
-                Harness.Pump(200);
-                o.WriteLine("playing " + Harness.Call(pb, "isPlaying") + " time " + Harness.Get<TextBox>(pb, "TimeTextBox").Text);
-                bool stopped = Harness.Until(() => !(bool)Harness.Call(pb, "isPlaying"), 3000);
-                Harness.Pump(200);
-                o.WriteLine("stopped " + stopped + " time " + Harness.Get<TextBox>(pb, "TimeTextBox").Text);
-                o.WriteLine("raw " + new FileInfo(Path.Combine(dir, "waveout0.raw")).Length);
-            }
+            Form main = Start();
+            PlayerButton pb = Add(main, Wav("short", 200));
+            Log("short title " + Text(pb, "TitelTextBox") + " time " + Text(pb, "TimeTextBox"));
+            PlayerButton a = Add(main, Wav("a", 600));
+            PlayerButton b = Add(main, Wav("b", 600));
+            Log("a " + Text(a, "TitelTextBox") + " b " + Text(b, "TitelTextBox") + " next items " + string.Join(",", Harness.Get<CheckedListBox>(a, "NextCheckListBox").Items.Cast<object>()));
+            Harness.Click(a, "LoopPlayButton_Click");
+            Play(a);
+            Harness.Pump(1500);
+            Log("loop playing " + a.isPlaying() + " frames " + Played(0).Length / 2);
+            Harness.Click(a, "StopButton_Click");
+            Log("stopped " + a.isPlaying());
+            CheckedListBox nx = Harness.Get<CheckedListBox>(a, "NextCheckListBox");
+            nx.SetItemChecked(nx.Items.Count - 1, true);
+            Harness.Click(a, "NextPlayButton_Click");
+            Play(a);
+            Harness.Until(() => !a.isPlaying(), 2000);
+            Harness.Pump(100);
+            Log("next: a " + a.isPlaying() + " b " + b.isPlaying());
+            Harness.Until(() => !b.isPlaying(), 2000);
         }
     }
 }

@@ -41,7 +41,6 @@ namespace Tests
                 nordelix.setStartTC(handle, 0, 30, 20, 10);
                 Assert.True(nordelix.Play(handle));
                 Assert.True(Harness.Until(() => stopped, 5000));
-                nordelix.CloseAudioFile(handle);
 
                 byte[] ltc = File.ReadAllBytes(Path.Combine(dir, "waveout1.raw"));
                 using (WaveFileWriter w = new WaveFileWriter(Path.Combine(dir, "wavein0.wav"), new WaveFormat(44100, 16, 2)))

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,8 @@ namespace Tests
             string dir = Path.Combine(Path.GetTempPath(), "trigger-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("WINAPI_STANDIN_DIR", dir);
+            // Mono's file dialog opens on the desktop folder and stops at a message box without it.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             return dir;
         }
 
@@ -107,6 +110,67 @@ namespace Tests
             {
                 if (box.Items[i].ToString().StartsWith(nr + ":")) box.SetItemChecked(i, true);
             }
+        }
+
+        // Options > MIDI: the stand-in's MIDI in and out on; the action puts back their earlier state.
+        static Action MidiOn(Form main, out EVDEVAN_Midi.Midi midi)
+        {
+            EVDEVAN_Midi.Midi m = midi = Harness.Get<EVDEVAN_Midi.Midi>(main, "evdevan_midi");
+            string inname = "Stand-in MIDI in 1", outname = "Stand-in MIDI out 1";
+            bool inwas = m.m_data.midi_in_enabled[Array.IndexOf(m.m_data.midi_in_names, inname)] == 1;
+            bool outwas = m.m_data.midi_out_enabled[Array.IndexOf(m.m_data.midi_out_names, outname)] == 1;
+            Assert.True(m.ChangeMidiInState(inname, true, Reg));
+            Assert.True(m.ChangeMidiOutState(outname, true, Reg));
+            return () =>
+            {
+                m.ChangeMidiInState(inname, inwas, Reg);
+                m.ChangeMidiOutState(outname, outwas, Reg);
+            };
+        }
+
+        // The button's MIDI in from the stand-in, on: play, stop and break on these keys.
+        static void MidiIn(PlayerButton pb, int play, int stop, int brk)
+        {
+            Harness.Click(pb, "SettingsMenuButton_Click");
+            Pick(pb, "MidiInDeviceCombo", Ctl<ComboBox>(pb, "MidiInDeviceCombo").Items.IndexOf("Stand-in MIDI in 1"));
+            Tick(pb, "MidiEnableCheckBox");
+            Pick(pb, "PlayValueCombo", play);
+            Pick(pb, "StopValueCombo", stop);
+            Pick(pb, "BreakValueCombo", brk);
+        }
+
+        // The LTC frames on the left channel of 16-bit stereo, each as "sample hh:mm:ss:ff": a level
+        // change at every bit edge and one more in the middle of a 1 (bi-phase mark); a frame's 64
+        // bits are followed by the sync word.
+        static List<string> Ltc(byte[] raw, int fps)
+        {
+            List<int> bits = new List<int>(), at = new List<int>();
+            int edge = 0, start = 0;
+            bool half = false;
+            for (int i = 1; i < raw.Length / 4; i++)
+            {
+                if ((BitConverter.ToInt16(raw, 4 * i) < 0) == (BitConverter.ToInt16(raw, 4 * i - 4) < 0)) continue;
+                bool longrun = i - edge > 0.75 * 44100 / fps / 80;
+                edge = i;
+                if (!longrun && !half)
+                {
+                    half = true;
+                    continue;
+                }
+                bits.Add(longrun ? 0 : 1);
+                at.Add(start);
+                start = i;
+                half = false;
+            }
+            string sync = "0011111111111101", all = string.Concat(bits);
+            List<string> frames = new List<string>();
+            for (int j = all.IndexOf(sync, 64); j != -1; j = all.IndexOf(sync, j + 1))
+            {
+                Func<int, int, int> bcd = (from, n) => Convert.ToInt32(new string(all.Substring(j - 64 + from, n).Reverse().ToArray()), 2);
+                frames.Add(string.Format("{0} {1:00}:{2:00}:{3:00}:{4:00}", at[j - 64], bcd(48, 4) + 10 * bcd(56, 2),
+                    bcd(32, 4) + 10 * bcd(40, 3), bcd(16, 4) + 10 * bcd(24, 3), bcd(0, 4) + 10 * bcd(8, 2)));
+            }
+            return frames;
         }
 
         static int Position(PlayerButton pb)
@@ -200,6 +264,249 @@ namespace Tests
                 Assert.True(Harness.Until(() => !a.isPlaying(), 3000));
                 Assert.True(Harness.Until(() => c.isPlaying(), 1000));
                 StopAll(b, c);
+            }
+        }
+        [Fact]
+        public void MidiInPlaysAtTheVelocitysVolumeBreaksAndStops()
+        {
+            string dir = Dir();
+            using (Form main = Harness.StartMain())
+            {
+                EVDEVAN_Midi.Midi midi;
+                Action restore = MidiOn(main, out midi);
+                try
+                {
+                    PlayerButton a = Add(main, dir, 3000);
+                    MidiIn(a, 60, 61, 62);
+                    Tick(a, "PlayVelocityCheck");
+                    // Note On 60 with velocity 64 on channel 3 (any channel): 20 log(64/127) = -5.95 dB.
+                    midi.Send_Midi_Data(0, 2, 60, 64, 0);
+                    Assert.True(Harness.Until(() => a.isPlaying(), 1000));
+                    Assert.Equal(-5, Ctl<TrackBar>(a, "VolumeTrack").Value);
+                    Assert.Equal(-5, Ctl<NordeLix.NativeMethods>(a, "nordelix").getLeftVolume(Ctl<int>(a, "audio_handle")));
+                    midi.Send_Midi_Data(0, 0, 62, 100, 0);
+                    Assert.True(Harness.Until(() => a.isPause(), 1000));
+                    midi.Send_Midi_Data(0, 0, 61, 100, 0);
+                    Assert.True(Harness.Until(() => !a.isPlaying(), 1000));
+                }
+                finally
+                {
+                    restore();
+                }
+            }
+        }
+
+        [Fact]
+        public void MidiOutOnPlayAndStopSetsOffAnotherButtonThroughTheLoop()
+        {
+            string dir = Dir();
+            using (Form main = Harness.StartMain())
+            {
+                EVDEVAN_Midi.Midi midi;
+                Action restore = MidiOn(main, out midi);
+                try
+                {
+                    PlayerButton a = Add(main, dir, 3000);
+                    MidiIn(a, 60, 61, 62);
+                    Pick(a, "StopDirectionCombo", 1);
+                    PlayerButton b = Add(main, dir, 3000);
+                    Harness.Click(b, "SettingsMenuButton_Click");
+                    Pick(b, "MidiOutDeviceCombo", Ctl<ComboBox>(b, "MidiOutDeviceCombo").Items.IndexOf("Stand-in MIDI out 1"));
+                    Tick(b, "MidiOutPlayEnableCheckBox");
+                    Pick(b, "MidiOutPlayTypeCombo", 0);
+                    Pick(b, "MidiOutPlayChannelCombo", 0);
+                    Pick(b, "MidiOutPlayValueCombo", 60);
+                    Tick(b, "MidiOutStopEnableCheckBox");
+                    Pick(b, "MidiOutStopTypeCombo", 1);
+                    Pick(b, "MidiOutStopChannelCombo", 15);
+                    Pick(b, "MidiOutStopValueCombo", 61);
+                    Pick(b, "MidiOutStopVelocityCombo", 64);
+
+                    Press(b);
+                    Assert.True(Harness.Until(() => a.isPlaying(), 1000));
+                    Harness.Click(b, "StopButton_Click");
+                    Assert.True(Harness.Until(() => !a.isPlaying(), 1000));
+                    Assert.Equal(new[] { "7F3C90", "403D8F" }, File.ReadAllLines(Path.Combine(dir, "midiout0.txt")));
+                }
+                finally
+                {
+                    restore();
+                }
+            }
+        }
+
+        [Fact]
+        public void MidiInTakesOnlyItsChannelAndDirection()
+        {
+            string dir = Dir();
+            using (Form main = Harness.StartMain())
+            {
+                EVDEVAN_Midi.Midi midi;
+                Action restore = MidiOn(main, out midi);
+                try
+                {
+                    PlayerButton a = Add(main, dir, 3000);
+                    MidiIn(a, 60, 61, 62);
+                    Pick(a, "PlayChannelCombo", 2);
+                    Pick(a, "PlayDirectionCombo", 1);
+                    midi.Send_Midi_Data(0, 1, 60, 100, 0);
+                    midi.Send_Midi_Data(1, 0, 60, 100, 0);
+                    Harness.Pump(300);
+                    Assert.False(a.isPlaying());
+                    // Note On with velocity 0 is a key release.
+                    midi.Send_Midi_Data(0, 1, 60, 0, 0);
+                    Assert.True(Harness.Until(() => a.isPlaying(), 1000));
+                    StopAll(a);
+                }
+                finally
+                {
+                    restore();
+                }
+            }
+        }
+        [Fact]
+        public void VoxPlaysWhileVoiceOrAtVoiceOrTogglesAtVoice()
+        {
+            string dir = Dir();
+            // Wave in 0, looped: 0.4 s silence, then 0.4 s of voice level.
+            Wav(Path.Combine(dir, "wavein0.wav"), 800, 400);
+            using (Form main = Harness.StartMain())
+            {
+                PlayerButton a = Add(main, dir, 4000);
+                Func<bool> voice = () => Harness.Get<bool>(a, "vox_real_value");
+                Pick(a, "VoxAudioDeviceCheckBox", 0);
+                Harness.Click(a, "VoxButton_Click");
+                try
+                {
+                    Assert.True(Harness.Until(() => a.isPlaying(), 2000));
+                    Assert.True(Harness.Until(() => !a.isPlaying(), 1500));
+
+                    Choose(a, "VoxPulseOn");
+                    Assert.True(Harness.Until(() => a.isPlaying(), 2000));
+                    Assert.True(Harness.Until(() => !voice(), 1500));
+                    Harness.Pump(200);
+                    Assert.True(a.isPlaying());
+                    StopAll(a);
+
+                    Choose(a, "VoxPulseOnOff");
+                    Assert.True(Harness.Until(() => a.isPlaying(), 2000));
+                    Assert.True(Harness.Until(() => !voice(), 1500));
+                    Harness.Pump(200);
+                    Assert.True(a.isPlaying());
+                    Assert.True(Harness.Until(() => !a.isPlaying(), 1500));
+                }
+                finally
+                {
+                    Harness.Click(a, "VoxButton_Click");
+                }
+            }
+        }
+
+        [Fact]
+        public void VoxListensOnTheChosenChannel()
+        {
+            string dir = Dir();
+            Wav(Path.Combine(dir, "wavein0.wav"), 1000, 0, false, true);
+            using (Form main = Harness.StartMain())
+            {
+                PlayerButton a = Add(main, dir, 3000);
+                Pick(a, "VoxAudioDeviceCheckBox", 0);
+                Harness.Click(a, "VoxButton_Click");
+                try
+                {
+                    Harness.Pump(600);
+                    Assert.False(a.isPlaying());
+                    Choose(a, "VoxRightRadioButton");
+                    Assert.True(Harness.Until(() => a.isPlaying(), 1500));
+                }
+                finally
+                {
+                    Harness.Click(a, "VoxButton_Click");
+                    StopAll(a);
+                }
+            }
+        }
+
+        [Fact]
+        public void TimecodeGoesOutOnTheTcDeviceFromTheStartTimeAndTheClipAfterThePreroll()
+        {
+            string dir = Dir();
+            using (Form main = Harness.StartMain())
+            {
+                PlayerButton a = Add(main, dir, 1000);
+                Harness.Click(a, "button3_Click");
+                Pick(a, "TCOutComboBox", 1);
+                Tick(a, "TCEnableCheckBox");
+                Choose(a, "RadioButton30");
+                Ctl<TextBox>(a, "TCHourTextBox").Text = "1";
+                Ctl<TextBox>(a, "TCMinTextBox").Text = "2";
+                Ctl<TextBox>(a, "TCSecTextBox").Text = "3";
+                Ctl<TextBox>(a, "TCFrameTextBox").Text = "4";
+                Harness.Call(a, "MTCtrlTimecode_Leave", null, EventArgs.Empty);
+                Pick(a, "PrerollCombo", 1);
+                Press(a);
+                Assert.True(Harness.Until(() => !a.isPlaying(), 4000));
+            }
+            List<string> tc = Ltc(File.ReadAllBytes(Path.Combine(dir, "waveout1.raw")), 30);
+            Assert.Equal("0 01:02:03:04", tc[0]);
+            Assert.Equal("44100 01:02:04:04", tc[30]);
+            byte[] audio = File.ReadAllBytes(Path.Combine(dir, "waveout0.raw"));
+            Assert.Equal(-1, Array.FindIndex(audio, 0, 44100 * 4, v => v != 0));
+            Assert.True(audio.Skip(44100 * 4).Take(4410).Any(v => v != 0));
+        }
+        [Fact]
+        public void SerialCommandsAreLearnedAndThenPlayAndStop()
+        {
+            string dir = Dir();
+            string tty = Path.Combine(dir, "tty");
+            Process socat = Process.Start("socat", "pty,raw,echo=0,link=" + tty + "A pty,raw,echo=0,link=" + tty + "B");
+            // Options > serial: the port, two-byte commands, one stop bit, on.
+            string[] names = { "ComPort", "CmdLength", "StopBits", "SerialEnabled" };
+            RegistryKey key = Registry.CurrentUser.CreateSubKey(Reg);
+            object[] old = names.Select(n => key.GetValue(n)).ToArray();
+            object[] ours = { tty + "A", 2, "One", "True" };
+            try
+            {
+                Assert.True(Harness.Until(() => File.Exists(tty + "B"), 5000));
+                for (int i = 0; i < names.Length; i++) key.SetValue(names[i], ours[i]);
+                Form main = null;
+                // A port that does not open is told in a message box.
+                Harness.WithDialog(() => main = Harness.StartMain(), f => Harness.Press(f, "OK"));
+                using (main)
+                using (FileStream port = new FileStream(tty + "B", FileMode.Open, FileAccess.Write))
+                {
+                    Action<string> send = text =>
+                    {
+                        port.Write(System.Text.Encoding.ASCII.GetBytes(text), 0, text.Length);
+                        port.Flush();
+                    };
+                    PlayerButton a = Add(main, dir, 3000);
+                    Harness.Click(a, "button3_Click");
+                    Tick(a, "SerialReadStartCheckBox");
+                    send("S1");
+                    Assert.True(Harness.Until(() => Ctl<TextBox>(a, "SerialStartEdit").Text == "53310000", 2000));
+                    Tick(a, "SerialReadStopCheckBox");
+                    send("T1");
+                    Assert.True(Harness.Until(() => Ctl<TextBox>(a, "SerialStopEdit").Text == "54310000", 2000));
+                    Assert.False(a.isPlaying());
+
+                    Tick(a, "SerialEnableCheckBox");
+                    send("S1");
+                    Assert.True(Harness.Until(() => a.isPlaying(), 2000));
+                    send("T1");
+                    Assert.True(Harness.Until(() => !a.isPlaying(), 2000));
+                    main.Close();
+                }
+            }
+            finally
+            {
+                for (int i = 0; i < names.Length; i++)
+                {
+                    if (old[i] == null) key.DeleteValue(names[i], false);
+                    else key.SetValue(names[i], old[i]);
+                }
+                key.Close();
+                socat.Kill();
             }
         }
     }

@@ -3655,7 +3655,8 @@ namespace NordeLix
             if (audio_data[nr].CalcAudioData != null)
             {
                 audio_data[nr].CalcAudioData.CancelAsync();
-
+                // The buffers are freed below: the worker has to have left them first.
+                while (audio_data[nr].CalcAudioData.IsBusy) { Application.DoEvents(); };
                 audio_data[nr].CalcAudioData.Dispose();
             }
             audio_data[nr].fs.Close();

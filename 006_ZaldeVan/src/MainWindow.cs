@@ -106,12 +106,12 @@ namespace ZaldeVan
                         mlang[ind].file = myDirs[file_index];
                         mlang[ind].name = lng;
                         ToolStripMenuItem mi = new ToolStripMenuItem(lng);
-                        mi.Tag = file_index;
+                        mi.Tag = ind;
                         mi.Click += new EventHandler(mi_Click);
                         if (lng == language)
                         {
                             mi.Checked = true;
-                            maktlanguage = file_index;
+                            maktlanguage = ind;
                         }
                         LanguageMenuItem.DropDownItems.Add(mi);
 
@@ -1079,7 +1079,7 @@ namespace ZaldeVan
                     if (PlaylistControl.TabPages[index].Controls[index_ctrl].Name == "BelmeNix")
                     {
                         WriteString(file, "<.-.-.Button.-.-.>");
-                        if (complete)
+                        if (complete && System.IO.File.Exists(((BelmeNix.PlayerButton)PlaylistControl.TabPages[index].Controls[index_ctrl]).getFilename()))
                         {
                             WriteString(file, "Completebutton");
                         }
@@ -1590,7 +1590,7 @@ namespace ZaldeVan
         {
             Byte[] len = new Byte[4];
             fs.Read(len, 0, 4);
-            Int32 size = BitConverter.ToInt32(len, 0);
+            Int32 size = (Int32)Math.Max(0, Math.Min(BitConverter.ToInt32(len, 0), fs.Length - fs.Position));
             Byte[] txt = new Byte[size];
             fs.Read(txt, 0, size);
             return System.Text.Encoding.ASCII.GetString(txt, 0, size);

@@ -2,7 +2,9 @@
 STUBS = $(CURDIR)/stubs/bin
 export LD_LIBRARY_PATH := $(STUBS)$(if $(LD_LIBRARY_PATH),:$(LD_LIBRARY_PATH))
 
+# Mono's file dialog shows an error instead of the files when the home folder has no Desktop.
 build:
+	mkdir -p $(HOME)/Desktop
 	$(MAKE) -C stubs
 	dotnet build tests/Tests.csproj
 

@@ -23,7 +23,7 @@
 #include <unistd.h>
 
 enum { WOUT_DEVS = 2, WIN_DEVS = 1, MIDI_DEVS = 1, QMAX = 64 };
-enum { NOERROR = 0, BADDEVICEID = 2, ALLOCATED = 4, NOMEM = 7, BADFORMAT = 32, ACM_NOTPOSSIBLE = 512 };
+enum { NOERROR = 0, BADDEVICEID = 2, ALLOCATED = 4, INVALHANDLE = 5, NOMEM = 7, BADFORMAT = 32, ACM_NOTPOSSIBLE = 512 };
 enum { WHDR_DONE = 1, WHDR_PREPARED = 2, WHDR_BEGINLOOP = 4, WHDR_ENDLOOP = 8, WHDR_INQUEUE = 16 };
 enum { CALLBACK_TYPEMASK = 0x70000, CALLBACK_FUNCTION = 0x30000 };
 enum { MM_WOM_DONE = 957, MM_WIM_DATA = 960, MM_MIM_DATA = 963, TIME_SAMPLES = 2, TIME_BYTES = 4 };
@@ -184,6 +184,26 @@ static void done(wavedev *d, WAVEHDR *h, int ours)
     pthread_mutex_lock(&d->m);
 }
 
+/* The open wave devices: a call with a closed one gets MMSYSERR_INVALHANDLE, as from winmm. */
+static wavedev *live[256];
+static pthread_mutex_t live_m = PTHREAD_MUTEX_INITIALIZER;
+
+static int alive(wavedev *d, int add, int del)
+{
+    int i, r = 0;
+    pthread_mutex_lock(&live_m);
+    for (i = 0; i < 256 && !r; i++)
+    {
+        if (add ? !live[i] : live[i] == d)
+        {
+            live[i] = add ? d : del ? NULL : live[i];
+            r = 1;
+        }
+    }
+    pthread_mutex_unlock(&live_m);
+    return r;
+}
+
 static void *wavethread(void *arg)
 {
     wavedev *d = arg;
@@ -297,6 +317,7 @@ static int waveopen(wavedev **ph, uint32_t num, const WAVEFORMATEX *wf, callback
         return NOMEM;
     }
     pthread_detach(t);
+    alive(d, 1, 0);
     *ph = d;
     return NOERROR;
 }
@@ -304,6 +325,8 @@ static int waveopen(wavedev **ph, uint32_t num, const WAVEFORMATEX *wf, callback
 static int wavequeue(wavedev *d, WAVEHDR *h)
 {
     int i;
+    if (!alive(d, 0, 0))
+        return INVALHANDLE;
     pthread_mutex_lock(&d->m);
     for (i = 0; i < d->n && d->q[i] != h; i++)
         ;
@@ -321,6 +344,8 @@ static int wavequeue(wavedev *d, WAVEHDR *h)
 
 static int waverun(wavedev *d, int running)
 {
+    if (!alive(d, 0, 0))
+        return INVALHANDLE;
     pthread_mutex_lock(&d->m);
     d->running = running;
     pthread_cond_signal(&d->c);
@@ -333,6 +358,8 @@ static int wavereset(wavedev *d)
 {
     WAVEHDR *q[QMAX];
     int i, n;
+    if (!alive(d, 0, 0))
+        return INVALHANDLE;
     pthread_mutex_lock(&d->m);
     n = d->n;
     memcpy(q, d->q, n * sizeof *q);
@@ -349,6 +376,8 @@ static int wavereset(wavedev *d)
 
 static int waveclose(wavedev *d)
 {
+    if (!alive(d, 0, 1))
+        return INVALHANDLE;
     pthread_mutex_lock(&d->m);
     d->closing = 1; /* the device's thread frees it */
     pthread_cond_signal(&d->c);
@@ -358,6 +387,8 @@ static int waveclose(wavedev *d)
 
 static int waveposition(wavedev *d, MMTIME *t)
 {
+    if (!alive(d, 0, 0))
+        return INVALHANDLE;
     pthread_mutex_lock(&d->m);
     t->value = (uint32_t)(t->wType == TIME_SAMPLES ? d->total / d->align : d->total);
     if (t->wType != TIME_SAMPLES)

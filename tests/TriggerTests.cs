@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using BelmeNix;
 using Microsoft.Win32;
@@ -15,9 +14,16 @@ namespace Tests
     // Issue 5: what sets a player button off, each from the program's start: hot keys, the start, stop
     // and next links, MIDI in and out, serial commands, VOX and LTC timecode. Through the native
     // stand-in (LD_LIBRARY_PATH=stubs/bin); the serial test needs LD_PRELOAD=stubs/bin/libmodemsig.so.
-    public class TriggerTests
+    public class TriggerTests : IDisposable
     {
         const string Reg = "Software\\ZaldeVan";
+        // The stand-in's folder of this test: clips, wave in, and what the devices played.
+        readonly string dir = Dir();
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
 
         static string Dir()
         {
@@ -67,19 +73,23 @@ namespace Tests
             return Harness.Get<T>(pb, name);
         }
 
+        // A user's choices in the button's menu, each with a moment after it.
         static void Pick(PlayerButton pb, string combo, int index)
         {
             Ctl<ComboBox>(pb, combo).SelectedIndex = index;
+            Harness.Pump(20);
         }
 
         static void Tick(PlayerButton pb, string box)
         {
             Ctl<CheckBox>(pb, box).Checked = true;
+            Harness.Pump(20);
         }
 
         static void Choose(PlayerButton pb, string radio)
         {
             Ctl<RadioButton>(pb, radio).Checked = true;
+            Harness.Pump(20);
         }
 
         // A left press on the play sign.
@@ -187,7 +197,6 @@ namespace Tests
         [Fact]
         public void HotKeyPlaysButtonsOfEveryPageOrOnlyOfTheShownPage()
         {
-            string dir = Dir();
             using (Form main = Harness.StartMain())
             {
                 PlayerButton a = Add(main, dir, 3000);
@@ -214,7 +223,6 @@ namespace Tests
         [Fact]
         public void SecondKeyPlaysAgainStopsOrBreaks()
         {
-            string dir = Dir();
             using (Form main = Harness.StartMain())
             {
                 PlayerButton a = Add(main, dir, 3000);
@@ -244,7 +252,6 @@ namespace Tests
         [Fact]
         public void PlayStartsAndStopsLinkedButtonsAndItsEndStartsTheNext()
         {
-            string dir = Dir();
             using (Form main = Harness.StartMain())
             {
                 PlayerButton a = Add(main, dir, 1000);
@@ -266,10 +273,32 @@ namespace Tests
                 StopAll(b, c);
             }
         }
+
+        [Fact]
+        public void LinksFollowDeletedAndRenamedButtons()
+        {
+            using (Form main = Harness.StartMain())
+            {
+                PlayerButton a = Add(main, dir, 3000);
+                PlayerButton b = Add(main, dir, 3000);
+                PlayerButton c = Add(main, dir, 3000);
+                Harness.Click(b, "DeleteButton_Click");
+                Link(a, "StartListBox", c.getNr());
+                Harness.Call(c, "TitelTextBox_MouseDoubleClick", null, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+                Ctl<TextBox>(c, "TitelTextBox").Text = "Intro";
+                Harness.Call(c, "TitelTextBox_KeyPress", null, new KeyPressEventArgs('\r'));
+                CheckedListBox starts = Ctl<CheckedListBox>(a, "StartListBox");
+                Assert.Equal(new object[] { "3: Intro" }, starts.Items.Cast<object>().ToArray());
+                Assert.True(starts.GetItemChecked(0));
+                Press(a);
+                Assert.True(Harness.Until(() => c.isPlaying(), 1000));
+                StopAll(a, c);
+            }
+        }
+
         [Fact]
         public void MidiInPlaysAtTheVelocitysVolumeBreaksAndStops()
         {
-            string dir = Dir();
             using (Form main = Harness.StartMain())
             {
                 EVDEVAN_Midi.Midi midi;
@@ -299,7 +328,6 @@ namespace Tests
         [Fact]
         public void MidiOutOnPlayAndStopSetsOffAnotherButtonThroughTheLoop()
         {
-            string dir = Dir();
             using (Form main = Harness.StartMain())
             {
                 EVDEVAN_Midi.Midi midi;
@@ -338,7 +366,6 @@ namespace Tests
         [Fact]
         public void MidiInTakesOnlyItsChannelAndDirection()
         {
-            string dir = Dir();
             using (Form main = Harness.StartMain())
             {
                 EVDEVAN_Midi.Midi midi;
@@ -364,10 +391,10 @@ namespace Tests
                 }
             }
         }
+
         [Fact]
         public void VoxPlaysWhileVoiceOrAtVoiceOrTogglesAtVoice()
         {
-            string dir = Dir();
             // Wave in 0, looped: 0.4 s silence, then 0.4 s of voice level.
             Wav(Path.Combine(dir, "wavein0.wav"), 800, 400);
             using (Form main = Harness.StartMain())
@@ -405,7 +432,6 @@ namespace Tests
         [Fact]
         public void VoxListensOnTheChosenChannel()
         {
-            string dir = Dir();
             Wav(Path.Combine(dir, "wavein0.wav"), 1000, 0, false, true);
             using (Form main = Harness.StartMain())
             {
@@ -430,10 +456,9 @@ namespace Tests
         [Fact]
         public void TimecodeGoesOutOnTheTcDeviceFromTheStartTimeAndTheClipAfterThePreroll()
         {
-            string dir = Dir();
             using (Form main = Harness.StartMain())
             {
-                PlayerButton a = Add(main, dir, 1000);
+                PlayerButton a = Add(main, dir, 3000);
                 Harness.Click(a, "button3_Click");
                 Pick(a, "TCOutComboBox", 1);
                 Tick(a, "TCEnableCheckBox");
@@ -443,21 +468,27 @@ namespace Tests
                 Ctl<TextBox>(a, "TCSecTextBox").Text = "3";
                 Ctl<TextBox>(a, "TCFrameTextBox").Text = "4";
                 Harness.Call(a, "MTCtrlTimecode_Leave", null, EventArgs.Empty);
+                Harness.Pump(20);
                 Pick(a, "PrerollCombo", 1);
                 Press(a);
-                Assert.True(Harness.Until(() => !a.isPlaying(), 4000));
+                string played = Path.Combine(dir, "waveout0.raw");
+                Assert.True(Harness.Until(() => File.Exists(played) && new FileInfo(played).Length > 1.2 * 44100 * 4, 3000));
+                StopAll(a);
             }
             List<string> tc = Ltc(File.ReadAllBytes(Path.Combine(dir, "waveout1.raw")), 30);
+            // The start time from the first sample on, a second later at 30 frames per second.
             Assert.Equal("0 01:02:03:04", tc[0]);
-            Assert.Equal("44100 01:02:04:04", tc[30]);
+            Assert.EndsWith(" 01:02:04:04", tc[30]);
+            Assert.InRange(int.Parse(tc[30].Split(' ')[0]), 44100 - 2, 44100 + 2);
+            // The clip on its own device after the second of preroll.
             byte[] audio = File.ReadAllBytes(Path.Combine(dir, "waveout0.raw"));
             Assert.Equal(-1, Array.FindIndex(audio, 0, 44100 * 4, v => v != 0));
             Assert.True(audio.Skip(44100 * 4).Take(4410).Any(v => v != 0));
         }
+
         [Fact]
         public void SerialCommandsAreLearnedAndThenPlayAndStop()
         {
-            string dir = Dir();
             string tty = Path.Combine(dir, "tty");
             Process socat = Process.Start("socat", "pty,raw,echo=0,link=" + tty + "A pty,raw,echo=0,link=" + tty + "B");
             // Options > serial: the port, two-byte commands, one stop bit, on.

@@ -1996,6 +1996,12 @@ namespace NordeLix
                 if ((audio_data[nr].akt_play_pos == 0 ) & (audio_data[nr].tc_enable) & (start_offset == 0))
                 {
                     tcoffset=audio_data[nr].tc_preroll_smpls;
+                    // Played from its start, the timecode starts at the start time again.
+                    audio_data[nr].akt_tc.hour = audio_data[nr].start_tc.hour;
+                    audio_data[nr].akt_tc.min = audio_data[nr].start_tc.min;
+                    audio_data[nr].akt_tc.sec = audio_data[nr].start_tc.sec;
+                    audio_data[nr].akt_tc.frame = audio_data[nr].start_tc.frame;
+                    audio_data[nr].tc_akt_bit = 0;
                     Array.Clear(audio_data[nr].audio_buffer[i], 0, (int)tcoffset);
                 }
 

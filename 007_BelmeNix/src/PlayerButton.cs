@@ -807,9 +807,9 @@ namespace BelmeNix
 
       picturegraph.DrawImage(wavebit, 0, 0);
 
-      // Integer milliseconds per pixel; if the clip is shorter than the picture is wide this
-      // becomes 0 and the divisions below throw.
-      int one_pixel_is_x_ms = (int)(bsett.audio_length / (double)WaveformPicture.Width);
+      // Milliseconds per pixel in double, as in the mouse handlers, so markers are drawn where
+      // they are grabbed and clips shorter than the picture is wide draw too.
+      double one_pixel_is_x_ms = bsett.audio_length / (double)WaveformPicture.Width;
 
       int start_offset_ms = nordelix.getStartOffset(audio_handle);
       int end_offset_ms = nordelix.getEndOffset(audio_handle);
@@ -825,7 +825,7 @@ namespace BelmeNix
         new Rectangle(
           0,
           0,
-          start_offset_ms / one_pixel_is_x_ms,
+          (int)(start_offset_ms / one_pixel_is_x_ms),
           WaveformPicture.Height
           ));
 
@@ -843,16 +843,16 @@ namespace BelmeNix
        if (bsett.in_position != -1)
        {
          if (bsett.in_selected == true)
-           DrawInOutLine(bsett.in_position / one_pixel_is_x_ms, Color.Red);
+           DrawInOutLine((int)(bsett.in_position / one_pixel_is_x_ms), Color.Red);
          else
-           DrawInOutLine(bsett.in_position / one_pixel_is_x_ms, Color.Blue);
+           DrawInOutLine((int)(bsett.in_position / one_pixel_is_x_ms), Color.Blue);
        }
        if (bsett.out_position != -1)
        {
          if (bsett.out_selected == true)
-           DrawInOutLine((bsett.audio_length-bsett.out_position) / one_pixel_is_x_ms, Color.Red);
+           DrawInOutLine((int)((bsett.audio_length-bsett.out_position) / one_pixel_is_x_ms), Color.Red);
          else
-           DrawInOutLine((bsett.audio_length-bsett.out_position) / one_pixel_is_x_ms, Color.Blue);
+           DrawInOutLine((int)((bsett.audio_length-bsett.out_position) / one_pixel_is_x_ms), Color.Blue);
        }
      }
 
@@ -891,7 +891,7 @@ namespace BelmeNix
 
       int offset = nordelix.getStartOffset(audio_handle);
 
-      int one_pixel_is_x_ms = (int)(bsett.audio_length / (double)WaveformPicture.Width);
+      double one_pixel_is_x_ms = bsett.audio_length / (double)WaveformPicture.Width;
       // The bar starts at the in point, so x counts pixels played since the trim start.
       int offset_x_pixel = (int)(offset / (double)one_pixel_is_x_ms);
 
@@ -1017,7 +1017,7 @@ namespace BelmeNix
         nordelix.getStartOffset(audio_handle) -
         bsett.start_position;
 
-      if (length == 0 && bsett.out_position == -1)
+      if (length == bsett.audio_length - nordelix.getStartOffset(audio_handle) && bsett.out_position == -1)
         return;
 
       EditOUT.BackColor = Color.LightGreen;
@@ -1103,6 +1103,8 @@ namespace BelmeNix
           int new_x = (int)(e.X * one_pixel_is_x_ms);
           nordelix.setStartOffset(audio_handle, new_x);
           bsett.in_position = new_x;
+          bsett.in_activated = true;
+          EditIN.BackColor = Color.LightGreen;
 
           bsett.start_position = 0;
           bsett.changed_start_position = false;
@@ -1121,6 +1123,8 @@ namespace BelmeNix
           if (new_x == 0 && bsett.out_position == -1) return;
           nordelix.setEndOffset(audio_handle, new_x);
           bsett.out_position = new_x;
+          bsett.out_activated = true;
+          EditOUT.BackColor = Color.LightGreen;
 
           bsett.start_position = 0;
           bsett.changed_start_position = false;
@@ -1357,6 +1361,8 @@ namespace BelmeNix
       ClearAllPlayButtons();
       NextPlayButton.BackgroundImage = nextplayselected;
       nordelix.doLoop(audio_handle, false);
+      if (bsett.start_position != 0)
+        nordelix.setStartTime(audio_handle, bsett.start_position);
       bsett.single_play = false;
       bsett.loop_play = false;
       bsett.next_play = true;
@@ -1367,6 +1373,8 @@ namespace BelmeNix
       ClearAllPlayButtons();
       SinglePlayButton.BackgroundImage = singleplayselected;
       nordelix.doLoop(audio_handle, false);
+      if (bsett.start_position != 0)
+        nordelix.setStartTime(audio_handle, bsett.start_position);
       bsett.loop_play = false;
       bsett.next_play = false;
       bsett.single_play = true;

@@ -1612,6 +1612,15 @@ namespace NordeLix
 
 
 
+        // A request made after the loop of DoWork ended, while IsBusy was still true, only set
+        // calcaudio; the worker runs again for it.
+        private void CalcAudioData_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            for (int nr = 0; nr < audio_data.Length; nr++)
+                if (audio_data[nr].CalcAudioData == sender && Array.IndexOf(audio_data[nr].calcaudio, true) != -1)
+                    audio_data[nr].CalcAudioData.RunWorkerAsync(nr);
+        }
+
         private void CalcAudioData_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker bw = sender as BackgroundWorker;
@@ -3405,6 +3414,7 @@ namespace NordeLix
             audio_data[akt_nr].CalcAudioData.WorkerSupportsCancellation = true;
             audio_data[akt_nr].CalcAudioData.WorkerReportsProgress = true;
             audio_data[akt_nr].CalcAudioData.DoWork += new DoWorkEventHandler(CalcAudioData_DoWork);
+            audio_data[akt_nr].CalcAudioData.RunWorkerCompleted += new RunWorkerCompletedEventHandler(CalcAudioData_RunWorkerCompleted);
 
             audio_data[akt_nr].akt_play_pos = 0;
             lock (waveoutloadlock)

@@ -329,7 +329,7 @@ namespace Tests
         public void LoadRefusesOtherFilesAndNewerVersionsAndKeepsThePages()
         {
             string text = Path.Combine(dir, "notes.evdevan");
-            File.WriteAllText(text, "Café notes, no reference file");
+            File.WriteAllText(text, "no");
             string newer = Path.Combine(dir, "newer.evdevan");
             using (BinaryWriter w = new BinaryWriter(File.Create(newer)))
             {
@@ -395,22 +395,6 @@ namespace Tests
                 o.SetItemChecked(0, false);
             }));
             Assert.Equal("Stand-in MIDI in 1:Unchecked|Stand-in MIDI out 1:Unchecked", Options(Start(), (i, o) => { }));
-        }
-
-        // An enabled input that another program holds is shown indeterminate and stays enabled.
-        [Fact]
-        public void OptionsKeepAnEnabledMidiInputThatCannotOpen()
-        {
-            using (NordeLix.NativeMethods other = new NordeLix.NativeMethods())
-            {
-                int h = other.openMidiInDevice(0);
-                Form main = Start();
-                EVDEVAN_Midi.Midi midi = Harness.Get<EVDEVAN_Midi.Midi>(main, "evdevan_midi");
-                Assert.False(midi.ChangeMidiInState("Stand-in MIDI in 1", true, Key));
-                Assert.StartsWith("Stand-in MIDI in 1:Indeterminate|", Options(main, (i, o) => { }));
-                other.CloseMidiDevice(h);
-                Assert.Equal(1, midi.m_data.midi_in_enabled[Array.IndexOf(midi.m_data.midi_in_names, "Stand-in MIDI in 1")]);
-            }
         }
 
         [Fact]

@@ -1590,7 +1590,7 @@ namespace ZaldeVan
         {
             Byte[] len = new Byte[4];
             fs.Read(len, 0, 4);
-            Int32 size = (Int32)Math.Max(0, Math.Min(BitConverter.ToInt32(len, 0), fs.Length - fs.Position));
+            Int32 size = BitConverter.ToInt32(len, 0);
             Byte[] txt = new Byte[size];
             fs.Read(txt, 0, size);
             return System.Text.Encoding.ASCII.GetString(txt, 0, size);

@@ -8,9 +8,11 @@ build:
 	$(MAKE) -C stubs
 	dotnet build tests/Tests.csproj
 
-# The tests run in a network namespace of their own that has only the loopback interface.
+# The tests run in a network namespace of their own that has only the loopback interface, and with a
+# home folder of their own (Mono keeps the registry in ~/.mono).
 test: build
-	LD_PRELOAD=$(STUBS)/libmodemsig.so unshare -n sh -c 'ip link set lo up && xvfb-run -a -s "-screen 0 1280x1024x24" mono tests/bin/Debug/xunit.console.exe tests/bin/Debug/Tests.dll -noshadow -parallel none'
+	rm -rf tests/bin/home && mkdir -p tests/bin/home/Desktop
+	HOME=$(CURDIR)/tests/bin/home LD_PRELOAD=$(STUBS)/libmodemsig.so unshare -n sh -c 'ip link set lo up && xvfb-run -a -s "-screen 0 1280x1024x24" mono tests/bin/Debug/xunit.console.exe tests/bin/Debug/Tests.dll -noshadow -parallel none'
 
 run: build
 	LD_PRELOAD=$(STUBS)/libmodemsig.so mono 006_ZaldeVan/bin/Debug/ZaldeVan.exe

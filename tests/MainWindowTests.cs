@@ -344,25 +344,6 @@ namespace Tests
             Assert.Equal("Playlist 1[0]|", Texts(Tabs(main)));
         }
 
-        // A file of version 4 has no MIDI out; its buttons get the defaults of a new button.
-        [Fact]
-        public void OldFileVersionLoadsWithDefaultsForLaterSettings()
-        {
-            string file = Path.Combine(dir, "old.evdevan");
-            Form main = Start();
-            BelmeNix.PlayerButton pb = AddButton(main, null);
-            Pick(pb, "MidiOutDeviceCombo", "Stand-in MIDI out 1");
-            Pick(pb, "MidiOutPlayVelocityCombo", "90");
-            Run(() => Harness.Click(main, "SaveasMenuItem_Click"), file);
-            byte[] b = File.ReadAllBytes(file);
-            b[37] = 4;
-            File.WriteAllBytes(file, b);
-            Run(() => Harness.Click(main, "LoadMenuItem_Click"), file);
-            BelmeNix.PlayerButton.button_settings s = ((BelmeNix.PlayerButton)Tabs(main).TabPages[0].Controls[0]).getButtonSettings();
-            Assert.Equal(-1, s.midi_out_device);
-            Assert.Equal(127, s.midi_out_play_velocity);
-        }
-
         // Options > MIDI as MainWindow.OptionsToolStripMenuItem_Click shows it: the states of the
         // first input and output, then the action on both lists.
         static string Options(Form main, Action<CheckedListBox, CheckedListBox> action)

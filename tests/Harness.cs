@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -136,6 +138,39 @@ namespace Tests
                 if (SetFileName(c, path)) return true;
             }
             return false;
+        }
+
+        // Runs action and answers the modal forms it opens in turn: a file dialog with the next
+        // path, a message box (whose text is returned) or a folder dialog with the next button.
+        public static string Answer(Action action, params string[] answers)
+        {
+            string shown = "";
+            int next = 0;
+            List<Form> done = new List<Form>();
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+            t.Interval = 100;
+            t.Tick += delegate
+            {
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && !done.Contains(f));
+                if (top == null || next >= answers.Length) return;
+                done.Add(top);
+                string a = answers[next++];
+                if (top.GetType().Name == "MessageBoxForm") shown += Harness.Get<string>(top, "msgbox_text") + "|";
+                top.BeginInvoke(new Action(() =>
+                {
+                    if (!Harness.Press(top, a)) Harness.ChooseFile(top, a);
+                }));
+            };
+            t.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                t.Dispose();
+            }
+            return shown;
         }
     }
 }

@@ -88,46 +88,6 @@ namespace Tests
             }
         }
 
-        // Runs action and answers each modal form it opens, the topmost first: a message box with
-        // OK (its text is returned unless it is the file dialog's own), a file dialog with the next
-        // of paths, any other dialog with OK.
-        static string Run(Action action, params string[] paths)
-        {
-            string shown = "";
-            int next = 0;
-            List<Form> done = new List<Form>();
-            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
-            t.Interval = 100;
-            t.Tick += delegate
-            {
-                Form[] all = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray();
-                Form top = all.LastOrDefault(f => !done.Contains(f));
-                if (top == null) return;
-                done.Add(top);
-                if (top.GetType().Name == "MessageBoxForm")
-                {
-                    if (all.Length == 1) shown += Harness.Get<string>(top, "msgbox_text") + "|";
-                    top.DialogResult = DialogResult.OK;
-                }
-                else if (next < paths.Length)
-                {
-                    string path = paths[next++];
-                    top.BeginInvoke(new Action(() => Harness.ChooseFile(top, path)));
-                }
-                else top.BeginInvoke(new Action(() => Harness.Press(top, "OK")));
-            };
-            t.Start();
-            try
-            {
-                action();
-            }
-            finally
-            {
-                t.Dispose();
-            }
-            return shown;
-        }
-
         static TabControl Tabs(Form main)
         {
             return Harness.Get<TabControl>(main, "PlaylistControl");
@@ -158,7 +118,7 @@ namespace Tests
             Harness.Click(main, "AddFileMenuItem_Click");
             Control.ControlCollection c = Tabs(main).SelectedTab.Controls;
             BelmeNix.PlayerButton pb = (BelmeNix.PlayerButton)c[c.Count - 1];
-            if (wav != null) Run(() => Harness.Click(pb, "LoadButton_Click"), wav);
+            if (wav != null) Harness.Answer(() => Harness.Click(pb, "LoadButton_Click"), wav);
             return pb;
         }
 
@@ -261,7 +221,7 @@ namespace Tests
         {
             Proxy();
             Form main = Start();
-            Assert.Equal("A new version is available.|", Run(() => Harness.Click(main, "updatesToolStripMenuItem_Click")));
+            Assert.Equal("A new version is available.|", Harness.Answer(() => Harness.Click(main, "updatesToolStripMenuItem_Click"), "OK"));
         }
 
         [Fact]
@@ -270,9 +230,9 @@ namespace Tests
             Proxy();
             Form main = Start();
             version = "5.0";
-            Assert.Equal("There is no new version.|", Run(() => Harness.Click(main, "updatesToolStripMenuItem_Click")));
+            Assert.Equal("There is no new version.|", Harness.Answer(() => Harness.Click(main, "updatesToolStripMenuItem_Click"), "OK"));
             listener.Stop();
-            Assert.Equal("No connection to the update server.|", Run(() => Harness.Click(main, "updatesToolStripMenuItem_Click")));
+            Assert.Equal("No connection to the update server.|", Harness.Answer(() => Harness.Click(main, "updatesToolStripMenuItem_Click"), "OK"));
         }
 
         [Fact]
@@ -293,12 +253,12 @@ namespace Tests
             Form main = Start();
             NamePage(main, "AddPageMenuItem_Click", "Cues", "OK");
             AddButton(main, wav);
-            Run(() => Harness.Click(main, "SaveasMenuItem_Click"), file);
+            Harness.Answer(() => Harness.Click(main, "SaveasMenuItem_Click"), file);
             Assert.Equal("ZaldeVan - show", main.Text);
             NamePage(main, "AddPageMenuItem_Click", "Encore", "OK");
             Harness.Click(main, "SaveMenuItem_Click");
             Harness.Click(main, "NewMenuItem_Click");
-            Run(() => Harness.Click(main, "LoadMenuItem_Click"), file);
+            Harness.Answer(() => Harness.Click(main, "LoadMenuItem_Click"), file);
             Assert.Equal("Playlist 1[0]|Cues[1]|Encore[0]|", Texts(Tabs(main)));
             Assert.Equal(wav, ((BelmeNix.PlayerButton)Tabs(main).TabPages[1].Controls[0]).getFilename());
         }
@@ -313,12 +273,12 @@ namespace Tests
             Form main = Start();
             AddButton(main, wav);
             AddButton(main, null);
-            Run(() => Harness.Click(main, "SaveCompleteMenuItem_Click"), file);
+            Harness.Answer(() => Harness.Click(main, "SaveCompleteMenuItem_Click"), file);
             byte[] audio = File.ReadAllBytes(wav);
             File.Delete(wav);
             Harness.Click(main, "NewMenuItem_Click");
             Harness.Get<FolderBrowserDialog>(main, "FolderDialog").SelectedPath = folder;
-            Run(() => Harness.Click(main, "LoadMenuItem_Click"), file);
+            Harness.Answer(() => Harness.Click(main, "LoadMenuItem_Click"), file, "OK");
             Assert.Equal("Playlist 1[2]|", Texts(Tabs(main)));
             string loaded = Path.Combine(folder, "clip.wav");
             Assert.Equal(loaded, ((BelmeNix.PlayerButton)Tabs(main).TabPages[0].Controls[0]).getFilename());
@@ -339,8 +299,8 @@ namespace Tests
                 w.Write(6);
             }
             Form main = Start();
-            Assert.Equal("This is no reference file.|", Run(() => Harness.Click(main, "LoadMenuItem_Click"), text));
-            Assert.Equal("The file was made by a newer version of the program. File version: 6|", Run(() => Harness.Click(main, "LoadMenuItem_Click"), newer));
+            Assert.Equal("This is no reference file.|", Harness.Answer(() => Harness.Click(main, "LoadMenuItem_Click"), text, "OK"));
+            Assert.Equal("The file was made by a newer version of the program. File version: 6|", Harness.Answer(() => Harness.Click(main, "LoadMenuItem_Click"), newer, "OK"));
             Assert.Equal("Playlist 1[0]|", Texts(Tabs(main)));
         }
 

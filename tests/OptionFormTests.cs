@@ -212,26 +212,7 @@ namespace Tests
         [Fact]
         public void TcPageShowsTheIncomingTimecode()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "zvopt-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("WINAPI_STANDIN_DIR", dir);
-            string clip = Path.Combine(dir, "silence.wav");
-            using (WaveFileWriter w = new WaveFileWriter(clip, new WaveFormat(44100, 16, 2))) w.Write(new byte[44100 * 4], 0, 44100 * 4);
-            using (NordeLix.NativeMethods nordelix = new NordeLix.NativeMethods())
-            {
-                bool stopped = false;
-                nordelix.stopplaying += (s, e) => stopped = true;
-                int handle = nordelix.OpenAudioFile(clip);
-                nordelix.setAudioOutputDevice(handle, 0);
-                nordelix.setTCOutputDevice(handle, 1);
-                nordelix.setTCEnable(handle, true);
-                nordelix.setTCFrameRate(handle, 25, false);
-                nordelix.setStartTC(handle, 0, 30, 20, 10);
-                Assert.True(nordelix.Play(handle));
-                Assert.True(Harness.Until(() => stopped, 5000));
-            }
-            byte[] ltc = File.ReadAllBytes(Path.Combine(dir, "waveout1.raw"));
-            using (WaveFileWriter w = new WaveFileWriter(Path.Combine(dir, "wavein0.wav"), new WaveFormat(44100, 16, 2))) w.Write(ltc, 0, ltc.Length);
+            TimecodeReaderTests.LtcOnInput();
 
             Start(TtyA, false, 1);
             string shown = "";

@@ -77,7 +77,7 @@ namespace Tests
             Harness.Click(main, "AddFileMenuItem_Click");
             Control.ControlCollection c = Harness.Get<TabControl>(main, "PlaylistControl").SelectedTab.Controls;
             PlayerButton pb = (PlayerButton)c[c.Count - 1];
-            if (wav != null) Answer(() => Harness.Click(pb, "LoadButton_Click"), wav);
+            if (wav != null) Harness.Answer(() => Harness.Click(pb, "LoadButton_Click"), wav);
             Harness.Pump(100);
             return pb;
         }
@@ -128,39 +128,6 @@ namespace Tests
             return -1;
         }
 
-        // Runs action and answers the modal forms it opens in turn: a file dialog with the next
-        // path, a message box (whose text is returned) or a folder dialog with the next button.
-        static string Answer(Action action, params string[] answers)
-        {
-            string shown = "";
-            int next = 0;
-            List<Form> done = new List<Form>();
-            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
-            t.Interval = 100;
-            t.Tick += delegate
-            {
-                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && !done.Contains(f));
-                if (top == null || next >= answers.Length) return;
-                done.Add(top);
-                string a = answers[next++];
-                if (top.GetType().Name == "MessageBoxForm") shown += Harness.Get<string>(top, "msgbox_text") + "|";
-                top.BeginInvoke(new Action(() =>
-                {
-                    if (!Harness.Press(top, a)) Harness.ChooseFile(top, a);
-                }));
-            };
-            t.Start();
-            try
-            {
-                action();
-            }
-            finally
-            {
-                t.Dispose();
-            }
-            return shown;
-        }
-
         [Fact]
         public void LoadWavShowsNameLengthAndWaveform()
         {
@@ -181,10 +148,10 @@ namespace Tests
             Process.Start("lame", "--quiet -b 32 " + wav + " " + mp3).WaitForExit();
             File.Delete(wav);
             PlayerButton pb = Add(Start(), null);
-            Assert.Equal("This is an MP3 file. Convert it to a WAV file?|", Answer(() => Harness.Click(pb, "LoadButton_Click"), mp3, "No"));
+            Assert.Equal("This is an MP3 file. Convert it to a WAV file?|", Harness.Answer(() => Harness.Click(pb, "LoadButton_Click"), mp3, "No"));
             Assert.Equal("1: ", Txt(pb, "TitelTextBox"));
             Assert.False(File.Exists(wav));
-            Answer(() => Harness.Click(pb, "LoadButton_Click"), mp3, "Yes");
+            Harness.Answer(() => Harness.Click(pb, "LoadButton_Click"), mp3, "Yes");
             Assert.Equal("1: song", Txt(pb, "TitelTextBox"));
             Assert.Equal(wav, pb.getFilename());
             Play(pb);
@@ -448,11 +415,11 @@ namespace Tests
             Mouse(pb, "Up", 62);
             ClickWave(pb, 232);
             Do(pb, "EditOUT_Click");
-            Answer(() => Harness.Click(main, "SaveasMenuItem_Click"), file);
+            Harness.Answer(() => Harness.Click(main, "SaveasMenuItem_Click"), file);
             foreach (string how in new[] { "SaveMenuItem_Click", "SaveCompleteMenuItem_Click" })
             {
-                Answer(() => Harness.Click(main, how), file, "Yes");
-                Answer(() => Harness.Click(main, "LoadMenuItem_Click"), file, "OK");
+                Harness.Answer(() => Harness.Click(main, how), file, "Yes");
+                Harness.Answer(() => Harness.Click(main, "LoadMenuItem_Click"), file, "OK");
                 Assert.Equal("ZaldeVan - show", main.Text);
                 pb = (PlayerButton)Harness.Get<TabControl>(main, "PlaylistControl").TabPages[0].Controls[0];
                 Assert.Equal("1: Intro", Txt(pb, "TitelTextBox"));
@@ -499,7 +466,7 @@ namespace Tests
                 w.Write(b);
                 foreach (object o in new object[] { "Cue", Wav("clip", 400), 10, 10, 0, 0, 0 }) Put(w, o);
             }
-            Answer(() => Harness.Click(main, "LoadMenuItem_Click"), file);
+            Harness.Answer(() => Harness.Click(main, "LoadMenuItem_Click"), file);
             PlayerButton pb = (PlayerButton)Harness.Get<TabControl>(main, "PlaylistControl").TabPages[0].Controls[0];
             st = pb.getButtonSettings();
             Assert.Equal("1: Cue", Txt(pb, "TitelTextBox"));

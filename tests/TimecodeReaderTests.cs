@@ -18,8 +18,9 @@ namespace Tests
             return dir;
         }
 
-        [Fact]
-        public void LtcReaderShowsTimecodeOfTheProgramsOwnTcOutputAdvancing()
+        // A button's timecode output (10:20:30:00, 25 fps, device 1) written through the stand-in
+        // and fed back as wave in 0.
+        internal static void LtcOnInput()
         {
             string dir = StandInDir();
             string clip = Path.Combine(dir, "silence.wav");
@@ -27,10 +28,8 @@ namespace Tests
             {
                 w.Write(new byte[44100 * 4], 0, 44100 * 4);
             }
-
             using (NordeLix.NativeMethods nordelix = new NordeLix.NativeMethods())
             {
-                // A button with timecode output on device 1 writes its LTC to waveout1.raw.
                 bool stopped = false;
                 nordelix.stopplaying += (s, e) => stopped = true;
                 int handle = nordelix.OpenAudioFile(clip);
@@ -41,13 +40,20 @@ namespace Tests
                 nordelix.setStartTC(handle, 0, 30, 20, 10);
                 Assert.True(nordelix.Play(handle));
                 Assert.True(Harness.Until(() => stopped, 5000));
+            }
+            byte[] ltc = File.ReadAllBytes(Path.Combine(dir, "waveout1.raw"));
+            using (WaveFileWriter w = new WaveFileWriter(Path.Combine(dir, "wavein0.wav"), new WaveFormat(44100, 16, 2)))
+            {
+                w.Write(ltc, 0, ltc.Length);
+            }
+        }
 
-                byte[] ltc = File.ReadAllBytes(Path.Combine(dir, "waveout1.raw"));
-                using (WaveFileWriter w = new WaveFileWriter(Path.Combine(dir, "wavein0.wav"), new WaveFormat(44100, 16, 2)))
-                {
-                    w.Write(ltc, 0, ltc.Length);
-                }
-
+        [Fact]
+        public void LtcReaderShowsTimecodeOfTheProgramsOwnTcOutputAdvancing()
+        {
+            LtcOnInput();
+            using (NordeLix.NativeMethods nordelix = new NordeLix.NativeMethods())
+            {
                 Assert.True(nordelix.StartLTCReader(0, true));
                 try
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
@@ -215,6 +216,56 @@ namespace Tests
             Harness.Get<ToolStripButton>(cfg, "PlConfigSubPlaylist").PerformClick();
             Expect("DELPLY  \u0005Stage");
             Assert.Equal(1, lv.Items.Count);
+            cfg.Close();
+        }
+
+        // Two devices on "Stage" (grown to 14 slots, the button in the last); the first logs out,
+        // the second is ticked and plays; "<noname>" before "Stage" is deleted and BT INFOS still come.
+        [Fact]
+        public void LogoutDeletedPlaylistAndGrownPlaylistKeepDevicesAndSlots()
+        {
+            BelmeNix.PlayerButton pb = AddButton();
+            ListenAndConnect();
+            Harness.Click(main, "ConfigPlaylistMenuItem_Click");
+            Form cfg = Application.OpenForms["PlaylistConfigWindow"];
+            ListView lv = Harness.Get<ListView>(cfg, "PlConfigListView");
+            Harness.Get<ToolStripButton>(cfg, "PlConfigAddPlaylist").PerformClick();
+            Harness.Call(cfg, "PlConfigListView_AfterLabelEdit", lv, new LabelEditEventArgs(1, "Stage"));
+            Select(lv, 1);
+            Harness.Get<TextBox>(cfg, "PlConfigBCountText").Text = "14";
+            Harness.Call(cfg, "PlConfigBCountText_Leave", cfg, EventArgs.Empty);
+            Select(lv, 1);
+            ComboBox cb = (ComboBox)Harness.Get<TableLayoutPanel>(cfg, "PlConfigButtonTable").GetControlFromPosition(1, 13);
+            cb.SelectedIndex = cb.FindStringExact("[" + pb.getNr() + "] " + pb.getName());
+
+            TcpClient first = client;
+            Send("LOGIN   ", "Stage", "127.0.0.1");
+            Expect("YES     ");
+            client = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.3"), 0));
+            client.Connect("127.0.0.1", 5379);
+            got = "";
+            Send("LOGIN   ", "Stage", "127.0.0.3");
+            Expect("YES     ");
+            Assert.True(Harness.Until(() => Devices().Count == 2, 3000));
+            Send("CHNGLAY ", "127.0.0.3", "Stage");
+            Expect("SETBTN  \u000d" + Nr(pb.getNr()));
+            Assert.DoesNotContain("SETBTN  \u000c", got);
+
+            TcpClient second = client;
+            client = first;
+            Send("LOGOUT  ", "127.0.0.1");
+            client = second;
+            Assert.True(Harness.Until(() => Devices().Count == 1, 3000));
+            Devices()[0].PerformClick();
+            Send("PLAYNR  ", "127.0.0.3", pb.getNr());
+            Assert.True(Harness.Until(() => pb.isPlaying(), 3000));
+
+            Select(lv, 0);
+            Harness.Get<ToolStripButton>(cfg, "PlConfigSubPlaylist").PerformClick();
+            Expect("DELPLY  \u0008<noname>");
+            got = "";
+            Expect("BT INFOS" + Nr(pb.getNr()));
+            first.Close();
             cfg.Close();
         }
 

@@ -492,6 +492,14 @@ namespace ZaldeVan
                                     break;
                                 }
                             }
+                            foreach (ToolStripItem mi in ExtDevicesMenuItem.DropDownItems)
+                            {
+                                tag = (int)mi.Tag;
+                                if ((((tag & 0xFFFF0000) >> 16) == index) & ((tag & 0xFFFF) > ipnr))
+                                {
+                                    mi.Tag = tag - 1;
+                                }
+                            }
                         }
                         priderel.AddText("External device disconnected IP:" + e.ip, 1);
 

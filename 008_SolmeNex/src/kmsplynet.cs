@@ -334,6 +334,8 @@ namespace SolmeNex
                 for (int a = 0; a < this.devices.Length; a++)
                 {
                     SendCommand("DELPLY  ", sa ,null,this.devices[a].ip,this.devices[a].nsocket);
+                    if (this.devices[a].playlistnr > nr)
+                        this.devices[a].playlistnr--;
                 }
             }
 
@@ -355,7 +357,10 @@ namespace SolmeNex
                 return;
 
 
+            int old_count = this.playlists[nr].playnrs.Length;
             Array.Resize<int>(ref this.playlists[nr].playnrs, button_count);
+            for (int a = old_count; a < button_count; a++)
+                this.playlists[nr].playnrs[a] = -1;
             this.playlists[nr].devicebuttoncount = button_count;
             this.playlists[nr].devicebuttonperpage = button_per_page;
 

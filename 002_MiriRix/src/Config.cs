@@ -38,7 +38,7 @@ namespace MiriRix
             if (!MakeForm(xml_config_data_file, page_name)) return;
 
             if (!dialog) cform.Show();
-            else cform.ShowDialog();
+            else using (Form modal = cform) modal.ShowDialog();
         }
 
         #endregion
@@ -63,6 +63,7 @@ namespace MiriRix
             // unlike the "" returned when the key itself cannot be opened.
             try { res = key.GetValue(value).ToString(); }
             catch (Exception e) { string pseudo = e.Message; res = null; }
+            key.Close();
             return res;
         }
 
@@ -79,7 +80,9 @@ namespace MiriRix
             }
             // The value must exist as a DWORD. Otherwise the cast throws to the caller. Any
             // nonzero number counts as true.
-            int x = (int)key.GetValue(value);
+            int x;
+            try { x = (int)key.GetValue(value); }
+            finally { key.Close(); }
             if (x == 0) return false;
             return true;
         }
@@ -134,7 +137,7 @@ namespace MiriRix
 
             #region // add tabs to tabcontrol //
             string tab_names = kxml.XML_ReadNode(handle, "config/tabs");
-            if (tab_names == "") { kxml.XML_CloseFile(handle); return false; }
+            if (tab_names == "") { kxml.XML_CloseFile(handle); cform.Dispose(); cform = null; return false; }
             string[] tabnames = tab_names.Split('|');
             int selected_page = 0, in_pt = 0;
             foreach (string tname in tabnames)
@@ -265,9 +268,9 @@ namespace MiriRix
             int index = (int)cb_snd.Tag;
             int val = 0;
             if (cb_snd.Checked) val = 1;
-            // The registry path comes from the selected tab. A checkbox can only be clicked while
-            // its own tab is showing, so this matches the item's page.
-            WriteKey(page_path[ctab.SelectedIndex], config_items[index], "", val, config_types[index]);
+            // The registry path comes from the checkbox's own tab, which is not the selected one
+            // while the form is built.
+            WriteKey(page_path[ctab.TabPages.IndexOf((TabPage)cb_snd.Parent)], config_items[index], "", val, config_types[index]);
         }
 
         private void cform_FormClosing(object sender, FormClosingEventArgs e)
@@ -296,7 +299,8 @@ namespace MiriRix
             }
             // Both the trimmed text and the parsed number are passed. WriteKey uses only the one
             // that matches the type.
-            WriteKey(page_path[ctab.SelectedIndex], config_items[index], tb_snd.Text.Trim(), val, config_types[index]);
+            // The box's own tab: Leave may come after another tab has been selected.
+            WriteKey(page_path[ctab.TabPages.IndexOf((TabPage)tb_snd.Parent)], config_items[index], tb_snd.Text.Trim(), val, config_types[index]);
         }
 
         #endregion
@@ -317,6 +321,7 @@ namespace MiriRix
             // and "bool" store num_value as a DWORD. Any other type writes nothing.
             if (type == "text") key.SetValue(wert, value, RegistryValueKind.String);
             if (type == "num" | type == "bool") key.SetValue(wert, num_value, RegistryValueKind.DWord);
+            key.Close();
         }
         public string GetKey(string pfad, string wert, string default_value, string type, bool create_new)
         {
@@ -353,6 +358,7 @@ namespace MiriRix
                 }
                 else result = Convert.ToString((int)objectValue3);
             }
+            key.Close();
             return result;
         }
         #endregion

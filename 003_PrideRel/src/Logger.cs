@@ -126,7 +126,7 @@ namespace PrideRel
             var currentTime = new System.DateTime(System.DateTime.Now.Ticks);
 
             LogText.SelectionBackColor = Color.White;
-            LogText.AppendText(currentTime.ToString("dd-MM-yy hh:mm:ss") + "\t\t" + text + "\n");
+            LogText.AppendText(currentTime.ToString("dd-MM-yy HH:mm:ss") + "\t\t" + text + "\n");
             // Selects only the message text, skipping the timestamp and the trailing newline. If
             // Text is 100 characters and the message is "hello", the selection starts at 94 and
             // covers 5 characters.

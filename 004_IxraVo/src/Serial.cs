@@ -57,10 +57,10 @@ namespace IxraVo
 
             String s;
 
-            s = evdevan_conf.GetRegistryString("Software\\ZaldeVan", "ComPort");
+            s = evdevan_conf.GetRegistryString(registry_path, "ComPort");
             if(s==null)
             {
-                evdevan_conf.WriteKey("Software\\ZaldeVan", "ComPort", "COM1", 0, "text");
+                evdevan_conf.WriteKey(registry_path, "ComPort", "COM1", 0, "text");
                 settings.serial_port = "COM1";
             }
             else
@@ -69,10 +69,10 @@ namespace IxraVo
             }
           
 
-            s = evdevan_conf.GetRegistryString("Software\\ZaldeVan", "Baudrate");
+            s = evdevan_conf.GetRegistryString(registry_path, "Baudrate");
             if (s == null)
             {
-                evdevan_conf.WriteKey("Software\\ZaldeVan", "Baudrate", "", 9600, "num");
+                evdevan_conf.WriteKey(registry_path, "Baudrate", "", 9600, "num");
                 settings.serial_baudrate = 9600;
             }
             else
@@ -82,10 +82,10 @@ namespace IxraVo
                 settings.serial_baudrate = Convert.ToInt32(s);
             }
 
-            s = evdevan_conf.GetRegistryString("Software\\ZaldeVan", "DataBits");
+            s = evdevan_conf.GetRegistryString(registry_path, "DataBits");
             if (s == null)
             {
-                evdevan_conf.WriteKey("Software\\ZaldeVan", "DataBits", "", 8, "num");
+                evdevan_conf.WriteKey(registry_path, "DataBits", "", 8, "num");
                 settings.serial_databits = 8;
             }
             else
@@ -93,10 +93,10 @@ namespace IxraVo
                 settings.serial_databits = Convert.ToInt32(s);
             }
 
-            s = evdevan_conf.GetRegistryString("Software\\ZaldeVan", "CmdLength");
+            s = evdevan_conf.GetRegistryString(registry_path, "CmdLength");
             if (s == null)
             {
-                evdevan_conf.WriteKey("Software\\ZaldeVan", "CmdLength", "", 1, "num");
+                evdevan_conf.WriteKey(registry_path, "CmdLength", "", 1, "num");
                 settings.serial_cmdlength = 1;
             }
             else
@@ -104,10 +104,10 @@ namespace IxraVo
                 settings.serial_cmdlength = Convert.ToInt32(s);
             }
 
-            s = evdevan_conf.GetRegistryString("Software\\ZaldeVan", "Parity");
+            s = evdevan_conf.GetRegistryString(registry_path, "Parity");
             if (s == null)
             {
-                evdevan_conf.WriteKey("Software\\ZaldeVan", "Parity", "None", 0, "text");
+                evdevan_conf.WriteKey(registry_path, "Parity", "None", 0, "text");
                 settings.serial_parity = Parity.None;
             }
             else
@@ -118,26 +118,26 @@ namespace IxraVo
                 if (s == "Even") settings.serial_parity = Parity.Even;
             }
 
-            s = evdevan_conf.GetRegistryString("Software\\ZaldeVan", "StopBits");
+            s = evdevan_conf.GetRegistryString(registry_path, "StopBits");
             if (s == null)
             {
-                evdevan_conf.WriteKey("Software\\ZaldeVan", "StopBits", "None", 0, "text");
-                settings.serial_stopbits = StopBits.None;
+                evdevan_conf.WriteKey(registry_path, "StopBits", "One", 0, "text");
+                settings.serial_stopbits = StopBits.One;
             }
             else
             {
                 // Unknown text gives StopBits.None. The default written when the value is missing
-                // is also "None".
+                // is "One", since a port does not open with no stop bits.
                 settings.serial_stopbits = StopBits.None;
                 if (s == "One") settings.serial_stopbits = StopBits.One;
                 if (s == "Two") settings.serial_stopbits = StopBits.Two;
                 if (s == "OnePointFive") settings.serial_stopbits = StopBits.OnePointFive;
             }
 
-            s = evdevan_conf.GetRegistryString("Software\\ZaldeVan", "SerialEnabled");
+            s = evdevan_conf.GetRegistryString(registry_path, "SerialEnabled");
             if (s == null)
             {
-                evdevan_conf.WriteKey("Software\\ZaldeVan", "SerialEnabled", "False", 0, "text");
+                evdevan_conf.WriteKey(registry_path, "SerialEnabled", "False", 0, "text");
                 settings.serial_enable = false;
             }
             else
@@ -217,9 +217,9 @@ namespace IxraVo
 
         private void s_port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            // Runs on a thread-pool thread, not the UI thread. While the last batch is still
+            // Runs on a thread-pool thread, or from the timer tick. While the last batch is still
             // waiting for the timer, new data is left in the driver buffer and read on a later
-            // DataReceived.
+            // DataReceived or tick.
             if (new_serial_data) return;
 
             // Each batch starts empty, so listeners get only the bytes gathered since the last

@@ -274,9 +274,12 @@ namespace BRAVEVIA
             string[] nodes = node.Split('/');
             int nodecnt = nodes.Length - 1;
             int ncnt = 0;
+            bool read = true;
             while (true)
             {
-                if (!reader.Read()) break;
+                // After a Skip the reader already stands on the next node, which must be checked too.
+                if (read && !reader.Read()) break;
+                read = true;
                 // Nameless nodes such as text and whitespace are passed over without skipping.
                 if (reader.Name == "") continue;
                 if (reader.Name == nodes[ncnt]) // First node match.
@@ -291,7 +294,11 @@ namespace BRAVEVIA
                 {
                     // On the last step a mismatch is not skipped, so the search goes down into its
                     // children too.
-                    if (ncnt != nodecnt) reader.Skip(); //Skip this node and continue search
+                    if (ncnt != nodecnt)
+                    {
+                        reader.Skip(); //Skip this node and continue search
+                        read = false;
+                    }
                 }
 
             }

@@ -189,7 +189,8 @@ namespace Tests
             Assert.Equal("- 2", Txt(pb, "TimeTextBox"));
         }
 
-        // Next needs a checked button to follow; with one, that button plays at this one's end.
+        // Next needs a checked button to follow; with one, that button plays at this one's end, and
+        // not at a stop run while nothing plays (as after a fade time is entered).
         [Fact]
         public void LoopAndNextModesAndSingleAgain()
         {
@@ -206,6 +207,8 @@ namespace Tests
             Assert.True(a.getButtonSettings().loop_play);
             Get<CheckedListBox>(a, "NextCheckListBox").SetItemChecked(0, true);
             Do(a, "NextPlayButton_Click");
+            Do(a, "FadeInTextBox_Leave");
+            Assert.False(b.isPlaying());
             Play(a);
             Assert.True(Harness.Until(() => b.isPlaying(), 2000));
             Assert.False(a.isPlaying());
@@ -506,13 +509,16 @@ namespace Tests
             }
         }
 
-        // Before any play, with no out point stored, OUT has nothing to set (as IN at 0).
+        // Before any play, with no out point stored, OUT has nothing to set (as IN at 0), nor has a
+        // step of the out marker (at the clip end) past the clip end.
         [Fact]
         public void OutAtTheStartWithoutOutPointSetsNone()
         {
             PlayerButton pb = Add(Start(), Wav("clip", 400));
             Do(pb, "EditButton_Click");
             Do(pb, "EditOUT_Click");
+            ClickWave(pb, 309);
+            Do(pb, "EditForward_Click");
             Assert.Equal(-1, pb.getButtonSettings().out_position);
             Play(pb);
             Assert.True(Harness.Until(() => !pb.isPlaying(), 2000));

@@ -462,10 +462,15 @@ namespace Tests
                 Harness.Click(a, "button3_Click");
                 Pick(a, "TCOutComboBox", 1);
                 Tick(a, "TCEnableCheckBox");
-                Choose(a, "RadioButton30");
+                Choose(a, "RadioButton30df");
                 Ctl<TextBox>(a, "TCHourTextBox").Text = "1";
                 Ctl<TextBox>(a, "TCMinTextBox").Text = "2";
                 Ctl<TextBox>(a, "TCSecTextBox").Text = "3";
+                Ctl<TextBox>(a, "TCFrameTextBox").Text = "0";
+                Harness.Call(a, "MTCtrlTimecode_Leave", null, EventArgs.Empty);
+                // Drop-frame skips frames 0 and 1 only at second 0 of a minute not divisible by ten.
+                Assert.Equal("00", Ctl<TextBox>(a, "TCFrameTextBox").Text);
+                Choose(a, "RadioButton30");
                 Ctl<TextBox>(a, "TCFrameTextBox").Text = "4";
                 Harness.Call(a, "MTCtrlTimecode_Leave", null, EventArgs.Empty);
                 Harness.Pump(20);

@@ -39,10 +39,14 @@ namespace BelmeNix
                                 WaveFileWriter.CreateWaveFile(mp3new, pcm);
                                 filename = filename.Substring(0, (filename.Length - 3)) + "wav";
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
-                               // If the WAV cannot be written, loading is abandoned silently and
-                               // the previous file stays loaded.
+                               // If the WAV cannot be written, loading is abandoned, told when
+                               // errors are shown, and the previous file stays loaded.
+                               if (showerror == true)
+                               {
+                                   MessageBox.Show(ex.Message);
+                               }
                                return;
                             }
                         }
@@ -76,6 +80,15 @@ namespace BelmeNix
             TimeTextBox.Text = nordelix.msInTime(tmplength, bsett.show_ms);
 
             bsett.audio_length = tmplength;
+
+            // The pictures of an earlier file are released before new ones replace them.
+            if (wavebit != null)
+            {
+                wavegraph.Dispose();
+                wavebit.Dispose();
+                picturegraph.Dispose();
+                picturebit.Dispose();
+            }
 
             wavebit = new Bitmap(WaveformPicture.Width, WaveformPicture.Height);
             wavegraph = Graphics.FromImage(wavebit);
@@ -789,14 +802,13 @@ namespace BelmeNix
             TCHourTextBox.Text = TestNumberString(TCHourTextBox.Text, 0, 23, 2);
             TCMinTextBox.Text = TestNumberString(TCMinTextBox.Text, 0, 59, 2);
             TCSecTextBox.Text = TestNumberString(TCSecTextBox.Text, 0, 59, 2);
-            // The upper bound is the frame rate itself, so at 25 fps a frame value of 25 is
-            // accepted.
-            TCFrameTextBox.Text = TestNumberString(TCFrameTextBox.Text, 0, bsett.fps, 2);
-            // In drop-frame mode, frames 0 and 1 are raised to 2 unless the minute is a multiple
-            // of ten. For example, 00:01:05:00 becomes 00:01:05:02.
-            if (bsett.fps_dropframe && Convert.ToInt32(TCMinTextBox.Text) % 10 != 0)
+            // Frames count from 0 to one below the frame rate, so at 25 fps the last is 24.
+            TCFrameTextBox.Text = TestNumberString(TCFrameTextBox.Text, 0, bsett.fps - 1, 2);
+            // In drop-frame mode, frames 0 and 1 are raised to 2 at second 0 of a minute that is
+            // not a multiple of ten. For example, 00:01:00:00 becomes 00:01:00:02.
+            if (bsett.fps_dropframe && Convert.ToInt32(TCMinTextBox.Text) % 10 != 0 && Convert.ToInt32(TCSecTextBox.Text) == 0)
             {
-                TCFrameTextBox.Text = TestNumberString(TCFrameTextBox.Text, 2, bsett.fps, 2);
+                TCFrameTextBox.Text = TestNumberString(TCFrameTextBox.Text, 2, bsett.fps - 1, 2);
             }
 
             bsett.tc_hour_value = Convert.ToInt32(TCHourTextBox.Text);

@@ -701,9 +701,9 @@ namespace BelmeNix
         stopbuttontimer.Stop();
       }
 
-      // Starts the chain at the hard stop in every case where it was not already started at fade
-      // begin.
-      if (!bsett.fade_out || bsett.fade_out && !bsett.start_next_with_fadeout || bsett.fade_out && bsett.fade_out_time == 0)
+      // Starts the chain at the hard stop of a playing clip in every case where it was not already
+      // started at fade begin; the clip is stopped only in StopButtonClickAddOns below.
+      if (nordelix.isPlaying(audio_handle) && (!bsett.fade_out || bsett.fade_out && !bsett.start_next_with_fadeout || bsett.fade_out && bsett.fade_out_time == 0))
         NextPlayStart();
 
       StopButtonClickAddOns();
@@ -1290,8 +1290,8 @@ namespace BelmeNix
 
         bsett.out_position = outpoint;
 
-        // Reaching the clip start clears the out point.
-        if (outpoint >= bsett.audio_length)
+        // Going past the clip end clears the out point; -1 marks it as unset.
+        if (outpoint < 0)
         {
           outpoint = 0;
           bsett.out_position = -1;
@@ -1551,6 +1551,7 @@ namespace BelmeNix
         // The stop resets the display and trim drawing for the newly loaded file.
         StopButtonClickAddOns();
       }
+      reader.Dispose();
     }
   }
 }

@@ -66,7 +66,7 @@ namespace Tests
 
         // A command word followed by its parts: a string as length byte and text, an int as 4 bytes,
         // a byte as itself.
-        void Send(string word, params object[] parts)
+        static byte[] Msg(string word, params object[] parts)
         {
             MemoryStream m = new MemoryStream();
             m.Write(Encoding.ASCII.GetBytes(word), 0, word.Length);
@@ -80,7 +80,13 @@ namespace Tests
                 if (p is int) m.Write(BitConverter.GetBytes((int)p), 0, 4);
                 if (p is byte) m.WriteByte((byte)p);
             }
-            client.GetStream().Write(m.ToArray(), 0, (int)m.Length);
+            return m.ToArray();
+        }
+
+        void Send(string word, params object[] parts)
+        {
+            byte[] b = Msg(word, parts);
+            client.GetStream().Write(b, 0, b.Length);
         }
 
         // Waits (pumping the window) until the client has received the bytes of text.
@@ -96,6 +102,13 @@ namespace Tests
                 }
                 return got.Contains(text);
             }, 5000), "not received: " + text + " in " + got);
+        }
+
+        // How often the client has received text so far.
+        int Count(string text)
+        {
+            Expect("");
+            return got.Split(new string[] { text }, StringSplitOptions.None).Length - 1;
         }
 
         static string Nr(int nr)
@@ -139,6 +152,14 @@ namespace Tests
             Assert.False(pb.isPlaying());
 
             Devices()[0].PerformClick();
+            TcpClient device = client;
+            client = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0));
+            client.Connect("127.0.0.1", 5379);
+            Send("PLAYNR  ", "127.0.0.1", pb.getNr());
+            Assert.True(Harness.Until(() => Log().Contains("IP:127.0.0.2 refused"), 3000));
+            Assert.False(pb.isPlaying());
+            client.Close();
+            client = device;
             Send("PLAYNR  ", "127.0.0.1", pb.getNr());
             Assert.True(Harness.Until(() => pb.isPlaying(), 3000));
             Send("BREAKNR ", "127.0.0.1", pb.getNr());
@@ -169,8 +190,9 @@ namespace Tests
             BelmeNix.PlayerButton pb = AddButton();
             ListenAndConnect();
             Login();
-            Send("SETBTN  ", "127.0.0.1", "<noname>", (byte)0, pb.getNr());
-            Expect("SETBTN  \0" + Nr(pb.getNr()));
+            Send("SETBTN  ", "127.0.0.1", "<noname>", (byte)0, pb.getNr() + 1);
+            Send("SETBTN  ", "127.0.0.1", "<noname>", (byte)1, pb.getNr());
+            Expect("SETBTN  \u0001" + Nr(pb.getNr()));
 
             Send("CHNGLAY ", "127.0.0.1", "<noname>");
             Expect("SETLAY  \u000c\u0006");
@@ -180,8 +202,20 @@ namespace Tests
             Expect("DELALL  BUTTON  " + Nr(pb.getNr()));
             Expect("PLLINFOS\u0008<noname>");
 
-            Send("PING    ", "127.0.0.1");
-            Expect("PING    ");
+            // One write, read in blocks of 256 bytes: a login with a name of 39 letters and 11 pings
+            // fill the first, 30 pings follow, the next blocks ending inside a ping.
+            byte[] login = Msg("LOGIN   ", new string('x', 39), "127.0.0.1");
+            byte[] ping = Msg("PING    ", "127.0.0.1");
+            MemoryStream m = new MemoryStream();
+            m.Write(login, 0, login.Length);
+            for (int i = 0; i < 41; i++)
+            {
+                m.Write(ping, 0, ping.Length);
+            }
+            client.GetStream().Write(m.ToArray(), 0, (int)m.Length);
+            Assert.True(Harness.Until(() => Count("PING    ") >= 41, 5000));
+            Harness.Pump(300);
+            Assert.Equal(41, Count("PING    "));
         }
 
         [Fact]

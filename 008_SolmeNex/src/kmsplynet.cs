@@ -57,7 +57,7 @@ namespace SolmeNex
         private TcpListener listener;
         private IPAddress ipadresse;
         private Socket[] netsocket = new Socket[0];
-        private Queue<def_rec_vars> received = new Queue<def_rec_vars>();
+        private System.Collections.Concurrent.ConcurrentQueue<def_rec_vars> received = new System.Collections.Concurrent.ConcurrentQueue<def_rec_vars>();
         private BackgroundWorker worker;
         private System.Windows.Forms.Timer sendbuttoninfotimer;
 
@@ -564,7 +564,7 @@ namespace SolmeNex
                                 }
 
                                 if (nb == null)
-                                    return;
+                                    continue;
 
                                 string s = nb.getTime();
 
@@ -848,7 +848,7 @@ namespace SolmeNex
                     if (playlists[a].ips[b] == ip)
                     {
 
-                        if (b != playlists[a].ips[b].Length - 1)
+                        if (b != playlists[a].ips.Length - 1)
                             Array.Copy(playlists[a].ips, b + 1, playlists[a].ips, b, playlists[a].ips.Length - b - 1);
 
                         Array.Resize<string>(ref playlists[a].ips, playlists[a].ips.Length - 1);
@@ -1047,7 +1047,8 @@ namespace SolmeNex
                 {
                     try
                     {
-                        def_rec_vars rv = received.Dequeue();
+                        def_rec_vars rv;
+                        received.TryDequeue(out rv);
 
                         if (rv.command == 0) //key received
                         {
@@ -1147,6 +1148,7 @@ namespace SolmeNex
                                     this.devices[d].nsocket = tmp_net;
                                 }
                             }
+                            this.netsocket[a].Close();
                             this.netsocket[a] = tmp_net;
                             found = true;
                             break;
@@ -1187,7 +1189,7 @@ namespace SolmeNex
                             try
                             {
 
-                                r = this.netsocket[y].Receive(bytes, 256, SocketFlags.None);
+                                r = this.netsocket[y].Receive(bytes, 256 - r2, SocketFlags.None);
                                 if (r == 0)
                                     break;
 
@@ -1363,7 +1365,7 @@ namespace SolmeNex
 
 
                                         int lg = (int)bts[0];
-                                        rv.ip = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
+                                        rv.ip = ((IPEndPoint)this.netsocket[y].RemoteEndPoint).Address.ToString();
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
                                         r2 -= lg + 1;
 
@@ -1531,9 +1533,11 @@ namespace SolmeNex
                                         int lg = (int)bts[0];
                                         string namev = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
+                                        r2 -= lg + 1;
                                         lg = (int)bts[0];
                                         string ips2 = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
+                                        r2 -= lg + 1;
 
                                         string ip_port = "";
                                         if (ips2.IndexOf(':') != -1)
@@ -1637,6 +1641,7 @@ namespace SolmeNex
         public void CloseEventNetwork()
         {
             worker.CancelAsync();
+            sendbuttoninfotimer.Dispose();
 
             if (netsocket != null)
             {

@@ -137,9 +137,13 @@ namespace Tests
             Bitmap img = (Bitmap)Get<PictureBox>(pb, "WaveformPicture").Image;
             Assert.Equal(Color.SteelBlue.ToArgb(), img.GetPixel(300, 35).ToArgb());
             Assert.Equal(Color.Beige.ToArgb(), img.GetPixel(300, 10).ToArgb());
+            // The engine keeps the clip open for play; drawing the waveform leaves no handle open.
+            Process ls = Process.Start(new ProcessStartInfo("sh", "-c 'ls -l /proc/" + Process.GetCurrentProcess().Id + "/fd | grep -c " + dir + "/clip.wav'") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.Equal("1", ls.StandardOutput.ReadToEnd().Trim());
         }
 
-        // No keeps the button empty; Yes writes song.wav beside the MP3 and loads that.
+        // No keeps the button empty; Yes writes song.wav beside the MP3 and loads that, also over
+        // a song.wav that failed to load as it was no wave.
         [Fact]
         public void Mp3IsConvertedToWavAfterTheQuestion()
         {
@@ -151,6 +155,8 @@ namespace Tests
             Assert.Equal("This is an MP3 file. Convert it to a WAV file?|", Harness.Answer(() => Harness.Click(pb, "LoadButton_Click"), mp3, "No"));
             Assert.Equal("1: ", Txt(pb, "TitelTextBox"));
             Assert.False(File.Exists(wav));
+            File.WriteAllText(wav, "no wave");
+            Harness.Answer(() => Harness.Click(pb, "LoadButton_Click"), wav, "OK");
             Harness.Answer(() => Harness.Click(pb, "LoadButton_Click"), mp3, "Yes");
             Assert.Equal("1: song", Txt(pb, "TitelTextBox"));
             Assert.Equal(wav, pb.getFilename());
@@ -252,6 +258,7 @@ namespace Tests
                 Fresh();
                 Play(a);
                 Harness.Pump(200);
+                Get<TrackBar>(a, "VolumeTrack").Value = withFade ? -1 : 0; // recalculates while the stop comes
                 Harness.Click(a, "StopButton_Click");
                 Harness.Pump(100);
                 Assert.True(a.isPlaying());

@@ -275,12 +275,14 @@ namespace NordeLix
 
             public void setOutWaveHeaderPointer(IntPtr val, int nr)
             {
+                if (out_p_whdr == null) return;
                 out_p_whdr[nr] = val;
             }
 
 
             public IntPtr getOutWaveHeaderPointer(int nr)
             {
+                if (out_p_whdr == null) return (IntPtr)null;
                 return out_p_whdr[nr];
             }
         }
@@ -842,6 +844,7 @@ namespace NordeLix
                 mixer_data[akt_nr].in_akt_buffer[i] = 0;
             }
             mixer_data[akt_nr].out_akt_buffer = 0;
+            mixer_data[akt_nr].out_device = outputdevice;
 
             mixer_data[akt_nr].samplerate = samplerate;
             mixer_data[akt_nr].bytespersample = bytespersample;
@@ -982,6 +985,7 @@ namespace NordeLix
                 {
                     Delete_newAudioMixer_Memory_PrepareHeader(akt_nr, i);
                     OnNewLog(this, new log.LogEventArgs(e.Message, 0));
+                    return -1;
                 };
             }
 
@@ -1078,7 +1082,7 @@ namespace NordeLix
                 int  srcnr = mixer_data[akt_mix_nr].in_akt_buffer[0];
                 if (srcnr == 0) { srcnr = 1; } else { srcnr = 0; }
                
-                Winmm.CopyMemory(mixer_data[akt_mix_nr].out_buffer[dstnr], mixer_data[akt_mix_nr].in_buffer[srcnr], (uint)mixer_data[akt_mix_nr].in_buffer_size[0]);
+                Winmm.CopyMemory(mixer_data[akt_mix_nr].out_buffer[dstnr], mixer_data[akt_mix_nr].in_buffer[srcnr], Math.Min((uint)mixer_data[akt_mix_nr].in_buffer_size[0], mixer_data[akt_mix_nr].out_whdr[dstnr].dwBufferLength));
             }
         }
 
@@ -1156,7 +1160,7 @@ namespace NordeLix
                     if (srcnr == 0) { srcnr = 1; } else { srcnr = 0; }
 
 
-                    Winmm.CopyMemory(mixer_data[akt_mix_nr].out_buffer[dstnr], mixer_data[akt_mix_nr].in_buffer[srcnr], (uint)mixer_data[akt_mix_nr].in_buffer_size[0]);
+                    Winmm.CopyMemory(mixer_data[akt_mix_nr].out_buffer[dstnr], mixer_data[akt_mix_nr].in_buffer[srcnr], Math.Min((uint)mixer_data[akt_mix_nr].in_buffer_size[0], mixer_data[akt_mix_nr].out_whdr[dstnr].dwBufferLength));
                     for (int i = 0; i < mixer_data[akt_mix_nr].in_count; i++) mixer_data[akt_mix_nr].readdone[i] = false;
                     
                 };
@@ -1265,7 +1269,7 @@ namespace NordeLix
             if(audio_data[nr].CalcAudioData.IsBusy)
             {
                 audio_data[nr].CalcAudioData.CancelAsync();
-                while (audio_data[nr].CalcAudioData.IsBusy) { };
+                while (audio_data[nr].CalcAudioData.IsBusy) { Application.DoEvents(); };
             }
             for (int j = 0; j < audio_data[nr].buffer_count; j++) audio_data[nr].calcaudio[j] = true;
             audio_data[nr].CalcAudioData.RunWorkerAsync(nr);
@@ -1872,7 +1876,7 @@ namespace NordeLix
 
                         if ((audio_data[nr].whdr[audio_data[nr].playing_mem].dwLoops == 0) & (audio_data[nr].whdr[audio_data[nr].playing_mem].get_lpnext() == (IntPtr)null))
                         {
-                            stopplaying(this, null);
+                            if (stopplaying != null) stopplaying(this, null);
                             if(audio_data[nr].tc_enable)Winmm.waveOutPause(audio_data[nr].get_tc_device_handle());
                             Winmm.waveOutPause(audio_data[nr].get_device_handle());
                             Stop(audio_data[nr].handle);
@@ -2872,6 +2876,7 @@ namespace NordeLix
                 Marshal.FreeHGlobal(TCConv_data[1]);
                 Marshal.FreeHGlobal(TCConv_Array);
                 Winmm.waveInClose(TCConv_devicehandle);
+                return false;
             }
             Winmm.waveInPrepareHeader(TCConv_devicehandle, TCConv_WaveHdrPtr[1], TCConv_WaveHdrSize);
             Winmm.waveInAddBuffer(TCConv_devicehandle, TCConv_WaveHdrPtr[0], TCConv_WaveHdrSize);
@@ -3152,7 +3157,7 @@ namespace NordeLix
 
             };
 
-
+            fs.Close();
             return -1;
         }
 
@@ -3529,9 +3534,10 @@ namespace NordeLix
                     negbuf[j] = 0;
                 }
 
-                fs.Seek((pos_jump - 100) * next_pos, SeekOrigin.Current);
+                fs.Seek((pos_jump - width) * next_pos, SeekOrigin.Current);
 
             };
+            fs.Close();
         }
 
 
@@ -3690,6 +3696,7 @@ namespace NordeLix
                 if (audio_data[i1].CalcAudioData != null)
                 {
                     audio_data[i1].CalcAudioData.CancelAsync();
+                    while (audio_data[i1].CalcAudioData.IsBusy) { Application.DoEvents(); };
                     audio_data[i1].CalcAudioData.Dispose();
                 }
                 audio_data[i1].fs.Close();
@@ -3889,6 +3896,7 @@ namespace NordeLix
                 Winmm.waveInUnprepareHeader(vox_data[new_nr].wptr, vox_data[new_nr].pwhdr, Convert.ToUInt32(Marshal.SizeOf(vox_data[new_nr].whdr)));
                 Winmm.waveInClose(vox_data[new_nr].wptr);
                 Array.Resize(ref vox_data, vox_data.Length - 1);
+                return -1;
             }
 
             Winmm.waveInStart(vox_data[new_nr].wptr);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -231,6 +232,11 @@ namespace Tests
             Form main = Start();
             version = "5.0";
             Assert.Equal("There is no new version.|", Harness.Answer(() => Harness.Click(main, "updatesToolStripMenuItem_Click"), "OK"));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            string shown = Harness.Answer(() => Harness.Click(main, "updatesToolStripMenuItem_Click"), "OK");
+            Thread.CurrentThread.CurrentCulture = culture;
+            Assert.Equal("There is no new version.|", shown);
             listener.Stop();
             Assert.Equal("No connection to the update server.|", Harness.Answer(() => Harness.Click(main, "updatesToolStripMenuItem_Click"), "OK"));
         }
@@ -329,6 +335,8 @@ namespace Tests
                 i.SetItemChecked(0, true);
                 o.SetItemChecked(0, true);
             }));
+            // A second window finds the input taken: shown Indeterminate, it stays enabled.
+            Assert.StartsWith("Stand-in MIDI in 1:Indeterminate", Options(Start(), (i, o) => { }));
             FreeMidiIn(main);
             Assert.Equal("Stand-in MIDI in 1:Checked|Stand-in MIDI out 1:Checked", Options(Start(), (i, o) =>
             {

@@ -236,6 +236,7 @@ namespace Tests
             Harness.Get<ToolStripButton>(cfg, "PlConfigAddPlaylist").PerformClick();
             Expect("PLLINFOS\u000cNew Playlist");
             Assert.Equal(2, lv.Items.Count);
+            Assert.True(Harness.Until(() => cb.IsDisposed, 1000));
 
             Harness.Call(cfg, "PlConfigListView_AfterLabelEdit", lv, new LabelEditEventArgs(1, "Stage"));
             Expect("RENPLST \u000cNew Playlist\u0005Stage");

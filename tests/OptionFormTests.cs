@@ -179,6 +179,13 @@ namespace Tests
             }));
             Assert.Equal(">3C 0A FF  |", seen);
             Assert.Equal("True", Value("SerialEnabled"));
+            // Unticked after a stored enable, the port stays closed when the baud rate is edited.
+            Options(d =>
+            {
+                Ctl<CheckBox>(d, "SerialSettingsEnableCheckBox").Checked = false;
+                Type(d, "SerialSettingsBaudEdit", "19200", false);
+            });
+            Assert.Equal("False", Value("SerialEnabled"));
         }
 
         [Fact]

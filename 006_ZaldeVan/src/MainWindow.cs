@@ -200,7 +200,7 @@ namespace ZaldeVan
                 AddMainMenuButton(path + "mainbackmenu.png", 0, 5, new EventHandler(FileMenu_Click));
                 AddMainMenuButton(path + "mainsubaddfile.png", 0, 20, new EventHandler(NewMenuItem_Click));
                 AddMainMenuButton(path + "mainsubloadfile.png", 0, 20, new EventHandler(LoadMenuItem_Click));
-                AddMainMenuButton(path + "mainsubsavefile.png", 0, 20, new EventHandler(SaveasMenuItem_Click));
+                AddMainMenuButton(path + "mainsubsavefile.png", 0, 20, new EventHandler(SaveMenuItem_Click));
                 AddMainMenuButton(path + "mainsubsaveasfile.png", 0, 5, new EventHandler(SaveasMenuItem_Click));
                 AddMainMenuButton(path + "mainsubsaveaudiofile.png", 0, 5, new EventHandler(SaveCompleteMenuItem_Click));
                 AddMainMenuButton(path + "mainsubexitmenu.png", 0, 20, new EventHandler(CloseMenuItem_Click));
@@ -529,7 +529,7 @@ namespace ZaldeVan
                                 ToolStripMenuItem mi = (ToolStripMenuItem)ExtDevicesMenuItem.DropDownItems[cnt];
                                 Int32 tg = ((Int32)mi.Tag);
 
-                                if (tg == (Int32)c)
+                                if (tg == (c | (index << 16)))
                                 {
                                     mi.Text = SetExtDevMenuItem(e.ip, e.name);
                                 }
@@ -1417,20 +1417,20 @@ namespace ZaldeVan
             Byte[] len = new Byte[4];
             fs.Read(len, 0, 4);
             Int32 lenint = BitConverter.ToInt32(len, 0);
-            Byte[] newstruct = new Byte[lenint];
+            Byte[] newstruct = new Byte[Math.Max(lenint, Marshal.SizeOf(typeof(BelmeNix.PlayerButton.button_settings)))];
             fs.Read(newstruct, 0, lenint);
             IntPtr ip;
             if (version == 1)
             {
 
-                ip = Marshal.AllocHGlobal(lenint);
+                ip = Marshal.AllocHGlobal(newstruct.Length);
 
             }
             else
             {
-                ip = Marshal.AllocHGlobal(lenint);
+                ip = Marshal.AllocHGlobal(newstruct.Length);
             }
-            Marshal.Copy(newstruct, 0, ip, lenint);
+            Marshal.Copy(newstruct, 0, ip, newstruct.Length);
             BelmeNix.PlayerButton.button_settings bt_info = (BelmeNix.PlayerButton.button_settings)Marshal.PtrToStructure(ip, typeof(BelmeNix.PlayerButton.button_settings));
             if (version < 2)
             {
@@ -1891,7 +1891,7 @@ namespace ZaldeVan
                     {
                         Byte[] Serial = new Byte[16];
                         stream.Read(Serial, 0, 16);
-                        double vers = Convert.ToDouble(System.Text.Encoding.UTF8.GetString(Serial));
+                        double vers = Convert.ToDouble(System.Text.Encoding.UTF8.GetString(Serial), System.Globalization.CultureInfo.InvariantCulture);
                         Int32 intpart = (Int32)Math.Truncate(vers);
                         Int32 subpart = (Int32)Math.Round((vers - Convert.ToDouble(intpart)) * 10);
                         if ((intpart > version) | ((intpart == version) & (subpart > version_part)))

@@ -73,7 +73,7 @@ namespace ZaldeVan
                     {
                         // SetItemChecked and SetItemCheckState raise ItemCheck, so filling the
                         // list calls MidiInListBox_ItemCheck for this item. For an Indeterminate
-                        // item the handler passes false.
+                        // item the handler changes nothing.
                         MidiInListBox.SetItemChecked(MidiInListBox.Items.Count - 1, true);
                     }
 
@@ -263,6 +263,7 @@ namespace ZaldeVan
 
         private void SerialSettingsEnableCheckBox_CheckedChanged(object sender, EventArgs e)
         {
+            ser_set.serial_enable = SerialSettingsEnableCheckBox.Checked;
             if ((SerialSettingsEnableCheckBox.Checked))
             {
                 TestSerialConnection();
@@ -522,6 +523,9 @@ namespace ZaldeVan
         {
             String out_name = MidiOutListBox.Items[e.Index].ToString();
 
+            if (e.NewValue == CheckState.Indeterminate)
+                return;
+
             bool m_state = false;
 
             // ItemCheck runs before the new state is applied, so changing e.NewValue changes the
@@ -545,6 +549,9 @@ namespace ZaldeVan
         private void MidiInListBox_ItemCheck(object sender, ItemCheckEventArgs e)
         {
             String in_name = MidiInListBox.Items[e.Index].ToString();
+
+            if (e.NewValue == CheckState.Indeterminate)
+                return;
 
             bool m_state = false;
 

@@ -299,7 +299,8 @@ namespace ZaldeVan
 				return;
 			}
 			// The name sent may differ from the typed label, e.g. "A" becomes "A-1" when "A" is
-			// taken; the item keeps the typed text until the list is rebuilt.
+			// taken; the typed text is not applied, the item shows the name once the list is rebuilt.
+			e.CancelEdit = true;
 			OnPlaylistChangeName(this,
 				new PlaylistChangeNameEventArgs(i, CheckPlaylistName(e.Label)));
 			OnRequestPlaylist(this, null);
@@ -309,6 +310,8 @@ namespace ZaldeVan
 
 		private void clearTable()
 		{
+			// The slot controls are disposed once the running event is done, as it may be one of theirs.
+			foreach(Control c in PlConfigButtonTable.Controls) BeginInvoke(new MethodInvoker(c.Dispose));
 			PlConfigButtonTable.Controls.Clear();
 			PlConfigBPPageText.Text = "";
 			PlConfigBCountText.Text = "";
@@ -340,6 +343,7 @@ namespace ZaldeVan
 			// control added.
 			PlConfigButtonTable.Visible = false;
 
+			foreach(Control c in PlConfigButtonTable.Controls) BeginInvoke(new MethodInvoker(c.Dispose));
 			PlConfigButtonTable.Controls.Clear();
 			
 			// One row per slot plus a last AutoSize filler row; the loops therefore stop at

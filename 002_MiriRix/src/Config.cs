@@ -63,7 +63,6 @@ namespace MiriRix
             // unlike the "" returned when the key itself cannot be opened.
             try { res = key.GetValue(value).ToString(); }
             catch (Exception e) { string pseudo = e.Message; res = null; }
-            key.Close();
             return res;
         }
 
@@ -80,9 +79,7 @@ namespace MiriRix
             }
             // The value must exist as a DWORD. Otherwise the cast throws to the caller. Any
             // nonzero number counts as true.
-            int x;
-            try { x = (int)key.GetValue(value); }
-            finally { key.Close(); }
+            int x = (int)key.GetValue(value);
             if (x == 0) return false;
             return true;
         }
@@ -321,7 +318,6 @@ namespace MiriRix
             // and "bool" store num_value as a DWORD. Any other type writes nothing.
             if (type == "text") key.SetValue(wert, value, RegistryValueKind.String);
             if (type == "num" | type == "bool") key.SetValue(wert, num_value, RegistryValueKind.DWord);
-            key.Close();
         }
         public string GetKey(string pfad, string wert, string default_value, string type, bool create_new)
         {
@@ -358,7 +354,6 @@ namespace MiriRix
                 }
                 else result = Convert.ToString((int)objectValue3);
             }
-            key.Close();
             return result;
         }
         #endregion

@@ -15,6 +15,6 @@ test: build
 	HOME=$(CURDIR)/tests/bin/home LD_PRELOAD=$(STUBS)/libmodemsig.so unshare -n sh -c 'ip link set lo up && xvfb-run -a -s "-screen 0 1280x1024x24" mono tests/bin/Debug/xunit.console.exe tests/bin/Debug/Tests.dll -noshadow -parallel none'
 
 run: build
-	LD_PRELOAD=$(STUBS)/libmodemsig.so mono 006_ZaldeVan/bin/Debug/ZaldeVan.exe
+	LD_PRELOAD=$(STUBS)/libmodemsig.so mono ZaldeVan/bin/Debug/ZaldeVan.exe
 
 .PHONY: build test run

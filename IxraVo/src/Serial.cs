@@ -256,11 +256,11 @@ namespace IxraVo
         {
             char[] chars = { '0','1','2','3','4','5','6','7','8','9','A','B','C','D','E','F'};
 
-            int a1 = b & 15;
-            // The high nibble is the first digit. For example, 0x3C gives a2=3 and a1=12, so the
-            // result is "3C".
-            int a2 = (b & 240) >> 4;
-            return Convert.ToString(chars[a2]) + Convert.ToString(chars[a1]);
+            int low_nibble = b & 15;
+            // The high nibble is the first digit. For example, 0x3C gives high_nibble=3 and
+            // low_nibble=12, so the result is "3C".
+            int high_nibble = (b & 240) >> 4;
+            return Convert.ToString(chars[high_nibble]) + Convert.ToString(chars[low_nibble]);
 
 
         }

@@ -123,7 +123,7 @@ namespace PrideRel
             if (LogText.Text.Length > 30000)
                 LogText.Text = "";
 
-            var currentTime = new System.DateTime(System.DateTime.Now.Ticks);
+            var currentTime = System.DateTime.Now;
 
             LogText.SelectionBackColor = Color.White;
             LogText.AppendText(currentTime.ToString("dd-MM-yy HH:mm:ss") + "\t\t" + text + "\n");

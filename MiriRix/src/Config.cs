@@ -62,7 +62,7 @@ namespace MiriRix
             // A missing value makes GetValue return null, so ToString throws. The result is null,
             // unlike the "" returned when the key itself cannot be opened.
             try { res = key.GetValue(value).ToString(); }
-            catch (Exception e) { string pseudo = e.Message; res = null; }
+            catch (Exception) { res = null; }
             return res;
         }
 

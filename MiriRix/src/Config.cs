@@ -53,9 +53,9 @@ namespace MiriRix
             // CreateSubKey opens the key or creates it, so even a read leaves the key path in the
             // registry.
             try { key = Registry.CurrentUser.CreateSubKey(path); }
-            catch (ArgumentNullException anuE)
+            catch (ArgumentNullException ex)
             {
-                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetRegistryString):\n" + anuE.Message, 0));
+                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetRegistryString):\n" + ex.Message, 0));
                 return "";
             }
             string res = null;
@@ -72,9 +72,9 @@ namespace MiriRix
 
             RegistryKey key = null;
             try { key = Registry.CurrentUser.CreateSubKey(path); }
-            catch (ArgumentNullException anuE)
+            catch (ArgumentNullException ex)
             {
-                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetRegistryBool):\n" + anuE.Message, 0));
+                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetRegistryBool):\n" + ex.Message, 0));
                 return false;
             }
             // The value must exist as a DWORD. Otherwise the cast throws to the caller. Any
@@ -309,9 +309,9 @@ namespace MiriRix
 
             RegistryKey key = null;
             try { key = Registry.CurrentUser.CreateSubKey(pfad); }
-            catch (ArgumentNullException anuE)
+            catch (ArgumentNullException ex)
             {
-                OnNewLog(this, new PrideRel.log.LogEventArgs("config (WriteKey):\n" + anuE.Message, 0));
+                OnNewLog(this, new PrideRel.log.LogEventArgs("config (WriteKey):\n" + ex.Message, 0));
                 return;
             }
             // The type picks which argument is stored. "text" stores the string value, while "num"
@@ -325,9 +325,9 @@ namespace MiriRix
 
             RegistryKey key = null;
             try { key = Registry.CurrentUser.CreateSubKey(pfad); }
-            catch (ArgumentNullException anuE)
+            catch (ArgumentNullException ex)
             {
-                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetKey):\n" + anuE.Message, 0));
+                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetKey):\n" + ex.Message, 0));
                 return default_value;
             }
             // An unknown type returns "" and never touches the value.

@@ -334,25 +334,25 @@ namespace MiriRix
             string result = "";
             if (type == "text")
             {
-                object objectValue2 = key.GetValue(wert);
-                if (objectValue2 == null)
+                object stored_value = key.GetValue(wert);
+                if (stored_value == null)
                 {
                     result = default_value;
                     if (create_new) key.SetValue(wert, default_value, RegistryValueKind.String);
                 }
-                else result = (string)objectValue2;
+                else result = (string)stored_value;
             }
             if (type == "num" | type == "bool")
             {
-                object objectValue3 = key.GetValue(wert);
-                if (objectValue3 == null)
+                object stored_value = key.GetValue(wert);
+                if (stored_value == null)
                 {
                     result = default_value;
                     // For a DWORD the default string must be a decimal integer, for example "1"
                     // for a checked box.
                     if (create_new) key.SetValue(wert, default_value, RegistryValueKind.DWord);
                 }
-                else result = Convert.ToString((int)objectValue3);
+                else result = Convert.ToString((int)stored_value);
             }
             return result;
         }

@@ -55,7 +55,7 @@ namespace MiriRix
             try { key = Registry.CurrentUser.CreateSubKey(path); }
             catch (ArgumentNullException ex)
             {
-                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetRegistryString):\n" + ex.Message, 0));
+                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetRegistryString):\n" + ex.Message, PrideRel.log.logType.ERROR));
                 return "";
             }
             string res = null;
@@ -74,7 +74,7 @@ namespace MiriRix
             try { key = Registry.CurrentUser.CreateSubKey(path); }
             catch (ArgumentNullException ex)
             {
-                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetRegistryBool):\n" + ex.Message, 0));
+                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetRegistryBool):\n" + ex.Message, PrideRel.log.logType.ERROR));
                 return false;
             }
             // The value must exist as a DWORD. Otherwise the cast throws to the caller. Any
@@ -292,7 +292,7 @@ namespace MiriRix
                 // A "num" entry that does not parse is logged and not written. The box keeps the
                 // rejected text.
                 try { val = Convert.ToInt32(tb_snd.Text.Trim()); }
-                catch (Exception ee) { OnNewLog(this, new PrideRel.log.LogEventArgs("config (t_Leave):\n" + ee.Message, 0)); return; }
+                catch (Exception ee) { OnNewLog(this, new PrideRel.log.LogEventArgs("config (t_Leave):\n" + ee.Message, PrideRel.log.logType.ERROR)); return; }
             }
             // Both the trimmed text and the parsed number are passed. WriteKey uses only the one
             // that matches the type.
@@ -311,7 +311,7 @@ namespace MiriRix
             try { key = Registry.CurrentUser.CreateSubKey(pfad); }
             catch (ArgumentNullException ex)
             {
-                OnNewLog(this, new PrideRel.log.LogEventArgs("config (WriteKey):\n" + ex.Message, 0));
+                OnNewLog(this, new PrideRel.log.LogEventArgs("config (WriteKey):\n" + ex.Message, PrideRel.log.logType.ERROR));
                 return;
             }
             // The type picks which argument is stored. "text" stores the string value, while "num"
@@ -327,7 +327,7 @@ namespace MiriRix
             try { key = Registry.CurrentUser.CreateSubKey(pfad); }
             catch (ArgumentNullException ex)
             {
-                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetKey):\n" + ex.Message, 0));
+                OnNewLog(this, new PrideRel.log.LogEventArgs("config (GetKey):\n" + ex.Message, PrideRel.log.logType.ERROR));
                 return default_value;
             }
             // An unknown type returns "" and never touches the value.

@@ -27,13 +27,13 @@ namespace BRAVEVIA
             frm.Height = height;
             frm.StartPosition = FormStartPosition.Manual;
 
-            TableLayoutPanel tlp2 = new TableLayoutPanel();
-            tlp2.Dock = DockStyle.Fill;
-            tlp2.Left = 0;
-            tlp2.Top = 0;
-            tlp2.ColumnCount = 2;
-            tlp2.RowCount = 2;
-            tlp2.CellBorderStyle = TableLayoutPanelCellBorderStyle.Single;
+            TableLayoutPanel table = new TableLayoutPanel();
+            table.Dock = DockStyle.Fill;
+            table.Left = 0;
+            table.Top = 0;
+            table.ColumnCount = 2;
+            table.RowCount = 2;
+            table.CellBorderStyle = TableLayoutPanelCellBorderStyle.Single;
         }
 
         //WRITER COMMANDS

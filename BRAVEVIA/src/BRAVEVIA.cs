@@ -140,7 +140,7 @@ namespace BRAVEVIA
             // touch the position used by ReadFirstNode and ReadNextNode.
             XmlTextReader reader = new XmlTextReader(xmltext[xmltexthandles[handle]], XmlNodeType.Document, null);
             reader.XmlResolver = null;
-            XML_FindNote(ref reader, node);
+            XML_FindNode(ref reader, node);
 
             if (readinnernodes)
             {
@@ -267,7 +267,7 @@ namespace BRAVEVIA
             Array.Resize(ref xmltext, xmltext.Length - 1);
         }
 
-        private bool XML_FindNote(ref XmlTextReader reader, string node)
+        private bool XML_FindNode(ref XmlTextReader reader, string node)
         {
             // Path steps are matched in order; for "a/b" with <a><x/><b/></a>, x does not match b
             // and is skipped with its subtree, then b ends the search.

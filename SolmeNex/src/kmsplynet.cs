@@ -474,7 +474,7 @@ namespace SolmeNex
                     }
                     catch (Exception e)
                     {
-                        OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (RemoveButton): \r" + e.Message, 0));
+                        OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (RemoveButton): \r" + e.Message, log.logType.ERROR));
                     }
                 }
             }
@@ -617,7 +617,7 @@ namespace SolmeNex
                 }
                 catch (Exception e)
                 {
-                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendButtonInfos/2): \r" + e.Message, 0));
+                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendButtonInfos/2): \r" + e.Message, log.logType.ERROR));
                 }
             }
         }
@@ -649,7 +649,7 @@ namespace SolmeNex
                 }
                 catch (Exception e)
                 {
-                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendButtonChange): \r" + e.Message, 0));
+                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendButtonChange): \r" + e.Message, log.logType.ERROR));
                 }
             }
 
@@ -707,7 +707,7 @@ namespace SolmeNex
                 }
                 catch (Exception e)
                 {
-                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendDeviceLayout): \r" + e.Message, 0));
+                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendDeviceLayout): \r" + e.Message, log.logType.ERROR));
                 }
             }
         }
@@ -775,7 +775,7 @@ namespace SolmeNex
                 }
                 catch (Exception e)
                 {
-                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendDeviceButton): \r" + e.Message, 0));
+                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendDeviceButton): \r" + e.Message, log.logType.ERROR));
                 }
             }
         }
@@ -1027,7 +1027,7 @@ namespace SolmeNex
                 }
                 catch (Exception e)
                 {
-                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendCommand): \r" + e.Message, 0));
+                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (SendCommand): \r" + e.Message, log.logType.ERROR));
                 }
             }
 
@@ -1096,7 +1096,7 @@ namespace SolmeNex
                     }
                     catch (Exception er)
                     {
-                        OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (ProgressChanged): \r" + er.Message, 0));
+                        OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (ProgressChanged): \r" + er.Message, log.logType.ERROR));
                     }
                 } while (received.Count > 0);
             }
@@ -1166,7 +1166,7 @@ namespace SolmeNex
                         }
                         catch (Exception E1)
                         {
-                              OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (DoWork_AcceptSocket): \r" + E1.Message, 0));
+                              OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (DoWork_AcceptSocket): \r" + E1.Message, log.logType.ERROR));
                               Array.Resize<Socket>(ref netsocket, netsocket.Length - 1);
                         }
                     }
@@ -1199,7 +1199,7 @@ namespace SolmeNex
                                 if (sex.SocketErrorCode != SocketError.TimedOut && sex.SocketErrorCode != SocketError.WouldBlock)
                                 {
 
-                                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (DoWork_Common): \r" + sex.Message, 0));
+                                    OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (DoWork_Common): \r" + sex.Message, log.logType.ERROR));
 
                                     Socket lost = this.netsocket[y];
                                     
@@ -1377,21 +1377,21 @@ namespace SolmeNex
 
                                         if (s == "PLAYNR  ")
                                         {
-                                            OnNewLog.Invoke(this, new log.LogEventArgs("External play Btn-nr:" + rv.nr.ToString() + " from IP:" + rv.ip, 2));
+                                            OnNewLog.Invoke(this, new log.LogEventArgs("External play Btn-nr:" + rv.nr.ToString() + " from IP:" + rv.ip, log.logType.INFO));
                                             rv.command = -3;
                                            
                                         }
 
                                         if (s == "BREAKNR ")
                                         {
-                                            OnNewLog.Invoke(this, new log.LogEventArgs("External break Btn-nr:" + rv.nr.ToString() + " from IP:" + rv.ip, 2));
+                                            OnNewLog.Invoke(this, new log.LogEventArgs("External break Btn-nr:" + rv.nr.ToString() + " from IP:" + rv.ip, log.logType.INFO));
                                             rv.command = -4;
                                            
                                         }
 
                                         if (s == "STOPNR  ")
                                         {
-                                            OnNewLog.Invoke(this, new log.LogEventArgs("External stop Btn-nr:" + rv.nr.ToString() + " from IP:" + rv.ip, 2));
+                                            OnNewLog.Invoke(this, new log.LogEventArgs("External stop Btn-nr:" + rv.nr.ToString() + " from IP:" + rv.ip, log.logType.INFO));
                                             rv.command = -5;
                                             
                                         }
@@ -1567,7 +1567,7 @@ namespace SolmeNex
                                             ChangeDevicePlaylist(namev, ips2, false, this.netsocket[y]);
 
                                             //externer rechner hinzugefügt
-                                            OnNewLog.Invoke(this, new log.LogEventArgs("External device connected IP:" + ips2, 1));
+                                            OnNewLog.Invoke(this, new log.LogEventArgs("External device connected IP:" + ips2, log.logType.SUCCESS));
                                         }
                                         found = true;
                                     }
@@ -1606,7 +1606,7 @@ namespace SolmeNex
                     }
                     catch (Exception E)
                     {
-                        OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (DoWork_Common): \r" + E.Message, 0));
+                        OnNewLog.Invoke(this, new log.LogEventArgs("kmsplynet (DoWork_Common): \r" + E.Message, log.logType.ERROR));
                     }
 
 

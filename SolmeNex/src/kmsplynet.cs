@@ -553,7 +553,7 @@ namespace SolmeNex
                                 Array.Copy(by, 0, bq, n, 4);
                                 n += 4;
 
-                                PlayerButton nb = null; ;
+                                PlayerButton nb = null;
                                 for (int b = 0; b < net_buttons.Count; b++)
                                 {
                                     buttons ivb = (buttons)net_buttons[b];
@@ -767,7 +767,7 @@ namespace SolmeNex
                             byte[] sa = System.Text.Encoding.ASCII.GetBytes("SETBTN  ");
                             Array.Resize<byte>(ref sa, sa.Length + 5);
                             sa[8] = (byte)devicebutton;
-                            Array.Copy((byte[])BitConverter.GetBytes(playerbuttonnr), 0, sa, 9, 4);
+                            Array.Copy(BitConverter.GetBytes(playerbuttonnr), 0, sa, 9, 4);
 
                             nret.Send(sa);
                         }
@@ -1339,8 +1339,6 @@ namespace SolmeNex
                                             int n = ips2.IndexOf(':');
                                             ip_port = ips2.Substring(n + 1, ips2.Length - n - 1);
                                             ips2 = ips2.Substring(0, n);
-
-                                            int g = port;
                                         }
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
                                         r2 -= lg + 1;
@@ -1419,8 +1417,6 @@ namespace SolmeNex
                                             int n = ips2.IndexOf(':');
                                             ip_port = ips2.Substring(n + 1, ips2.Length - n - 1);
                                             ips2 = ips2.Substring(0, n);
-
-                                            int g = port;
                                         }
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
                                         r2 -= lg + 1;
@@ -1546,8 +1542,6 @@ namespace SolmeNex
                                             int n = ips2.IndexOf(':');
                                             ip_port = ips2.Substring(n + 1, ips2.Length - n - 1);
                                             ips2 = ips2.Substring(0, n);
-
-                                            int g = port;
                                         }
 
                                         if (namev != "" && ips2 != "")

@@ -1109,7 +1109,7 @@ namespace SolmeNex
 
         private void worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            string ips = (string)e.Argument;
+            string host_ip = (string)e.Argument;
 
             byte[] bytes = new byte[256];
 
@@ -1179,7 +1179,7 @@ namespace SolmeNex
 
 
                     int r = 0;
-                    int r2 = 0;
+                    int buffered = 0;
                     
                     try
                     {
@@ -1189,7 +1189,7 @@ namespace SolmeNex
                             try
                             {
 
-                                r = this.netsocket[y].Receive(bytes, 256 - r2, SocketFlags.None);
+                                r = this.netsocket[y].Receive(bytes, 256 - buffered, SocketFlags.None);
                                 if (r == 0)
                                     break;
 
@@ -1220,7 +1220,7 @@ namespace SolmeNex
                                         if (this.devices[a].nsocket == lost)
                                         {
                                             rv.ip = this.devices[a].ip;
-                                            rv.host_ip = ips;
+                                            rv.host_ip = host_ip;
                                         }
                                     }
 
@@ -1236,13 +1236,13 @@ namespace SolmeNex
                                 break;
                             }
 
-                            Array.Copy(bytes, 0, bts, r2, r);
-                            r2 += r;
+                            Array.Copy(bytes, 0, bts, buffered, r);
+                            buffered += r;
 
                             //>= 8 Bytes in Buffer
-                            if (r2 >= 8)
+                            if (buffered >= 8)
                             {
-                                bool dp = false;
+                                bool closed = false;
                                 do
                                 {
 
@@ -1255,24 +1255,24 @@ namespace SolmeNex
                                     {
 
                                         Array.Copy(bts, 8, bts, 0, bts.Length - 8);
-                                        r2 -= 8;
+                                        buffered -= 8;
 
 
 
                                         int lg = (int)bts[0];
                                         string name = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
 
                                         lg = (int)bts[0];
                                         string plname = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
 
                                         int bt = (int)bts[0];
                                         int nplnr = BitConverter.ToInt32(bts, 1);
                                         Array.Copy(bts, 5, bts, 0, bts.Length - 5);
-                                        r2 -= 5;
+                                        buffered -= 5;
 
                                         def_rec_vars rv = new def_rec_vars();
                                        
@@ -1294,7 +1294,7 @@ namespace SolmeNex
                                     {
 
                                         Array.Copy(bts, 8, bts, 0, bts.Length - 8);
-                                        r2 -= 8;
+                                        buffered -= 8;
 
 
 
@@ -1312,12 +1312,12 @@ namespace SolmeNex
                                             int g = Convert.ToInt32(ip_port);
                                         }
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
 
                                         lg = (int)bts[0];
                                         string name = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
 
                                         ChangeDevicePlaylist(name, ip, true, this.netsocket[y]);
 
@@ -1328,24 +1328,24 @@ namespace SolmeNex
                                     {
 
                                         Array.Copy(bts, 8, bts, 0, bts.Length - 8);
-                                        r2 -= 8;
+                                        buffered -= 8;
 
                                         int lg = (int)bts[0];
-                                        string ips2 = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
+                                        string ip = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         string ip_port = "";
-                                        if (ips2.IndexOf(':') != -1)
+                                        if (ip.IndexOf(':') != -1)
                                         {
 
-                                            int n = ips2.IndexOf(':');
-                                            ip_port = ips2.Substring(n + 1, ips2.Length - n - 1);
-                                            ips2 = ips2.Substring(0, n);
+                                            int n = ip.IndexOf(':');
+                                            ip_port = ip.Substring(n + 1, ip.Length - n - 1);
+                                            ip = ip.Substring(0, n);
                                         }
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
 
-                                        if (ips2 != null)
+                                        if (ip != null)
                                         { 
-                                            SendCommand("PING    ", null, null, ips2, this.netsocket[y]);
+                                            SendCommand("PING    ", null, null, ip, this.netsocket[y]);
                                         }
                                         
 
@@ -1357,7 +1357,7 @@ namespace SolmeNex
                                     if (s == "PLAYNR  " || s == "BREAKNR " || s == "STOPNR  ")
                                     {
                                         Array.Copy(bts, 8, bts, 0, bts.Length - 8);
-                                        r2 -= 8;
+                                        buffered -= 8;
 
                                         def_rec_vars rv = new def_rec_vars();
 
@@ -1365,13 +1365,13 @@ namespace SolmeNex
                                         int lg = (int)bts[0];
                                         rv.ip = ((IPEndPoint)this.netsocket[y].RemoteEndPoint).Address.ToString();
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
 
                                         rv.nr = BitConverter.ToInt32(bts, 0);
                                         Array.Copy(bts, 4, bts, 0, bts.Length - 4);
-                                        r2 -= 4;
+                                        buffered -= 4;
 
-                                        rv.host_ip = ips;
+                                        rv.host_ip = host_ip;
 
                                         if (s == "PLAYNR  ")
                                         {
@@ -1406,31 +1406,31 @@ namespace SolmeNex
                                     if (s == "GETLIST ")
                                     {
                                         Array.Copy(bts, 8, bts, 0, bts.Length - 8);
-                                        r2 -= 8;
+                                        buffered -= 8;
 
                                         int lg = (int)bts[0];
-                                        string ips2 = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
+                                        string ip = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         string ip_port = "";
-                                        if (ips2.IndexOf(':') != -1)
+                                        if (ip.IndexOf(':') != -1)
                                         {
 
-                                            int n = ips2.IndexOf(':');
-                                            ip_port = ips2.Substring(n + 1, ips2.Length - n - 1);
-                                            ips2 = ips2.Substring(0, n);
+                                            int n = ip.IndexOf(':');
+                                            ip_port = ip.Substring(n + 1, ip.Length - n - 1);
+                                            ip = ip.Substring(0, n);
                                         }
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
 
-                                        if (ips2 != "")
+                                        if (ip != "")
                                         {
 
-                                            SendCommand("DELALL  ", null, null, ips2, this.netsocket[y]);
+                                            SendCommand("DELALL  ", null, null, ip, this.netsocket[y]);
 
                                             for (int a = 0; a < net_buttons.Count; a++)
                                             {
                                                 buttons iv = (buttons)net_buttons[a];
 
-                                                SendButtonChange(ips2, iv.nr, iv.name, this.netsocket[y]);
+                                                SendButtonChange(ip, iv.nr, iv.name, this.netsocket[y]);
 
                                                
                                             }
@@ -1441,7 +1441,7 @@ namespace SolmeNex
                                                 string[] s2 = new string[1];
                                                 s2[0] = this.playlists[a].name;
 
-                                                SendCommand("PLLINFOS", s2, null, ips2, this.netsocket[y]);
+                                                SendCommand("PLLINFOS", s2, null, ip, this.netsocket[y]);
                                             }
 
                                             //search device playlist
@@ -1454,7 +1454,7 @@ namespace SolmeNex
                                                     for (int b = 0; b < this.playlists[a].ips.Length; b++)
                                                     {
                                                         
-                                                        if (playlists[a].ips[b] == ips2)
+                                                        if (playlists[a].ips[b] == ip)
                                                         {
                                                             index = a;
                                                             break;
@@ -1473,7 +1473,7 @@ namespace SolmeNex
                                                 for (int a = 0; a < playlists[index].devicebuttoncount; a++)
                                                 {
                                                     if (playlists[index].playnrs[a] != -1)
-                                                        SendDeviceButton(ips2, "", a, playlists[index].playnrs[a]);
+                                                        SendDeviceButton(ip, "", a, playlists[index].playnrs[a]);
                                                 }
                                             }
 
@@ -1485,19 +1485,19 @@ namespace SolmeNex
                                     if (s == "LOGOUT  ")
                                     {
                                         Array.Copy(bts, 8, bts, 0, bts.Length - 8);
-                                        r2 -= 8;
+                                        buffered -= 8;
 
                                         int lg = (int)bts[0];
-                                        string ips2 = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
+                                        string ip = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
 
   
                                         def_rec_vars rv = new def_rec_vars();
-                                        rv.ip = ips2;
+                                        rv.ip = ip;
                                         rv.host_ip = ipadresse.ToString();
                                         rv.command = -2;
 
-                                        if (ips2 != "")
+                                        if (ip != "")
                                         {
                                             received.Enqueue(rv);
                                             worker.ReportProgress(0);
@@ -1513,7 +1513,7 @@ namespace SolmeNex
 
                                         Array.Resize<Socket>(ref netsocket, netsocket.Length - 1);
 
-                                        dp = true;
+                                        closed = true;
                                         break;
                                     }
 
@@ -1522,33 +1522,33 @@ namespace SolmeNex
                                     {
 
                                         Array.Copy(bts, 8, bts, 0, bts.Length - 8);
-                                        r2 -= 8;
+                                        buffered -= 8;
 
 
 
                                         int lg = (int)bts[0];
                                         string namev = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
                                         lg = (int)bts[0];
-                                        string ips2 = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
+                                        string ip = System.Text.Encoding.ASCII.GetString(bts, 1, lg);
                                         Array.Copy(bts, lg + 1, bts, 0, bts.Length - (lg + 1));
-                                        r2 -= lg + 1;
+                                        buffered -= lg + 1;
 
                                         string ip_port = "";
-                                        if (ips2.IndexOf(':') != -1)
+                                        if (ip.IndexOf(':') != -1)
                                         {
 
-                                            int n = ips2.IndexOf(':');
-                                            ip_port = ips2.Substring(n + 1, ips2.Length - n - 1);
-                                            ips2 = ips2.Substring(0, n);
+                                            int n = ip.IndexOf(':');
+                                            ip_port = ip.Substring(n + 1, ip.Length - n - 1);
+                                            ip = ip.Substring(0, n);
                                         }
 
-                                        if (namev != "" && ips2 != "")
+                                        if (namev != "" && ip != "")
                                         {
                                             def_rec_vars rv = new def_rec_vars();
                                             rv.command = -1;
-                                            rv.ip = ips2;
+                                            rv.ip = ip;
                                             rv.name = namev;
                                             rv.host_ip = ipadresse.ToString();
                                             rv.netsock = this.netsocket[y];
@@ -1556,12 +1556,12 @@ namespace SolmeNex
                                             received.Enqueue(rv);
                                             worker.ReportProgress(0);
 
-                                            SendCommand("YES     ", null, null, ips2, this.netsocket[y]);
+                                            SendCommand("YES     ", null, null, ip, this.netsocket[y]);
 
-                                            ChangeDevicePlaylist(namev, ips2, false, this.netsocket[y]);
+                                            ChangeDevicePlaylist(namev, ip, false, this.netsocket[y]);
 
                                             //externer rechner hinzugefügt
-                                            OnNewLog.Invoke(this, new log.LogEventArgs("External device connected IP:" + ips2, log.logType.SUCCESS));
+                                            OnNewLog.Invoke(this, new log.LogEventArgs("External device connected IP:" + ip, log.logType.SUCCESS));
                                         }
                                         found = true;
                                     }
@@ -1574,7 +1574,7 @@ namespace SolmeNex
                                         rv.command = 0;
 
                                         Array.Copy(bts, 13, bts, 0, bts.Length - 13);
-                                        r2 -= 13;
+                                        buffered -= 13;
 
                                         received.Enqueue(rv);
 
@@ -1589,11 +1589,11 @@ namespace SolmeNex
                                     if (found == false)
                                     {
                                         Array.Copy(bts, 1, bts, 0, bts.Length - 1);
-                                        r2 -= 1;
+                                        buffered -= 1;
                                     }
-                                } while (r2 >= 8);
+                                } while (buffered >= 8);
 
-                                if (dp)
+                                if (closed)
                                     break;
                             }
                         }

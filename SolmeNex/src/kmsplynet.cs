@@ -370,9 +370,9 @@ namespace SolmeNex
             if (this.playlists[nr].ips.Length == 0)
                 return;
 
-            int[] i = new int[2];
-            i[0] = button_count;
-            i[1] = button_per_page;
+            int[] sizes = new int[2];
+            sizes[0] = button_count;
+            sizes[1] = button_per_page;
 
             for (int a = 0; a < this.devices.Length; a++)
             {
@@ -380,7 +380,7 @@ namespace SolmeNex
                 {
                     if (this.devices[a].ip == this.playlists[nr].ips[b])
                     {
-                        SendCommand("LAYSIZE ", null, i, this.devices[a].ip, this.devices[a].nsocket);
+                        SendCommand("LAYSIZE ", null, sizes, this.devices[a].ip, this.devices[a].nsocket);
                     }
                 }
             }
@@ -490,17 +490,17 @@ namespace SolmeNex
 
             for (int a = 0; a < net_buttons.Count; a++)
             {
-                buttons iv = (buttons)net_buttons[a];
+                buttons entry = (buttons)net_buttons[a];
 
-                if (iv.nr == nr)
+                if (entry.nr == nr)
                 {
 
-                    buttons ivv = new buttons();
-                    ivv = iv;
-                    ivv.button = button;
-                    ivv.name = name;
+                    buttons new_entry = new buttons();
+                    new_entry = entry;
+                    new_entry.button = button;
+                    new_entry.name = name;
 
-                    net_buttons[a] = ivv;
+                    net_buttons[a] = new_entry;
 
                     found = true;
 
@@ -510,12 +510,12 @@ namespace SolmeNex
 
             if (!found)
             {
-                buttons ivv = new buttons();
-                ivv.button = button;
-                ivv.name = name;
-                ivv.nr = nr;
+                buttons new_entry = new buttons();
+                new_entry.button = button;
+                new_entry.name = name;
+                new_entry.nr = nr;
 
-                net_buttons.Add(ivv);
+                net_buttons.Add(new_entry);
             }
 
             if (this.devices != null)
@@ -547,8 +547,8 @@ namespace SolmeNex
                                 byte[] bq = System.Text.Encoding.ASCII.GetBytes("BT INFOS");
                                 n = 8;
 
-                                int i = this.playlists[playlistnr].playnrs[a];
-                                byte[] by = System.BitConverter.GetBytes(i);
+                                int playnr = this.playlists[playlistnr].playnrs[a];
+                                byte[] by = System.BitConverter.GetBytes(playnr);
                                 Array.Resize<byte>(ref bq, bq.Length + 4);
                                 Array.Copy(by, 0, bq, n, 4);
                                 n += 4;
@@ -556,10 +556,10 @@ namespace SolmeNex
                                 PlayerButton nb = null;
                                 for (int b = 0; b < net_buttons.Count; b++)
                                 {
-                                    buttons ivb = (buttons)net_buttons[b];
-                                    if (ivb.nr == i)
+                                    buttons entry = (buttons)net_buttons[b];
+                                    if (entry.nr == playnr)
                                     {
-                                        nb = (PlayerButton)ivb.button;
+                                        nb = (PlayerButton)entry.button;
                                     }
                                 }
 
@@ -576,19 +576,19 @@ namespace SolmeNex
                                 Array.Copy(System.Text.Encoding.ASCII.GetBytes(s), 0, bq, n, s.Length);
                                 n += s.Length;
 
-                                byte bcp = 0;
+                                byte state = 0;
                                 if (nb.isPlaying())
                                 {
-                                    bcp = 1;
+                                    state = 1;
                                 }
 
                                 if (nb.isPause())
                                 {
-                                    bcp = 2;
+                                    state = 2;
                                 }
 
                                 Array.Resize<byte>(ref bq, bq.Length + 1);
-                                bq[n] = bcp;
+                                bq[n] = state;
                                 n++;
 
                                 Array.Resize<byte>(ref bq, bq.Length + 1);
@@ -753,15 +753,15 @@ namespace SolmeNex
                     for (int a = 0; a < ips.Length; a++)
                     {
 
-                        Socket nret = null;
+                        Socket nsock = null;
                         for (int b = 0; b < devices.Length; b++)
                         {
                             if (this.devices[b].ip == ips[a])
-                                nret = this.devices[b].nsocket;
+                                nsock = this.devices[b].nsocket;
                         }
 
 
-                        if (nret != null)
+                        if (nsock != null)
                         {
 
                             byte[] sa = System.Text.Encoding.ASCII.GetBytes("SETBTN  ");
@@ -769,7 +769,7 @@ namespace SolmeNex
                             sa[8] = (byte)devicebutton;
                             Array.Copy(BitConverter.GetBytes(playerbuttonnr), 0, sa, 9, 4);
 
-                            nret.Send(sa);
+                            nsock.Send(sa);
                         }
                     }
                 }
@@ -866,7 +866,7 @@ namespace SolmeNex
 
             //add device to playlist
             bool success = false;
-            int t = -1;
+            int playlistnr = -1;
             for (int a = 0; a < playlists.Length; a++)
             {
                 
@@ -893,7 +893,7 @@ namespace SolmeNex
                     }
 
                     success = true;
-                    t = a;
+                    playlistnr = a;
                     break;
                 }
             }
@@ -906,7 +906,7 @@ namespace SolmeNex
                 
 
                 name = playlists[0].name;
-                t = 0;
+                playlistnr = 0;
 
                 if (playlists[0].ips == null)
                     playlists[0].ips = new string[0];
@@ -914,26 +914,26 @@ namespace SolmeNex
                 Array.Resize<string>(ref playlists[0].ips, playlists[0].ips.Length + 1);
                 playlists[0].ips[playlists[0].ips.Length - 1] = ip;
 
-                string[] ia = new string[1];
-                ia[0] = playlists[0].name;
+                string[] names = new string[1];
+                names[0] = playlists[0].name;
 
                 
-                SendCommand("CHNGLAY ", ia, null, ip, nsock);
+                SendCommand("CHNGLAY ", names, null, ip, nsock);
 
                 if (setchanges)
                     SendCommand("NEWLOGIN", null, null, ip, nsock);
 
             }
 
-            SendDeviceLayout(ip, "", playlists[t].devicebuttoncount, playlists[t].devicebuttonperpage, nsock);
+            SendDeviceLayout(ip, "", playlists[playlistnr].devicebuttoncount, playlists[playlistnr].devicebuttonperpage, nsock);
             
 
             if (setchanges)
             {
-                for (int a = 0; a < playlists[t].devicebuttoncount; a++)
+                for (int a = 0; a < playlists[playlistnr].devicebuttoncount; a++)
                 {
-                    if (playlists[t].playnrs[a] != -1)
-                        SendDeviceButton(ip, "", a, playlists[t].playnrs[a]);
+                    if (playlists[playlistnr].playnrs[a] != -1)
+                        SendDeviceButton(ip, "", a, playlists[playlistnr].playnrs[a]);
                 }
             }
 
@@ -941,7 +941,7 @@ namespace SolmeNex
             {
                 if (devices[a].ip == ip)
                 {
-                    devices[a].playlistnr = t;
+                    devices[a].playlistnr = playlistnr;
                     break;
                 }
             }
@@ -1428,9 +1428,9 @@ namespace SolmeNex
 
                                             for (int a = 0; a < net_buttons.Count; a++)
                                             {
-                                                buttons iv = (buttons)net_buttons[a];
+                                                buttons entry = (buttons)net_buttons[a];
 
-                                                SendButtonChange(ip, iv.nr, iv.name, this.netsocket[y]);
+                                                SendButtonChange(ip, entry.nr, entry.name, this.netsocket[y]);
 
                                                
                                             }

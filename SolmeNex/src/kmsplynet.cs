@@ -328,12 +328,12 @@ namespace SolmeNex
 
             if (this.devices != null)
             {
-                string[] sa = new string[1];
-                sa[0] = playlists[nr].name;
+                string[] names = new string[1];
+                names[0] = playlists[nr].name;
 
                 for (int a = 0; a < this.devices.Length; a++)
                 {
-                    SendCommand("DELPLY  ", sa ,null,this.devices[a].ip,this.devices[a].nsocket);
+                    SendCommand("DELPLY  ", names ,null,this.devices[a].ip,this.devices[a].nsocket);
                     if (this.devices[a].playlistnr > nr)
                         this.devices[a].playlistnr--;
                 }
@@ -394,14 +394,14 @@ namespace SolmeNex
             if (this.devices == null)
                 return;
 
-            string[] s = new string[2];
+            string[] names = new string[2];
 
-            s[0] = old_name;
-            s[1] = name;
+            names[0] = old_name;
+            names[1] = name;
 
             for (int a = 0; a < this.devices.Length; a++)
             {
-                SendCommand("RENPLST ", s, null, this.devices[a].ip, this.devices[a].nsocket);
+                SendCommand("RENPLST ", names, null, this.devices[a].ip, this.devices[a].nsocket);
             }
 
 
@@ -979,12 +979,12 @@ namespace SolmeNex
             if (this.devices == null)
                 return;
 
-            string[] sa = new string[1];
-            sa[0] = name;
+            string[] names = new string[1];
+            names[0] = name;
 
             for (int a = 0; a < this.devices.Length; a++)
             {
-                SendCommand("PLLINFOS", sa, null, this.devices[a].ip, this.devices[a].nsocket);
+                SendCommand("PLLINFOS", names, null, this.devices[a].ip, this.devices[a].nsocket);
             }
         }
 
@@ -1438,10 +1438,10 @@ namespace SolmeNex
 
                                             for (int a = 0; a < this.playlists.Length; a++)
                                             {
-                                                string[] s2 = new string[1];
-                                                s2[0] = this.playlists[a].name;
+                                                string[] names = new string[1];
+                                                names[0] = this.playlists[a].name;
 
-                                                SendCommand("PLLINFOS", s2, null, ip, this.netsocket[y]);
+                                                SendCommand("PLLINFOS", names, null, ip, this.netsocket[y]);
                                             }
 
                                             //search device playlist

@@ -416,10 +416,10 @@ namespace ZaldeVan
 
             if ((!found) | (!enabled))
             {
-                priderel.AddText("Command from IP:" + e.ip + " refused. Not enabled.", 0);
+                priderel.AddText("Command from IP:" + e.ip + " refused. Not enabled.", PrideRel.log.logType.ERROR);
                 return;
             }
-            priderel.AddText("Command OK", 2);
+            priderel.AddText("Command OK", PrideRel.log.logType.INFO);
             for (int x = 0; x < PlaylistControl.TabPages.Count; x++)
             {
                 for (int y = 0; y < PlaylistControl.TabPages[x].Controls.Count; y++)
@@ -501,7 +501,7 @@ namespace ZaldeVan
                                 }
                             }
                         }
-                        priderel.AddText("External device disconnected IP:" + e.ip, 1);
+                        priderel.AddText("External device disconnected IP:" + e.ip, PrideRel.log.logType.SUCCESS);
 
                     }
 

@@ -514,7 +514,7 @@ namespace ZaldeVan
 			}
 			catch(Exception ex) 
 			{
-				OnNewLog(this, new PrideRel.log.LogEventArgs("playlistconfig (PlConfigBCountText_Leave/1):\n" + ex.Message, 0));
+				OnNewLog(this, new PrideRel.log.LogEventArgs("playlistconfig (PlConfigBCountText_Leave/1):\n" + ex.Message, PrideRel.log.logType.ERROR));
 				// Unparsable input falls back to the last accepted value, which is also put back
 				// into the box.
 				buttons = old_buttons_count;
@@ -527,7 +527,7 @@ namespace ZaldeVan
 			}
 			catch(Exception ex) 
 			{
-				OnNewLog(this, new PrideRel.log.LogEventArgs("playlistconfig (PlConfigBCountText_Leave/2):\n" + ex.Message, 0));
+				OnNewLog(this, new PrideRel.log.LogEventArgs("playlistconfig (PlConfigBCountText_Leave/2):\n" + ex.Message, PrideRel.log.logType.ERROR));
 				buttons_per_page = old_buttons_per_page;
 				PlConfigBPPageText.Text = buttons_per_page.ToString();
 			}

@@ -644,7 +644,6 @@ namespace ZaldeVan
                 System.Windows.Forms.MessageBox.Show("Can´t find language file !", "Error", MessageBoxButtons.OK);
                 Close();
             }
-            string filename = Path.GetFileNameWithoutExtension(OpenFileDialog.FileName);
             this.Text = bravevia.XML_ReadNode(xml_file_handle, "formcaption", "text") + " - " + bravevia.XML_ReadNode(xml_file_handle, "noname", "text");
             FileTopMenuItem.Text = bravevia.XML_ReadNode(xml_file_handle, "filetopmenuitem", "text");
             NewMenuItem.Text = bravevia.XML_ReadNode(xml_file_handle, "newmenuitem", "text");
@@ -1110,7 +1109,7 @@ namespace ZaldeVan
                                 do
                                 {
                                     int read_len = playfile.Read(audiofile, 0, 10000);
-                                    file.Write(audiofile, 0, (int)read_len);
+                                    file.Write(audiofile, 0, read_len);
                                 }
                                 while (playfile.Position < size);
                                 playfile.Close();

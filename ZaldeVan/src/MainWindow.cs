@@ -91,11 +91,11 @@ namespace ZaldeVan
                 return;
 
             }
-            string[] myDirs = System.IO.Directory.GetFiles(System.Windows.Forms.Application.StartupPath + System.IO.Path.DirectorySeparatorChar + "config", "Text_*.xml");
+            string[] lang_files = System.IO.Directory.GetFiles(System.Windows.Forms.Application.StartupPath + System.IO.Path.DirectorySeparatorChar + "config", "Text_*.xml");
 
-            for (int file_index = 0; file_index < myDirs.Length; file_index++)
+            for (int file_index = 0; file_index < lang_files.Length; file_index++)
             {
-                xml_file_handle = bravevia.XML_OpenFile(myDirs[file_index], "");
+                xml_file_handle = bravevia.XML_OpenFile(lang_files[file_index], "");
                 if (xml_file_handle != -1)
                 {
                     string lng = bravevia.XML_ReadNode(xml_file_handle, "LNG", "text");
@@ -103,7 +103,7 @@ namespace ZaldeVan
                     {
                         Array.Resize(ref mlang, mlang.Length + 1);
                         Int32 ind = mlang.Length - 1;
-                        mlang[ind].file = myDirs[file_index];
+                        mlang[ind].file = lang_files[file_index];
                         mlang[ind].name = lng;
                         ToolStripMenuItem mi = new ToolStripMenuItem(lng);
                         mi.Tag = ind;
@@ -1066,7 +1066,7 @@ namespace ZaldeVan
             StatusProgressBar.Visible = true;
             StatusStrip.Refresh();
 
-            int etanum = 0;
+            int saved_count = 0;
 
             WriteString(file, "EVDEVAN_Player_Reference_File");
             WriteInt(file, version);
@@ -1171,8 +1171,8 @@ namespace ZaldeVan
                             }
                         }
                         WriteString(file, pb.getVoxDeviceName());
-                        etanum++;
-                        StatusProgressBar.Value = etanum;
+                        saved_count++;
+                        StatusProgressBar.Value = saved_count;
                         StatusStrip.Refresh();
                         this.Refresh();
 
@@ -1218,11 +1218,11 @@ namespace ZaldeVan
         {
             byte[] len = BitConverter.GetBytes(sizeof_item);
             Byte[] buffer = new Byte[sizeof_item];
-            IntPtr i = Marshal.AllocHGlobal(sizeof_item);
+            IntPtr ptr = Marshal.AllocHGlobal(sizeof_item);
 
-            Marshal.StructureToPtr(item, i, true);
-            Marshal.Copy(i, buffer, 0, sizeof_item);
-            Marshal.FreeHGlobal(i);
+            Marshal.StructureToPtr(item, ptr, true);
+            Marshal.Copy(ptr, buffer, 0, sizeof_item);
+            Marshal.FreeHGlobal(ptr);
 
             fs.Write(len, 0, len.Length);
             fs.Write(buffer, 0, buffer.Length);
@@ -1352,10 +1352,10 @@ namespace ZaldeVan
                 }
                 for (int c = 0; c < count; c++)
                 {
-                    int td = ReadInt(fs);
+                    int playnr = ReadInt(fs);
                     for (int index = 0; index < mnet.Length; index++)
                     {
-                        mnet[index].net.playlists[x].playnrs[c] = td;
+                        mnet[index].net.playlists[x].playnrs[c] = playnr;
                     }
                 }
 
@@ -1418,19 +1418,19 @@ namespace ZaldeVan
             Int32 lenint = BitConverter.ToInt32(len, 0);
             Byte[] newstruct = new Byte[Math.Max(lenint, Marshal.SizeOf(typeof(BelmeNix.PlayerButton.button_settings)))];
             fs.Read(newstruct, 0, lenint);
-            IntPtr ip;
+            IntPtr ptr;
             if (version == 1)
             {
 
-                ip = Marshal.AllocHGlobal(newstruct.Length);
+                ptr = Marshal.AllocHGlobal(newstruct.Length);
 
             }
             else
             {
-                ip = Marshal.AllocHGlobal(newstruct.Length);
+                ptr = Marshal.AllocHGlobal(newstruct.Length);
             }
-            Marshal.Copy(newstruct, 0, ip, newstruct.Length);
-            BelmeNix.PlayerButton.button_settings bt_info = (BelmeNix.PlayerButton.button_settings)Marshal.PtrToStructure(ip, typeof(BelmeNix.PlayerButton.button_settings));
+            Marshal.Copy(newstruct, 0, ptr, newstruct.Length);
+            BelmeNix.PlayerButton.button_settings bt_info = (BelmeNix.PlayerButton.button_settings)Marshal.PtrToStructure(ptr, typeof(BelmeNix.PlayerButton.button_settings));
             if (version < 2)
             {
                 bt_info.in_activated = false;
@@ -1469,7 +1469,7 @@ namespace ZaldeVan
                 bt_info.midi_out_play_velocity = 127;
                 bt_info.midi_out_stop_velocity = 127;
             }
-            Marshal.FreeHGlobal(ip);
+            Marshal.FreeHGlobal(ptr);
 
 
             string name = ReadString(fs);
@@ -1888,9 +1888,9 @@ namespace ZaldeVan
                 {
                     using (Stream stream = response.GetResponseStream())
                     {
-                        Byte[] Serial = new Byte[16];
-                        stream.Read(Serial, 0, 16);
-                        double vers = Convert.ToDouble(System.Text.Encoding.UTF8.GetString(Serial), System.Globalization.CultureInfo.InvariantCulture);
+                        Byte[] vers_bytes = new Byte[16];
+                        stream.Read(vers_bytes, 0, 16);
+                        double vers = Convert.ToDouble(System.Text.Encoding.UTF8.GetString(vers_bytes), System.Globalization.CultureInfo.InvariantCulture);
                         Int32 intpart = (Int32)Math.Truncate(vers);
                         Int32 subpart = (Int32)Math.Round((vers - Convert.ToDouble(intpart)) * 10);
                         if ((intpart > version) | ((intpart == version) & (subpart > version_part)))

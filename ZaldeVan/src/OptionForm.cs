@@ -328,17 +328,17 @@ namespace ZaldeVan
 
         private void SerialSettingsParityCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
-            string str_var = SerialSettingsParityCombo.Items[SerialSettingsParityCombo.SelectedIndex].ToString();
-            evdevan_conf.WriteKey("Software\\ZaldeVan", "Parity", str_var, 0, "text");
+            string parity_name = SerialSettingsParityCombo.Items[SerialSettingsParityCombo.SelectedIndex].ToString();
+            evdevan_conf.WriteKey("Software\\ZaldeVan", "Parity", parity_name, 0, "text");
 
             // Any text other than "Odd" or "Even" gives Parity.None. The stored string is the item
             // text, which equals the enum name.
             ser_set.serial_parity = Parity.None;
-            if (str_var == "Odd")
+            if (parity_name == "Odd")
             {
                 ser_set.serial_parity = Parity.Odd;
             }
-            if (str_var == "Even")
+            if (parity_name == "Even")
             {
                 ser_set.serial_parity = Parity.Even;
             }
@@ -366,19 +366,19 @@ namespace ZaldeVan
 
         private void SerialSettingsStopBitsCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
-            string str_var = SerialSettingsStopBitsCombo.Items[SerialSettingsStopBitsCombo.SelectedIndex].ToString();
-            evdevan_conf.WriteKey("Software\\ZaldeVan", "StopBits", str_var, 0, "text");
+            string stopbits_name = SerialSettingsStopBitsCombo.Items[SerialSettingsStopBitsCombo.SelectedIndex].ToString();
+            evdevan_conf.WriteKey("Software\\ZaldeVan", "StopBits", stopbits_name, 0, "text");
 
             ser_set.serial_stopbits = StopBits.None;
-            if (str_var == "One")
+            if (stopbits_name == "One")
             {
                 ser_set.serial_stopbits = StopBits.One;
             }
-            if (str_var == "OnePointFive")
+            if (stopbits_name == "OnePointFive")
             {
                 ser_set.serial_stopbits = StopBits.OnePointFive;
             }
-            if (str_var == "Two")
+            if (stopbits_name == "Two")
             {
                 ser_set.serial_stopbits = StopBits.Two;
             }

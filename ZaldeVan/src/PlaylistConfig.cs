@@ -262,27 +262,27 @@ namespace ZaldeVan
 
 		private string CheckPlaylistName(string name)
 		{
-			bool tt = false;
-			int t2 = 0;
-			string name2 = name;
+			bool taken = false;
+			int suffix = 0;
+			string candidate = name;
 			// Tries the name as given, then "-1", "-2" and so on; with "New Playlist" and "New
 			// Playlist-1" taken the result is "New Playlist-2". With no playlists the name is
 			// returned unchanged.
 			do
 			{
-				tt = false;
-				if(t2 != 0) name2 = name + "-" + t2.ToString();
+				taken = false;
+				if(suffix != 0) candidate = name + "-" + suffix.ToString();
 				if(playlists != null)
 				{
 					foreach(kmsplynet.external_playlists k in playlists)
 					{
-						if(k.name == name2) { tt = true; break; }
+						if(k.name == candidate) { taken = true; break; }
 					}
 				}
-				t2++;
-			} while(tt);
+				suffix++;
+			} while(taken);
 
-			return name2;
+			return candidate;
 		}
 
 		//------------------------------------------------------------

@@ -551,8 +551,8 @@ namespace ZaldeVan
 
 		private void PlConfigBPPageText_KeyDown(object sender, KeyEventArgs e)
 		{
-			// 13 is the Enter key; e is passed as null, which the Leave handler does not read.
-			if(e.KeyValue == 13) 
+			// e is passed as null, which the Leave handler does not read.
+			if(e.KeyValue == (int)Keys.Enter) 
 			{
 				PlConfigBCountText_Leave(sender, null);
 				e.Handled = true;

@@ -799,12 +799,12 @@ namespace NordeLix
         {
             string tmpstr;
             if (OnNewLog == null) OnNewLog += new Del_OnNewLog(NativeMethods_OnNewLog);
-            if ((inputdevices == null) | (link == null)) { tmpstr = "audiolib (newAudioMixer):\nSome arguments are zero!"; OnNewLog(this, new log.LogEventArgs(tmpstr, 0)); return -1; }
-            if (inputdevices.Length != link.Length) { tmpstr = "audiolib (newAudioMixer):\n Inputdevices and Link - Array must have the same size!"; OnNewLog(this, new log.LogEventArgs(tmpstr, 0)); return -1; }
-            if ((buffer_ms < 1) | (buffer_ms > 1000)) { tmpstr = "audiolib (newAudioMixer):\nBuffertime have to be between 1 and 1000 ms!"; OnNewLog(this, new log.LogEventArgs(tmpstr, 0)); return -1; }
-            if ((bytespersample != 2) & (bytespersample != 4)) { tmpstr = "audiolib (newAudioMixer):\nBytespersample have to be 2 or 4!"; OnNewLog(this, new log.LogEventArgs(tmpstr, 0)); return -1; }
+            if ((inputdevices == null) | (link == null)) { tmpstr = "audiolib (newAudioMixer):\nSome arguments are zero!"; OnNewLog(this, new log.LogEventArgs(tmpstr, log.logType.ERROR)); return -1; }
+            if (inputdevices.Length != link.Length) { tmpstr = "audiolib (newAudioMixer):\n Inputdevices and Link - Array must have the same size!"; OnNewLog(this, new log.LogEventArgs(tmpstr, log.logType.ERROR)); return -1; }
+            if ((buffer_ms < 1) | (buffer_ms > 1000)) { tmpstr = "audiolib (newAudioMixer):\nBuffertime have to be between 1 and 1000 ms!"; OnNewLog(this, new log.LogEventArgs(tmpstr, log.logType.ERROR)); return -1; }
+            if ((bytespersample != 2) & (bytespersample != 4)) { tmpstr = "audiolib (newAudioMixer):\nBytespersample have to be 2 or 4!"; OnNewLog(this, new log.LogEventArgs(tmpstr, log.logType.ERROR)); return -1; }
 
-            int akt_nr = getNewMixerData(); if (akt_nr == -1) { tmpstr = "audiolib (newAudioMixer):\nError while allocating mixer data!"; OnNewLog(this, new log.LogEventArgs(tmpstr, 0)); return -1; }
+            int akt_nr = getNewMixerData(); if (akt_nr == -1) { tmpstr = "audiolib (newAudioMixer):\nError while allocating mixer data!"; OnNewLog(this, new log.LogEventArgs(tmpstr, log.logType.ERROR)); return -1; }
 
 
 
@@ -870,7 +870,7 @@ namespace NordeLix
                             if (mixer_data[akt_nr].getInputBuffer(j) == (IntPtr)null) { break; }
                             Marshal.FreeHGlobal(mixer_data[akt_nr].getInputBuffer(j));
                         }
-                        OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while reading input channel count!", 0));
+                        OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while reading input channel count!", log.logType.ERROR));
                         return -1;
                     }
                     mixer_data[akt_nr].setInputBuffer(Marshal.AllocHGlobal(bufferlength * in_channels), i * 2);
@@ -886,7 +886,7 @@ namespace NordeLix
                         if (mixer_data[akt_nr].getInputBuffer(j) == (IntPtr)null) { break; }
                         Marshal.FreeHGlobal(mixer_data[akt_nr].getInputBuffer(j));
                     };
-                    OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\n" + e.Message, 0));
+                    OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\n" + e.Message, log.logType.ERROR));
 
                     return -1;
                 };
@@ -910,7 +910,7 @@ namespace NordeLix
                         Marshal.FreeHGlobal(mixer_data[akt_nr].getOutputBuffer(j));
                     }
 
-                    OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\n" + e.Message, 0));
+                    OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\n" + e.Message, log.logType.ERROR));
                     return -1;
                 };
 
@@ -965,7 +965,7 @@ namespace NordeLix
                         if ((s1 != 0) | (s2 != 0))
                         {
                             Delete_newAudioMixer_Memory_PrepareHeader(akt_nr, i);
-                            OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while waveInPrepareHeader Nr.:" + s1.ToString()+"/"+s2.ToString(), 0));
+                            OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while waveInPrepareHeader Nr.:" + s1.ToString()+"/"+s2.ToString(), log.logType.ERROR));
                             return -1;
                         }
 
@@ -975,7 +975,7 @@ namespace NordeLix
 
                         Delete_newAudioMixer_Memory_PrepareHeader(akt_nr, i);
 
-                        OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while waveOutOpen Nr.:" + res.ToString(), 0));
+                        OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while waveOutOpen Nr.:" + res.ToString(), log.logType.ERROR));
 
                         return -1;
                     };
@@ -984,7 +984,7 @@ namespace NordeLix
                 catch (Exception e)
                 {
                     Delete_newAudioMixer_Memory_PrepareHeader(akt_nr, i);
-                    OnNewLog(this, new log.LogEventArgs(e.Message, 0));
+                    OnNewLog(this, new log.LogEventArgs(e.Message, log.logType.ERROR));
                     return -1;
                 };
             }
@@ -1034,7 +1034,7 @@ namespace NordeLix
                     if ((s1 != 0) | (k1 != 0))
                     {
                         Delete_newAudioMixer_Memory_OutPrepareHeader(akt_nr); 
-                        OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while prepare waveOutHeader - Errnr:" + s1.ToString() + "/" + k1.ToString(), 0));
+                        OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while prepare waveOutHeader - Errnr:" + s1.ToString() + "/" + k1.ToString(), log.logType.ERROR));
                         return -1;
                     }
 
@@ -1043,7 +1043,7 @@ namespace NordeLix
                 {
                     Delete_newAudioMixer_Memory_OutPrepareHeader(akt_nr);
 
-                    OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while open waveOut!", 0));
+                    OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while open waveOut!", log.logType.ERROR));
                     return -1;
                 };
             }
@@ -1051,7 +1051,7 @@ namespace NordeLix
             {
                 Delete_newAudioMixer_Memory_OutPrepareHeader(akt_nr);
 
-                OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\n" + e.Message, 0));
+                OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\n" + e.Message, log.logType.ERROR));
                 return -1;
             };
 
@@ -1209,7 +1209,7 @@ namespace NordeLix
             }
             catch (Exception e)
             {
-                OnNewLog(this, new log.LogEventArgs("audiolib (getNewMixerData):" + "\n" + e.Message, 0));
+                OnNewLog(this, new log.LogEventArgs("audiolib (getNewMixerData):" + "\n" + e.Message, log.logType.ERROR));
                 return -1;
             };
             int new_nr = mixer_data.Length - 1;
@@ -3136,7 +3136,7 @@ namespace NordeLix
             }
             catch (Exception e)
             {
-                OnNewLog(this, new log.LogEventArgs("audiolib (OpenAudioFile):\n" + e.Message, 0));
+                OnNewLog(this, new log.LogEventArgs("audiolib (OpenAudioFile):\n" + e.Message, log.logType.ERROR));
                 return -1;
             }
 
@@ -3292,7 +3292,7 @@ namespace NordeLix
             }
             catch (Exception memerr)
             {
-                OnNewLog(this, new log.LogEventArgs("audiolib (OpenWaveAudioFile/1):" + "\n" + memerr.Message, 0));
+                OnNewLog(this, new log.LogEventArgs("audiolib (OpenWaveAudioFile/1):" + "\n" + memerr.Message, log.logType.ERROR));
                 deleteAudioStructure(new_handle);
                 fs.Close();
                 return -1;
@@ -3307,7 +3307,7 @@ namespace NordeLix
             }
             catch (Exception memerr)
             {
-                OnNewLog (this, new log.LogEventArgs("audiolib (OpenWaveAudioFile/2):" + "\n" + memerr.Message, 0));
+                OnNewLog (this, new log.LogEventArgs("audiolib (OpenWaveAudioFile/2):" + "\n" + memerr.Message, log.logType.ERROR));
                 Marshal.FreeHGlobal(audio_data[akt_nr].buffer[0]);
                 deleteAudioStructure(new_handle);
                 fs.Close();
@@ -3321,7 +3321,7 @@ namespace NordeLix
             }
             catch (Exception memerr)
             {
-                OnNewLog (this, new log.LogEventArgs("audiolib (OpenWaveAudioFile/3):" + "\n" + memerr.Message, 0));
+                OnNewLog (this, new log.LogEventArgs("audiolib (OpenWaveAudioFile/3):" + "\n" + memerr.Message, log.logType.ERROR));
                 Marshal.FreeHGlobal(audio_data[akt_nr].buffer[0]);
                 Marshal.FreeHGlobal(audio_data[akt_nr].buffer[1]);
                 deleteAudioStructure(new_handle);
@@ -3336,7 +3336,7 @@ namespace NordeLix
             }
             catch (Exception memerr)
             {
-                OnNewLog (this, new log.LogEventArgs("audiolib (OpenWaveAudioFile/4):" + "\n" + memerr.Message,0));
+                OnNewLog (this, new log.LogEventArgs("audiolib (OpenWaveAudioFile/4):" + "\n" + memerr.Message, log.logType.ERROR));
                 Marshal.FreeHGlobal(audio_data[akt_nr].buffer[0]);
                 Marshal.FreeHGlobal(audio_data[akt_nr].buffer[1]);
                 Marshal.FreeHGlobal(audio_data[akt_nr].tc_buffer[0]);
@@ -3494,7 +3494,7 @@ namespace NordeLix
             }
             catch (Exception e)
             {
-                OnNewLog (this, new log.LogEventArgs("audiolib (getWaveFormValues):" + "\n" + e.Message, 0));
+                OnNewLog (this, new log.LogEventArgs("audiolib (getWaveFormValues):" + "\n" + e.Message, log.logType.ERROR));
                 return;
             }
 
@@ -3859,7 +3859,7 @@ namespace NordeLix
 
 
 
-                log.LogEventArgs err_event = new log.LogEventArgs(ToString() + "// StartVox: " + tt, 0);
+                log.LogEventArgs err_event = new log.LogEventArgs(ToString() + "// StartVox: " + tt, log.logType.ERROR);
 
                 OnNewLog(this, err_event);
 

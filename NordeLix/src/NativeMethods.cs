@@ -760,7 +760,7 @@ namespace NordeLix
             b = Winmm.waveOutWrite(mixer_data[nr].getOutDeviceHandle(), mixer_data[nr].getOutWaveHeaderPointer(0), Convert.ToUInt32(Marshal.SizeOf(mixer_data[nr].out_whdr[0])));
             int w = Winmm.waveOutWrite(mixer_data[nr].getOutDeviceHandle(), mixer_data[nr].getOutWaveHeaderPointer(1), Convert.ToUInt32(Marshal.SizeOf(mixer_data[nr].out_whdr[1])));
             mixer_data[nr].out_akt_buffer = 0;
-            if ((b != 0) | (w != 0))
+            if ((b != MMSYSERR_NOERROR) | (w != MMSYSERR_NOERROR))
                 return false;
 
 
@@ -774,7 +774,7 @@ namespace NordeLix
 
                 int r = Winmm.waveInStart(mixer_data[nr].getInDeviceHandle(i));
                 mixer_data[nr].in_akt_buffer[i] = 0;
-                if ((l != 0) | (r != 0))
+                if ((l != MMSYSERR_NOERROR) | (r != MMSYSERR_NOERROR))
                 {
 
                     for (int j = 0; j < i; j++)
@@ -933,7 +933,7 @@ namespace NordeLix
                     IntPtr tInstance = (IntPtr)null;
                     int res = Winmm.waveInOpen(ref tInstance, (uint)mixer_data[akt_nr].in_devices[i], ref mixer_data[akt_nr].in_wfx[i], mixer_data[akt_nr].in_callback[i], (IntPtr)it, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT);
 
-                    if (res == 0)
+                    if (res == MMSYSERR_NOERROR)
                     {
                         mixer_data[akt_nr].setInDeviceHandle(tInstance, i);
                         mixer_data[akt_nr].setInWaveHeaderPointer(Marshal.AllocHGlobal(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2])), i * 2);
@@ -962,7 +962,7 @@ namespace NordeLix
                         int s1 = Winmm.waveInPrepareHeader(mixer_data[akt_nr].getInDeviceHandle(i), mixer_data[akt_nr].getInWaveHeaderPointer(i * 2), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2])));
                         int s2 = Winmm.waveInPrepareHeader(mixer_data[akt_nr].getInDeviceHandle(i), mixer_data[akt_nr].getInWaveHeaderPointer(i * 2 +1), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2 +1])));
 
-                        if ((s1 != 0) | (s2 != 0))
+                        if ((s1 != MMSYSERR_NOERROR) | (s2 != MMSYSERR_NOERROR))
                         {
                             Delete_newAudioMixer_Memory_PrepareHeader(akt_nr, i);
                             OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while waveInPrepareHeader Nr.:" + s1.ToString()+"/"+s2.ToString(), log.logType.ERROR));
@@ -1003,7 +1003,7 @@ namespace NordeLix
 
                 mixer_data[akt_nr].out_callback = new waveOutProc(MixerWaveOutCallback);
                 IntPtr tInstance = (IntPtr)null;
-                if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(mixer_data[akt_nr].out_device), ref mixer_data[akt_nr].out_wfx, mixer_data[akt_nr].out_callback, (IntPtr)akt_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == 0)
+                if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(mixer_data[akt_nr].out_device), ref mixer_data[akt_nr].out_wfx, mixer_data[akt_nr].out_callback, (IntPtr)akt_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
                 {
                     
                     mixer_data[akt_nr].setOutDeviceHandle(tInstance);
@@ -1031,7 +1031,7 @@ namespace NordeLix
                     int s1=Winmm.waveOutPrepareHeader(mixer_data[akt_nr].getOutDeviceHandle(), mixer_data[akt_nr].out_p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].out_whdr[0])));
                     int k1=Winmm.waveOutPrepareHeader(mixer_data[akt_nr].getOutDeviceHandle(), mixer_data[akt_nr].out_p_whdr[1], Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].out_whdr[1])));
 
-                    if ((s1 != 0) | (k1 != 0))
+                    if ((s1 != MMSYSERR_NOERROR) | (k1 != MMSYSERR_NOERROR))
                     {
                         Delete_newAudioMixer_Memory_OutPrepareHeader(akt_nr); 
                         OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while prepare waveOutHeader - Errnr:" + s1.ToString() + "/" + k1.ToString(), log.logType.ERROR));
@@ -1401,7 +1401,7 @@ namespace NordeLix
             audio_data[nr].callback = new waveOutProc(InternalCallback);
 
             IntPtr tInstance = (IntPtr)null;
-            if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(device), ref audio_data[nr].wfe, audio_data[nr].callback, (IntPtr)nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == 0)
+            if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(device), ref audio_data[nr].wfe, audio_data[nr].callback, (IntPtr)nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
             {
                 audio_data[nr].set_device_handle(tInstance);
                 Winmm.waveOutSetVolume(audio_data[nr].get_device_handle(), uint.MaxValue);
@@ -1424,7 +1424,7 @@ namespace NordeLix
                 audio_data[nr].whdr[0].dwFlags = WAVEHDRFLAGS.WHDR_BEGINLOOP | WAVEHDRFLAGS.WHDR_ENDLOOP;
                 audio_data[nr].whdr[0].set_lpnext((IntPtr)null);
                 Marshal.StructureToPtr(audio_data[nr].whdr[0], audio_data[nr].p_whdr[0], true);
-                if (Winmm.waveOutPrepareHeader(audio_data[nr].get_device_handle(), audio_data[nr].p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[0]))) == 0)
+                if (Winmm.waveOutPrepareHeader(audio_data[nr].get_device_handle(), audio_data[nr].p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[0]))) == MMSYSERR_NOERROR)
                 {
 
                     Winmm.waveOutWrite(audio_data[nr].get_device_handle(), audio_data[nr].p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[0])));
@@ -1489,7 +1489,7 @@ namespace NordeLix
             audio_data[nr].callback = new waveOutProc(InternalCallback);
 
             tInstance = (IntPtr)null;
-            if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(audio_data[nr].device_id), ref audio_data[nr].wfe, audio_data[nr].callback, (IntPtr)nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == 0)
+            if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(audio_data[nr].device_id), ref audio_data[nr].wfe, audio_data[nr].callback, (IntPtr)nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
             {
                 audio_data[nr].set_device_handle(tInstance);
                 Winmm.waveOutSetVolume(audio_data[nr].get_device_handle(), uint.MaxValue);
@@ -1580,7 +1580,7 @@ namespace NordeLix
                 Winmm.waveOutPrepareHeader(audio_data[nr].get_device_handle(), audio_data[nr].p_whdr[1], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[1])));
 
                 Marshal.StructureToPtr(audio_data[nr].whdr[0], audio_data[nr].p_whdr[0], true);
-                if (Winmm.waveOutPrepareHeader(audio_data[nr].get_device_handle(), audio_data[nr].p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[0]))) == 0)
+                if (Winmm.waveOutPrepareHeader(audio_data[nr].get_device_handle(), audio_data[nr].p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[0]))) == MMSYSERR_NOERROR)
                 {
                     if (audio_data[nr].tc_enable)
                     {
@@ -2541,7 +2541,7 @@ namespace NordeLix
         public int getInputDeviceChannels(int devicenr)
         {
             WAVEINCAPS tret = new WAVEINCAPS();
-            if (Winmm.waveInGetDevCaps((IntPtr)devicenr, ref tret, Convert.ToUInt32(Marshal.SizeOf(tret))) == 0)
+            if (Winmm.waveInGetDevCaps((IntPtr)devicenr, ref tret, Convert.ToUInt32(Marshal.SizeOf(tret))) == MMSYSERR_NOERROR)
             {
                 return tret.wChannels;
             }
@@ -2639,7 +2639,7 @@ namespace NordeLix
             int ret = Winmm.midiOutOpen(ref tInstance, Convert.ToUInt32(midi_data[new_nr].device_nr), midi_data[new_nr].midi_out_callback, (IntPtr)new_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION);
             midi_data[new_nr].set_midi_device_handle(tInstance);
 
-            if (ret == 0) { return new_handle; }
+            if (ret == MMSYSERR_NOERROR) { return new_handle; }
 
             midi_data[new_nr].set_midi_device_handle((IntPtr)null);
             Array.Resize(ref midi_data, midi_data.Length - 1);
@@ -2688,9 +2688,9 @@ namespace NordeLix
             midi_data[new_nr].set_midi_device_handle(tInstance);
 
 
-            if (ret == 0)
+            if (ret == MMSYSERR_NOERROR)
             {
-                if (Winmm.midiInStart(midi_data[new_nr].get_midi_device_handle()) != 0) { Winmm.midiInClose(midi_data[new_nr].get_midi_device_handle()); midi_data[new_nr].set_midi_device_handle((IntPtr)null); Array.Resize(ref midi_data, midi_data.Length - 1); return -1; };
+                if (Winmm.midiInStart(midi_data[new_nr].get_midi_device_handle()) != MMSYSERR_NOERROR) { Winmm.midiInClose(midi_data[new_nr].get_midi_device_handle()); midi_data[new_nr].set_midi_device_handle((IntPtr)null); Array.Resize(ref midi_data, midi_data.Length - 1); return -1; };
 
                 if (OnMidiCommand == null) OnMidiCommand += new Del_MidiCommand(NativeMethods_OnMidiCommand);
                 return new_handle;
@@ -2839,7 +2839,7 @@ namespace NordeLix
             TCConv_Waveformatex.nBlockAlign = (short)(2 * channel_count);
             TCConv_Waveformatex.cbSize = 0;
 
-            if (Winmm.waveInOpen(ref TCConv_devicehandle, (uint)audio_input_device, ref TCConv_Waveformatex, null, (IntPtr)0, WAVEOPENFLAGS.CALLBACK_NULL) != 0)
+            if (Winmm.waveInOpen(ref TCConv_devicehandle, (uint)audio_input_device, ref TCConv_Waveformatex, null, (IntPtr)0, WAVEOPENFLAGS.CALLBACK_NULL) != MMSYSERR_NOERROR)
             {
                 return false;
             }
@@ -2868,7 +2868,7 @@ namespace NordeLix
             TCConv_Array = Marshal.AllocHGlobal(10);
 
             TCConv_WaveHdrSize = Convert.ToUInt32(Marshal.SizeOf(TCConv_WaveHdr[0]));
-            if (Winmm.waveInPrepareHeader(TCConv_devicehandle, TCConv_WaveHdrPtr[0], TCConv_WaveHdrSize) != 0)
+            if (Winmm.waveInPrepareHeader(TCConv_devicehandle, TCConv_WaveHdrPtr[0], TCConv_WaveHdrSize) != MMSYSERR_NOERROR)
             {
                 Marshal.FreeHGlobal(TCConv_WaveHdrPtr[0]);
                 Marshal.FreeHGlobal(TCConv_WaveHdrPtr[1]);
@@ -3847,9 +3847,9 @@ namespace NordeLix
                 vox_data[new_nr].wptr = IntPtr.Zero;
                 res = Winmm.waveInOpen(ref vox_data[new_nr].wptr, (uint)devid, ref vox_data[new_nr].wex, null, (IntPtr)0, WAVEOPENFLAGS.CALLBACK_NULL);
                 j++;
-            } while ((res != 0) & (j < rates.Length));
+            } while ((res != MMSYSERR_NOERROR) & (j < rates.Length));
 
-            if (res != 0)
+            if (res != MMSYSERR_NOERROR)
             {
                 //error
 
@@ -3889,7 +3889,7 @@ namespace NordeLix
             Winmm.waveInPrepareHeader(vox_data[new_nr].wptr, vox_data[new_nr].pwhdr, Convert.ToUInt32(Marshal.SizeOf(vox_data[new_nr].whdr)));
             res = Winmm.waveInAddBuffer(vox_data[new_nr].wptr, vox_data[new_nr].pwhdr, Convert.ToUInt32(Marshal.SizeOf(vox_data[new_nr].whdr)));
 
-            if (res != 0)
+            if (res != MMSYSERR_NOERROR)
             {
                 Marshal.FreeHGlobal(vox_data[new_nr].buffer);
 

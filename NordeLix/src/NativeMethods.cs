@@ -1131,7 +1131,7 @@ namespace NordeLix
         void MixerWaveInCallback(IntPtr waveInHandle, WAVEINMESSAGE message, IntPtr instance, IntPtr param1, IntPtr param2)
         {
             int t = (int)instance;
-            int akt_cp_nr = (int)(t & 65535);
+            int akt_cp_nr = t & 65535;
             int akt_mix_nr = (int)((t & 4294901760)>>16);
             if (message == WAVEINMESSAGE.MM_WIM_DATA)
             {
@@ -1300,10 +1300,10 @@ namespace NordeLix
                         if (audio_data[nr].tc_enable)
                         {
                             Winmm.waveOutReset(audio_data[nr].get_tc_device_handle());
-                            Winmm.waveOutUnprepareHeader(audio_data[nr].get_tc_device_handle(), (IntPtr)audio_data[nr].tc_p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].tc_whdr[0])));
-                            Winmm.waveOutUnprepareHeader(audio_data[nr].get_tc_device_handle(), (IntPtr)audio_data[nr].tc_p_whdr[1], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].tc_whdr[1])));
-                            Marshal.FreeHGlobal((IntPtr)audio_data[nr].tc_p_whdr[0]);
-                            Marshal.FreeHGlobal((IntPtr)audio_data[nr].tc_p_whdr[1]);
+                            Winmm.waveOutUnprepareHeader(audio_data[nr].get_tc_device_handle(), audio_data[nr].tc_p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].tc_whdr[0])));
+                            Winmm.waveOutUnprepareHeader(audio_data[nr].get_tc_device_handle(), audio_data[nr].tc_p_whdr[1], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].tc_whdr[1])));
+                            Marshal.FreeHGlobal(audio_data[nr].tc_p_whdr[0]);
+                            Marshal.FreeHGlobal(audio_data[nr].tc_p_whdr[1]);
                             audio_data[nr].tc_p_whdr[0] = (IntPtr)null;
                             audio_data[nr].tc_p_whdr[1] = (IntPtr)null;
                             Winmm.waveOutClose(audio_data[nr].get_tc_device_handle());
@@ -1311,10 +1311,10 @@ namespace NordeLix
                         };
 
                         Winmm.waveOutReset(audio_data[nr].get_device_handle());
-                        Winmm.waveOutUnprepareHeader(audio_data[nr].get_device_handle(), (IntPtr)audio_data[nr].p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[0])));
-                        Winmm.waveOutUnprepareHeader(audio_data[nr].get_device_handle(), (IntPtr)audio_data[nr].p_whdr[1], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[1])));
-                        Marshal.FreeHGlobal((IntPtr)audio_data[nr].p_whdr[0]);
-                        Marshal.FreeHGlobal((IntPtr)audio_data[nr].p_whdr[1]);
+                        Winmm.waveOutUnprepareHeader(audio_data[nr].get_device_handle(), audio_data[nr].p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[0])));
+                        Winmm.waveOutUnprepareHeader(audio_data[nr].get_device_handle(), audio_data[nr].p_whdr[1], Convert.ToUInt32(Marshal.SizeOf(audio_data[nr].whdr[1])));
+                        Marshal.FreeHGlobal(audio_data[nr].p_whdr[0]);
+                        Marshal.FreeHGlobal(audio_data[nr].p_whdr[1]);
                         audio_data[nr].p_whdr[0] = (IntPtr)null;
                         audio_data[nr].p_whdr[1] = (IntPtr)null;
 
@@ -1711,7 +1711,7 @@ namespace NordeLix
                                     }
 
 
-                                    Marshal.Copy(val, 0, (IntPtr)audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
+                                    Marshal.Copy(val, 0, audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
 
                                     calc_nr += audio_data[handle].bytes_per_sample;
 
@@ -1754,7 +1754,7 @@ namespace NordeLix
                                     }
                                     else
                                     {
-                                        Marshal.Copy((IntPtr)audio_data[handle].buffer[audio_nr] + calc_nr, val, 0, audio_data[handle].bytes_per_sample);
+                                        Marshal.Copy(audio_data[handle].buffer[audio_nr] + calc_nr, val, 0, audio_data[handle].bytes_per_sample);
                                     };
                                     int oldval = 0;
                                     if (audio_data[handle].bytes_per_sample == 1) { oldval = Convert.ToInt32(Convert.ToUInt32(val[0])); };
@@ -1762,7 +1762,7 @@ namespace NordeLix
                                     if (audio_data[handle].bytes_per_sample == 4) { oldval = Convert.ToInt32(BitConverter.ToInt32(val, 0)); };
 
 
-                                    fo_value = Math.Log((double)(calc_out_len - fade_out_at) * moire, log_basis) + log_base;
+                                    fo_value = Math.Log((calc_out_len - fade_out_at) * moire, log_basis) + log_base;
                                     if (fo_value > 1) fo_value = 1; 
                                     if (fo_value < 0) fo_value = 0; 
 
@@ -1792,7 +1792,7 @@ namespace NordeLix
                                         oldval = oldval >> 8;
                                     }
 
-                                    Marshal.Copy(val, 0, (IntPtr)audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
+                                    Marshal.Copy(val, 0, audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
 
                                     calc_nr += audio_data[handle].bytes_per_sample;
 
@@ -1838,7 +1838,7 @@ namespace NordeLix
                                         oldval = oldval >> 8;
                                     }
 
-                                    Marshal.Copy(val, 0, (IntPtr)audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
+                                    Marshal.Copy(val, 0, audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
 
                                     calc_nr += audio_data[handle].bytes_per_sample;
 
@@ -1933,7 +1933,7 @@ namespace NordeLix
             if (type == 1) { audio_data[nr].fs.Seek(audio_data[nr].audio_data_start_in_file + audio_data[nr].audio_data_size - audio_data[nr].end_offset - len, SeekOrigin.Begin); }
             if (type == 2) //MITTE
             {
-                int len1 = (int)((long)len / (audio_data[nr].bytes_per_sample * audio_data[nr].channels) /(long) 2 * (audio_data[nr].channels * audio_data[nr].bytes_per_sample));
+                int len1 = (int)(len / (audio_data[nr].bytes_per_sample * audio_data[nr].channels) /(long) 2 * (audio_data[nr].channels * audio_data[nr].bytes_per_sample));
                 int len2 = (int)len - len1;
 
                 audio_data[nr].fs.Seek(audio_data[nr].audio_data_start_in_file + audio_data[nr].audio_data_size - audio_data[nr].end_offset - len2, SeekOrigin.Begin);
@@ -1942,7 +1942,7 @@ namespace NordeLix
                 audio_data[nr].fs.Read(getpartdata, len2, len1);
             }
             else audio_data[nr].fs.Read(getpartdata, 0, (int)len);
-            Marshal.Copy(getpartdata, 0, audio_data[nr].buffer[0], (int)buffersize);
+            Marshal.Copy(getpartdata, 0, audio_data[nr].buffer[0], buffersize);
             return buffersize;
         }
 
@@ -2132,7 +2132,7 @@ namespace NordeLix
                 };
                 bool high = audio_data[nr].tc_akt_high;
 
-                if ((((double)audio_data[nr].tc_akt_bit - (double)akt_bit) >= 0.5) & bitval)
+                if (((audio_data[nr].tc_akt_bit - (double)akt_bit) >= 0.5) & bitval)
                 {
                     high = !high;
                 }
@@ -2190,7 +2190,7 @@ namespace NordeLix
             } while (count < audio_data[nr].buffer_size);
 
 
-            Marshal.Copy(buffer, 0, audio_data[nr].tc_buffer[buffernumber], (int)audio_data[nr].buffer_size);
+            Marshal.Copy(buffer, 0, audio_data[nr].tc_buffer[buffernumber], audio_data[nr].buffer_size);
         }
 
         private void AddFrame(ref TC tc, double framerate, bool dropframe)
@@ -2280,7 +2280,7 @@ namespace NordeLix
 
         private void SetFrames(ref TC tc, bool dropframe)
         {
-            int tenns_val = (int)(tc.frame % 10);
+            int tenns_val = tc.frame % 10;
             tc.rawtc[0] = (byte)tenns_val;
             tenns_val = (int)((double)tc.frame / 10);
             if (dropframe) tenns_val = tenns_val + 4;
@@ -2291,7 +2291,7 @@ namespace NordeLix
 
         private void SetSeconds(ref TC tc)
         {
-            int tenns_val = (int)(tc.sec % 10);
+            int tenns_val = tc.sec % 10;
             tc.rawtc[2] = (byte)tenns_val;
             tenns_val = (int)((double)tc.sec / 10);
             tc.rawtc[3] = (byte)tenns_val;
@@ -2301,7 +2301,7 @@ namespace NordeLix
 
         private void SetMinutes(ref TC tc)
         {
-            int tenns_val = (int)(tc.min % 10);
+            int tenns_val = tc.min % 10;
             tc.rawtc[4] = (byte)tenns_val;
             tenns_val = (int)((double)tc.min / 10);
             tc.rawtc[5] = (byte)tenns_val;
@@ -2311,7 +2311,7 @@ namespace NordeLix
 
         private void SetHours(ref TC tc)
         {
-            int tenns_val = (int)(tc.hour % 10);
+            int tenns_val = tc.hour % 10;
             tc.rawtc[6] = (byte)tenns_val;
             tenns_val = (int)((double)tc.hour / 10);
             tc.rawtc[7] = (byte)tenns_val;
@@ -2467,7 +2467,7 @@ namespace NordeLix
             audio_data[nr].tc_framerate = framerate;
             if ((framerate == 30) && dropframe) audio_data[nr].tc_framerate = 29.97;
             audio_data[nr].tc_dropframe = dropframe;
-            audio_data[nr].tc_smpl_add = 1 / ((1 / (double)(audio_data[nr].tc_framerate * 80)) / (1d / audio_data[nr].sample_rate));
+            audio_data[nr].tc_smpl_add = 1 / ((1 / (audio_data[nr].tc_framerate * 80)) / (1d / audio_data[nr].sample_rate));
 
             if (audio_data[nr].tc_enable) { audio_data[nr].akt_play_pos = 0; LoadNewData(nr, -1, 0, false, true); };
         }
@@ -3383,7 +3383,7 @@ namespace NordeLix
             audio_data[akt_nr].tc_akt_high = true;
 
 
-            audio_data[akt_nr].tc_smpl_add = 1 / ((1 / (double)(audio_data[akt_nr].tc_framerate * 80)) / (1d / audio_data[akt_nr].sample_rate));
+            audio_data[akt_nr].tc_smpl_add = 1 / ((1 / (audio_data[akt_nr].tc_framerate * 80)) / (1d / audio_data[akt_nr].sample_rate));
 
 
 
@@ -3476,7 +3476,7 @@ namespace NordeLix
         {
 
             int nr = getNrFromHandle(handle);
-            int next_pos = (int)((audio_data[nr].bytes_per_sample * audio_data[nr].channels));
+            int next_pos = audio_data[nr].bytes_per_sample * audio_data[nr].channels;
             int pos_jump = (int)(((float)audio_data[nr].audio_data_size / next_pos / count));
             if (pos_jump == 0) return;
 
@@ -3515,7 +3515,7 @@ namespace NordeLix
                     for (int j = 0; j < audio_data[nr].channels; j++)
                     {
                         byte[] subbuffer = new byte[audio_data[nr].bytes_per_sample];
-                        Buffer.BlockCopy(draw_read_buffer, h * next_pos + j * audio_data[nr].bytes_per_sample, subbuffer, 0, (int)(audio_data[nr].bytes_per_sample));
+                        Buffer.BlockCopy(draw_read_buffer, h * next_pos + j * audio_data[nr].bytes_per_sample, subbuffer, 0, audio_data[nr].bytes_per_sample);
 
                         int val = GetAudioValue(subbuffer);
                         if (val <= 0) { if (negbuf[j] > val) negbuf[j] = val; };
@@ -3523,7 +3523,7 @@ namespace NordeLix
                     };
 
 
-                int calclen = (int)((int)audio_data[nr].channels * 2 * i);
+                int calclen = (int)audio_data[nr].channels * 2 * i;
                 for (int j = 0; j < audio_data[nr].channels; j++)
                 {
                     samples[calclen] = posbuf[j];

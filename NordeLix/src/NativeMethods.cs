@@ -1136,8 +1136,8 @@ namespace NordeLix
             if (message == WAVEINMESSAGE.MM_WIM_DATA)
             {
                 Marshal.StructureToPtr(mixer_data[akt_mix_nr].in_whdr[akt_cp_nr*2+ mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]], mixer_data[akt_mix_nr].getInWaveHeaderPointer(akt_cp_nr*2 + mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]), true);
-                int a = Winmm.waveInPrepareHeader(mixer_data[akt_mix_nr].getInDeviceHandle(akt_cp_nr), mixer_data[akt_mix_nr].getInWaveHeaderPointer(akt_cp_nr*2+mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_mix_nr].in_whdr[akt_cp_nr*2 + mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]])));
-                int b = Winmm.waveInAddBuffer(mixer_data[akt_mix_nr].getInDeviceHandle(akt_cp_nr), mixer_data[akt_mix_nr].getInWaveHeaderPointer(akt_cp_nr*2+mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_mix_nr].in_whdr[akt_cp_nr*2 + mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]])));
+                Winmm.waveInPrepareHeader(mixer_data[akt_mix_nr].getInDeviceHandle(akt_cp_nr), mixer_data[akt_mix_nr].getInWaveHeaderPointer(akt_cp_nr*2+mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_mix_nr].in_whdr[akt_cp_nr*2 + mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]])));
+                Winmm.waveInAddBuffer(mixer_data[akt_mix_nr].getInDeviceHandle(akt_cp_nr), mixer_data[akt_mix_nr].getInWaveHeaderPointer(akt_cp_nr*2+mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_mix_nr].in_whdr[akt_cp_nr*2 + mixer_data[akt_mix_nr].in_akt_buffer[akt_cp_nr]])));
 
               
 
@@ -1346,7 +1346,6 @@ namespace NordeLix
 
 
                 long bytes_per_sec = (int)((double)audio_data[nr].sample_rate / 1000) * time_ms * audio_data[nr].bytes_per_sample * audio_data[nr].channels;
-                double sr_ms = ((double)audio_data[nr].sample_rate / 1000);
                 int addval = (int)(((long)((double)audio_data[nr].sample_rate / 1000 * ((double)time_ms + (double)audio_data[nr].tc_preroll_ms)) *audio_data[nr].tc_smpl_add / 80));
                 audio_data[nr].akt_tc.hour = audio_data[nr].start_tc.hour;
                 audio_data[nr].akt_tc.min = audio_data[nr].start_tc.min;
@@ -2990,8 +2989,7 @@ namespace NordeLix
 
         void NativeMethods_OnNewTCData(object sender, NewTCDataArgs e)
         {
-            string tstring = TCConvValue(e.tc_data.hour) + ":" + TCConvValue(e.tc_data.min) + ":" + TCConvValue(e.tc_data.sec) + ":" + TCConvValue(e.tc_data.frame);
-            TCConv_TC_String = tstring;
+            TCConv_TC_String = TCConvValue(e.tc_data.hour) + ":" + TCConvValue(e.tc_data.min) + ":" + TCConvValue(e.tc_data.sec) + ":" + TCConvValue(e.tc_data.frame);
         }
 
         private string TCConvValue(int val)
@@ -3316,7 +3314,6 @@ namespace NordeLix
 
             try
             {
-                byte[] ttt = new byte[bufferlength];
                 audio_data[akt_nr].tc_buffer[0] = Marshal.AllocHGlobal(bufferlength);
             }
             catch (Exception memerr)
@@ -3330,7 +3327,6 @@ namespace NordeLix
             }
             try
             {
-                byte[] ttt = new byte[bufferlength];
                 audio_data[akt_nr].tc_buffer[1] = Marshal.AllocHGlobal(bufferlength);
 
             }

@@ -2753,10 +2753,10 @@ namespace NordeLix
         {
             if (wmsg == (int)MIDIINMESSAGE.MM_MIDI_DATA)
             {
-                var command = Convert.ToByte((dwpara1 & 0xFF0000) >> 16);
+                var byte2 = Convert.ToByte((dwpara1 & 0xFF0000) >> 16);
                 var byte1 = Convert.ToByte((dwpara1 & 0xFF00) >> 8);
-                var channel = Convert.ToByte((dwpara1 & 0xF0) >> 4);
-                var byte2 = Convert.ToByte(dwpara1 & 0xF);
+                var command = Convert.ToByte((dwpara1 & 0xF0) >> 4);
+                var channel = Convert.ToByte(dwpara1 & 0xF);
 
                 int devnr = -1;
                 for (int i = 0; i < midi_data.Length; i++)
@@ -2768,7 +2768,7 @@ namespace NordeLix
                     };
                 }
                 if (OnMidiCommand != null)
-                    OnMidiCommand(this, new MidiEventArgs(channel, byte2, byte1, command, devnr));
+                    OnMidiCommand(this, new MidiEventArgs(command, channel, byte1, byte2, devnr));
             }
 
         }

@@ -929,13 +929,13 @@ namespace NordeLix
 
                     mixer_data[akt_nr].in_callback[i] = new waveInProc(MixerWaveInCallback);
 
-                    int it = ((akt_nr << 16) | i);
-                    IntPtr tInstance = (IntPtr)null;
-                    int res = Winmm.waveInOpen(ref tInstance, (uint)mixer_data[akt_nr].in_devices[i], ref mixer_data[akt_nr].in_wfx[i], mixer_data[akt_nr].in_callback[i], (IntPtr)it, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT);
+                    int instance = ((akt_nr << 16) | i);
+                    IntPtr device_handle = (IntPtr)null;
+                    int res = Winmm.waveInOpen(ref device_handle, (uint)mixer_data[akt_nr].in_devices[i], ref mixer_data[akt_nr].in_wfx[i], mixer_data[akt_nr].in_callback[i], (IntPtr)instance, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT);
 
                     if (res == MMSYSERR_NOERROR)
                     {
-                        mixer_data[akt_nr].setInDeviceHandle(tInstance, i);
+                        mixer_data[akt_nr].setInDeviceHandle(device_handle, i);
                         mixer_data[akt_nr].setInWaveHeaderPointer(Marshal.AllocHGlobal(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2])), i * 2);
                         mixer_data[akt_nr].setInWaveHeaderPointer(Marshal.AllocHGlobal(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2 + 1])), i * 2 + 1);
 
@@ -1002,11 +1002,11 @@ namespace NordeLix
                 mixer_data[akt_nr].out_wfx.wFormatTag = 1;
 
                 mixer_data[akt_nr].out_callback = new waveOutProc(MixerWaveOutCallback);
-                IntPtr tInstance = (IntPtr)null;
-                if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(mixer_data[akt_nr].out_device), ref mixer_data[akt_nr].out_wfx, mixer_data[akt_nr].out_callback, (IntPtr)akt_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
+                IntPtr device_handle = (IntPtr)null;
+                if (Winmm.waveOutOpen(ref device_handle, Convert.ToUInt32(mixer_data[akt_nr].out_device), ref mixer_data[akt_nr].out_wfx, mixer_data[akt_nr].out_callback, (IntPtr)akt_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
                 {
                     
-                    mixer_data[akt_nr].setOutDeviceHandle(tInstance);
+                    mixer_data[akt_nr].setOutDeviceHandle(device_handle);
                     mixer_data[akt_nr].out_whdr = new WaveHdr[2];
                     mixer_data[akt_nr].setOutWaveHeaderPointerLength(2);
                     mixer_data[akt_nr].setOutWaveHeaderPointer(Marshal.AllocHGlobal(Marshal.SizeOf(mixer_data[akt_nr].out_whdr[0])), 0);
@@ -1399,10 +1399,10 @@ namespace NordeLix
             audio_data[nr].wfe.cbSize = 0;
             audio_data[nr].callback = new waveOutProc(InternalCallback);
 
-            IntPtr tInstance = (IntPtr)null;
-            if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(device), ref audio_data[nr].wfe, audio_data[nr].callback, (IntPtr)nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
+            IntPtr device_handle = (IntPtr)null;
+            if (Winmm.waveOutOpen(ref device_handle, Convert.ToUInt32(device), ref audio_data[nr].wfe, audio_data[nr].callback, (IntPtr)nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
             {
-                audio_data[nr].set_device_handle(tInstance);
+                audio_data[nr].set_device_handle(device_handle);
                 Winmm.waveOutSetVolume(audio_data[nr].get_device_handle(), uint.MaxValue);
 
                 audio_data[nr].whdr = new WaveHdr[2];
@@ -1460,7 +1460,7 @@ namespace NordeLix
             audio_data[nr].fade_out_now_start = 0;
 
 
-            IntPtr tInstance;
+            IntPtr device_handle;
             if (audio_data[nr].tc_enable)
             {
                 audio_data[nr].tc_wfe = new WAVEFORMATEX();
@@ -1472,9 +1472,9 @@ namespace NordeLix
                 audio_data[nr].tc_wfe.nAvgBytesPerSec = (uint)(audio_data[nr].bytes_per_sample * audio_data[nr].channels) * audio_data[nr].sample_rate;
                 audio_data[nr].tc_wfe.cbSize = 0;
 
-                tInstance = (IntPtr)null;
-                Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(audio_data[nr].tc_device_id), ref audio_data[nr].tc_wfe, null, (IntPtr)null, WAVEOPENFLAGS.CALLBACK_NULL);
-                audio_data[nr].set_tc_device_handle(tInstance);
+                device_handle = (IntPtr)null;
+                Winmm.waveOutOpen(ref device_handle, Convert.ToUInt32(audio_data[nr].tc_device_id), ref audio_data[nr].tc_wfe, null, (IntPtr)null, WAVEOPENFLAGS.CALLBACK_NULL);
+                audio_data[nr].set_tc_device_handle(device_handle);
             };
 
             audio_data[nr].wfe = new WAVEFORMATEX();
@@ -1487,10 +1487,10 @@ namespace NordeLix
             audio_data[nr].wfe.cbSize = 0;
             audio_data[nr].callback = new waveOutProc(InternalCallback);
 
-            tInstance = (IntPtr)null;
-            if (Winmm.waveOutOpen(ref tInstance, Convert.ToUInt32(audio_data[nr].device_id), ref audio_data[nr].wfe, audio_data[nr].callback, (IntPtr)nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
+            device_handle = (IntPtr)null;
+            if (Winmm.waveOutOpen(ref device_handle, Convert.ToUInt32(audio_data[nr].device_id), ref audio_data[nr].wfe, audio_data[nr].callback, (IntPtr)nr, WAVEOPENFLAGS.CALLBACK_FUNCTION | WAVEOPENFLAGS.WAVE_FORMAT_DIRECT) == MMSYSERR_NOERROR)
             {
-                audio_data[nr].set_device_handle(tInstance);
+                audio_data[nr].set_device_handle(device_handle);
                 Winmm.waveOutSetVolume(audio_data[nr].get_device_handle(), uint.MaxValue);
                 int tsize = 0;
                 if (audio_data[nr].tc_enable)
@@ -2634,9 +2634,9 @@ namespace NordeLix
             midi_data[new_nr].midi_out_callback = new midiOutProc(MidiOutCallback);
             if (midi_data[new_nr].get_midi_device_handle() != (IntPtr)null) Winmm.midiOutClose(midi_data[new_nr].get_midi_device_handle());
 
-            IntPtr tInstance = (IntPtr)null;
-            int ret = Winmm.midiOutOpen(ref tInstance, Convert.ToUInt32(midi_data[new_nr].device_nr), midi_data[new_nr].midi_out_callback, (IntPtr)new_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION);
-            midi_data[new_nr].set_midi_device_handle(tInstance);
+            IntPtr device_handle = (IntPtr)null;
+            int ret = Winmm.midiOutOpen(ref device_handle, Convert.ToUInt32(midi_data[new_nr].device_nr), midi_data[new_nr].midi_out_callback, (IntPtr)new_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION);
+            midi_data[new_nr].set_midi_device_handle(device_handle);
 
             if (ret == MMSYSERR_NOERROR) { return new_handle; }
 
@@ -2682,9 +2682,9 @@ namespace NordeLix
             if (midi_data[new_nr].get_midi_device_handle() != (IntPtr)null) { Winmm.midiInStop(midi_data[new_nr].get_midi_device_handle()); Winmm.midiInClose(midi_data[new_nr].get_midi_device_handle()); };
 
 
-            IntPtr tInstance = (IntPtr)null;
-            int ret = Winmm.midiInOpen(ref tInstance, Convert.ToUInt32(midi_data[new_nr].device_nr), midi_data[new_nr].midi_callback, (IntPtr)new_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION);
-            midi_data[new_nr].set_midi_device_handle(tInstance);
+            IntPtr device_handle = (IntPtr)null;
+            int ret = Winmm.midiInOpen(ref device_handle, Convert.ToUInt32(midi_data[new_nr].device_nr), midi_data[new_nr].midi_callback, (IntPtr)new_nr, WAVEOPENFLAGS.CALLBACK_FUNCTION);
+            midi_data[new_nr].set_midi_device_handle(device_handle);
 
 
             if (ret == MMSYSERR_NOERROR)

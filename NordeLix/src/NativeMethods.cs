@@ -959,13 +959,13 @@ namespace NordeLix
 
                         Marshal.StructureToPtr(mixer_data[akt_nr].in_whdr[i * 2], mixer_data[akt_nr].in_p_whdr[i * 2], true);
                         Marshal.StructureToPtr(mixer_data[akt_nr].in_whdr[i * 2 + 1], mixer_data[akt_nr].in_p_whdr[i * 2 + 1], true);
-                        int s1 = Winmm.waveInPrepareHeader(mixer_data[akt_nr].getInDeviceHandle(i), mixer_data[akt_nr].getInWaveHeaderPointer(i * 2), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2])));
-                        int s2 = Winmm.waveInPrepareHeader(mixer_data[akt_nr].getInDeviceHandle(i), mixer_data[akt_nr].getInWaveHeaderPointer(i * 2 +1), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2 +1])));
+                        int res1 = Winmm.waveInPrepareHeader(mixer_data[akt_nr].getInDeviceHandle(i), mixer_data[akt_nr].getInWaveHeaderPointer(i * 2), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2])));
+                        int res2 = Winmm.waveInPrepareHeader(mixer_data[akt_nr].getInDeviceHandle(i), mixer_data[akt_nr].getInWaveHeaderPointer(i * 2 +1), Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].in_whdr[i * 2 +1])));
 
-                        if ((s1 != MMSYSERR_NOERROR) | (s2 != MMSYSERR_NOERROR))
+                        if ((res1 != MMSYSERR_NOERROR) | (res2 != MMSYSERR_NOERROR))
                         {
                             Delete_newAudioMixer_Memory_PrepareHeader(akt_nr, i);
-                            OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while waveInPrepareHeader Nr.:" + s1.ToString()+"/"+s2.ToString(), log.logType.ERROR));
+                            OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while waveInPrepareHeader Nr.:" + res1.ToString()+"/"+res2.ToString(), log.logType.ERROR));
                             return -1;
                         }
 
@@ -1028,13 +1028,13 @@ namespace NordeLix
                     mixer_data[akt_nr].out_whdr[1].set_lpnext(mixer_data[akt_nr].getOutWaveHeaderPointer(0));
                     Marshal.StructureToPtr(mixer_data[akt_nr].out_whdr[0], mixer_data[akt_nr].out_p_whdr[0], true);
                     Marshal.StructureToPtr(mixer_data[akt_nr].out_whdr[1], mixer_data[akt_nr].out_p_whdr[1], true);
-                    int s1=Winmm.waveOutPrepareHeader(mixer_data[akt_nr].getOutDeviceHandle(), mixer_data[akt_nr].out_p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].out_whdr[0])));
-                    int k1=Winmm.waveOutPrepareHeader(mixer_data[akt_nr].getOutDeviceHandle(), mixer_data[akt_nr].out_p_whdr[1], Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].out_whdr[1])));
+                    int res1=Winmm.waveOutPrepareHeader(mixer_data[akt_nr].getOutDeviceHandle(), mixer_data[akt_nr].out_p_whdr[0], Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].out_whdr[0])));
+                    int res2=Winmm.waveOutPrepareHeader(mixer_data[akt_nr].getOutDeviceHandle(), mixer_data[akt_nr].out_p_whdr[1], Convert.ToUInt32(Marshal.SizeOf(mixer_data[akt_nr].out_whdr[1])));
 
-                    if ((s1 != MMSYSERR_NOERROR) | (k1 != MMSYSERR_NOERROR))
+                    if ((res1 != MMSYSERR_NOERROR) | (res2 != MMSYSERR_NOERROR))
                     {
                         Delete_newAudioMixer_Memory_OutPrepareHeader(akt_nr); 
-                        OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while prepare waveOutHeader - Errnr:" + s1.ToString() + "/" + k1.ToString(), log.logType.ERROR));
+                        OnNewLog(this, new log.LogEventArgs("audiolib (newAudioMixer):\nError while prepare waveOutHeader - Errnr:" + res1.ToString() + "/" + res2.ToString(), log.logType.ERROR));
                         return -1;
                     }
 
@@ -2527,22 +2527,22 @@ namespace NordeLix
         public string[] getAudioInputDevices()
         {
             int numDevs = Winmm.waveInGetNumDevs();
-            string[] tret = new string[numDevs];
+            string[] names = new string[numDevs];
             for (int i = 0; i < numDevs; i++)
             {
                 WAVEINCAPS tWic = new WAVEINCAPS();
                 Winmm.waveInGetDevCaps((IntPtr)i, ref tWic, Convert.ToUInt32(Marshal.SizeOf(tWic)));
-                tret[i] = tWic.szPname;
+                names[i] = tWic.szPname;
             }
-            return tret;
+            return names;
         }
 
         public int getInputDeviceChannels(int devicenr)
         {
-            WAVEINCAPS tret = new WAVEINCAPS();
-            if (Winmm.waveInGetDevCaps((IntPtr)devicenr, ref tret, Convert.ToUInt32(Marshal.SizeOf(tret))) == MMSYSERR_NOERROR)
+            WAVEINCAPS caps = new WAVEINCAPS();
+            if (Winmm.waveInGetDevCaps((IntPtr)devicenr, ref caps, Convert.ToUInt32(Marshal.SizeOf(caps))) == MMSYSERR_NOERROR)
             {
-                return tret.wChannels;
+                return caps.wChannels;
             }
             return -1;
         }
@@ -2550,42 +2550,42 @@ namespace NordeLix
         public string[] getAudioOutputDevices()
         {
             int numDevs = Winmm.waveOutGetNumDevs();
-            string[] tret = new string[numDevs];
+            string[] names = new string[numDevs];
             for (int i = 0; i < numDevs; i++)
             {
                 WAVEOUTCAPS tWoc = new WAVEOUTCAPS();
                 Winmm.waveOutGetDevCaps((IntPtr)i, ref tWoc, Convert.ToUInt32(Marshal.SizeOf(tWoc)));
-                tret[i] = tWoc.szPname;
+                names[i] = tWoc.szPname;
             }
-            return tret;
+            return names;
         }
 
         public string[] getMidiInputDevices()
         {
-            string[] tret = null;
+            string[] names = null;
             int numDevs = Winmm.midiInGetNumDevs();
-            tret = new string[numDevs];
+            names = new string[numDevs];
             for (int i = 0; i < numDevs; i++)
             {
                 MIDIINCAPS mic = new MIDIINCAPS();
                 Winmm.midiInGetDevCaps((IntPtr)i, ref mic, Convert.ToUInt32(Marshal.SizeOf(mic)));
-                tret[i] = mic.szPname;
+                names[i] = mic.szPname;
             }
-            return tret;
+            return names;
         }
 
         public string[] getMidiOutputDevices()
         {
-            string[] tret = null;
+            string[] names = null;
             int numDevs = Winmm.midiOutGetNumDevs();
-            tret = new string[numDevs];
+            names = new string[numDevs];
             for (int i = 0; i < numDevs; i++)
             {
                 MIDIOUTCAPS moc = new MIDIOUTCAPS();
                 Winmm.midiOutGetDevCaps((IntPtr)i, ref moc, Convert.ToUInt32(Marshal.SizeOf(moc)));
-                tret[i] = moc.szPname;
+                names[i] = moc.szPname;
             }
-            return tret;
+            return names;
         }
 
 
@@ -3179,54 +3179,54 @@ namespace NordeLix
 
 
             fs.Seek(0, SeekOrigin.Begin);
-            byte[] tempint = new byte[20];
-            fs.Read(tempint, 0, 12);
+            byte[] filebytes = new byte[20];
+            fs.Read(filebytes, 0, 12);
 
 
             uint[] uval = new uint[1];
-            bool s1 = false; bool s2 = false;
-            fs.Read(tempint, 0, 4);
+            bool fmt_found = false; bool data_found = false;
+            fs.Read(filebytes, 0, 4);
             do
             {
-                String header = encoding.GetString(tempint).Substring(0, 4).ToUpper();
+                String header = encoding.GetString(filebytes).Substring(0, 4).ToUpper();
                 if (header == "DATA")
                 {
-                    fs.Read(tempint, 0, 4);
-                    Buffer.BlockCopy(tempint, 0, uval, 0, 4);
+                    fs.Read(filebytes, 0, 4);
+                    Buffer.BlockCopy(filebytes, 0, uval, 0, 4);
                     audio_data[akt_nr].audio_data_size = uval[0];
                     audio_data[akt_nr].audio_data_start_in_file = fs.Position;
                     fs.Seek(uval[0], SeekOrigin.Current);
-                    s2 = true;
+                    data_found = true;
                 };
                 if (header == "FMT ")
                 {
-                    fs.Read(tempint, 0, 4);
-                    Buffer.BlockCopy(tempint, 0, uval, 0, 4);
+                    fs.Read(filebytes, 0, 4);
+                    Buffer.BlockCopy(filebytes, 0, uval, 0, 4);
                     uint tskip = uval[0];
 
                     ushort[] ushortval = new ushort[1];
-                    fs.Read(tempint, 0, 2);
-                    Buffer.BlockCopy(tempint, 0, ushortval, 0, 2);
+                    fs.Read(filebytes, 0, 2);
+                    Buffer.BlockCopy(filebytes, 0, ushortval, 0, 2);
                     audio_data[akt_nr].audio_format = ushortval[0];
-                    fs.Read(tempint, 0, 2);
-                    Buffer.BlockCopy(tempint, 0, ushortval, 0, 2);
+                    fs.Read(filebytes, 0, 2);
+                    Buffer.BlockCopy(filebytes, 0, ushortval, 0, 2);
                     audio_data[akt_nr].channels = ushortval[0];
-                    fs.Read(tempint, 0, 4);
-                    Buffer.BlockCopy(tempint, 0, uval, 0, 4);
+                    fs.Read(filebytes, 0, 4);
+                    Buffer.BlockCopy(filebytes, 0, uval, 0, 4);
                     audio_data[akt_nr].sample_rate = uval[0];
-                    fs.Read(tempint, 0, 4);
-                    Buffer.BlockCopy(tempint, 0, uval, 0, 4);
+                    fs.Read(filebytes, 0, 4);
+                    Buffer.BlockCopy(filebytes, 0, uval, 0, 4);
                     audio_data[akt_nr].byte_rate = uval[0];
-                    fs.Read(tempint, 0, 2);
-                    Buffer.BlockCopy(tempint, 0, ushortval, 0, 2);
+                    fs.Read(filebytes, 0, 2);
+                    Buffer.BlockCopy(filebytes, 0, ushortval, 0, 2);
                     audio_data[akt_nr].block_align = ushortval[0];
-                    fs.Read(tempint, 0, 2);
-                    Buffer.BlockCopy(tempint, 0, ushortval, 0, 2);
+                    fs.Read(filebytes, 0, 2);
+                    Buffer.BlockCopy(filebytes, 0, ushortval, 0, 2);
                     audio_data[akt_nr].bits_per_sample = ushortval[0];
                     if (tskip - 16 != 0) fs.Seek(tskip - 16, SeekOrigin.Current);
-                    s1 = true;
+                    fmt_found = true;
                 };
-            } while (fs.Read(tempint, 0, 4) != 0);
+            } while (fs.Read(filebytes, 0, 4) != 0);
 
 
 
@@ -3237,7 +3237,7 @@ namespace NordeLix
                 return -1;
 
             }
-            if ((s1 == false) | (s2 == false)) { deleteAudioStructure(new_handle); fs.Close(); return -1; };
+            if ((fmt_found == false) | (data_found == false)) { deleteAudioStructure(new_handle); fs.Close(); return -1; };
             if ((audio_data[akt_nr].channels == 0) | (audio_data[akt_nr].sample_rate == 0)) { deleteAudioStructure(new_handle); fs.Close(); return -1; };
 
 
@@ -3687,19 +3687,19 @@ namespace NordeLix
         }
         public void CloseAllAudioFiles()
         {
-            for (int i1 = 0; i1 < audio_data.Length; i1++)
+            for (int nr = 0; nr < audio_data.Length; nr++)
             {
-                if (audio_data[i1].CalcAudioData != null)
+                if (audio_data[nr].CalcAudioData != null)
                 {
-                    audio_data[i1].CalcAudioData.CancelAsync();
-                    while (audio_data[i1].CalcAudioData.IsBusy) { Application.DoEvents(); };
-                    audio_data[i1].CalcAudioData.Dispose();
+                    audio_data[nr].CalcAudioData.CancelAsync();
+                    while (audio_data[nr].CalcAudioData.IsBusy) { Application.DoEvents(); };
+                    audio_data[nr].CalcAudioData.Dispose();
                 }
-                audio_data[i1].fs.Close();
-                for (int i = 0; i < audio_data[i1].buffer.Length; i++)
+                audio_data[nr].fs.Close();
+                for (int i = 0; i < audio_data[nr].buffer.Length; i++)
                 {
-                    Marshal.FreeHGlobal(audio_data[i1].buffer[i]);
-                    Marshal.FreeHGlobal(audio_data[i1].tc_buffer[i]);
+                    Marshal.FreeHGlobal(audio_data[nr].buffer[i]);
+                    Marshal.FreeHGlobal(audio_data[nr].tc_buffer[i]);
                 };
             }
             Array.Resize(ref audio_data, 0);
@@ -3849,13 +3849,13 @@ namespace NordeLix
             {
                 //error
 
-                string tt = "not defined";
+                string err_text = "not defined";
 
-                if (MMError_Text.Length > res) { tt = MMError_Text[res]; };
+                if (MMError_Text.Length > res) { err_text = MMError_Text[res]; };
 
 
 
-                log.LogEventArgs err_event = new log.LogEventArgs(ToString() + "// StartVox: " + tt, log.logType.ERROR);
+                log.LogEventArgs err_event = new log.LogEventArgs(ToString() + "// StartVox: " + err_text, log.logType.ERROR);
 
                 OnNewLog(this, err_event);
 

@@ -853,9 +853,9 @@ namespace NordeLix
             mixer_data[akt_nr].bufferlength_bytes = bufferlength;
 
             //für jedes Gerät 2 inbuffer
-            int bufferlength_byte_all = inputdevices.Length *2;
+            int in_buffer_count = inputdevices.Length *2;
 
-            for (int i = 0; i < bufferlength_byte_all; i++) mixer_data[akt_nr].setInputBuffer((IntPtr)null, i);
+            for (int i = 0; i < in_buffer_count; i++) mixer_data[akt_nr].setInputBuffer((IntPtr)null, i);
 
             //INBUFFER ALLOCATION
             for (int i = 0; i < inputdevices.Length; i++)
@@ -865,7 +865,7 @@ namespace NordeLix
                     int in_channels = getInputDeviceChannels(inputdevices[i]);
                     if (in_channels == -1)
                     {
-                        for (int j = 0; j < bufferlength_byte_all; j++)
+                        for (int j = 0; j < in_buffer_count; j++)
                         {
                             if (mixer_data[akt_nr].getInputBuffer(j) == (IntPtr)null) { break; }
                             Marshal.FreeHGlobal(mixer_data[akt_nr].getInputBuffer(j));
@@ -881,7 +881,7 @@ namespace NordeLix
                 }
                 catch (OutOfMemoryException e)
                 {
-                    for (int j = 0; j < bufferlength_byte_all; j++)
+                    for (int j = 0; j < in_buffer_count; j++)
                     {
                         if (mixer_data[akt_nr].getInputBuffer(j) == (IntPtr)null) { break; }
                         Marshal.FreeHGlobal(mixer_data[akt_nr].getInputBuffer(j));
@@ -901,7 +901,7 @@ namespace NordeLix
                 }
                 catch (OutOfMemoryException e)
                 {
-                    for (int j = 0; j < bufferlength_byte_all; j++)
+                    for (int j = 0; j < in_buffer_count; j++)
                     {
                         Marshal.FreeHGlobal(mixer_data[akt_nr].getInputBuffer(j));
                     };
@@ -1167,7 +1167,7 @@ namespace NordeLix
             }
         }
 
-        void MixerWaveOutCallback(IntPtr waveInHandle, WAVEOUTMESSAGE message, IntPtr instance, IntPtr param1, IntPtr param2)
+        void MixerWaveOutCallback(IntPtr waveOutHandle, WAVEOUTMESSAGE message, IntPtr instance, IntPtr param1, IntPtr param2)
         {
 
             int akt_mix_nr = (int)instance;
@@ -1345,7 +1345,7 @@ namespace NordeLix
                 if (nr == -1) { return; }
 
 
-                long bytes_per_sec = (int)((double)audio_data[nr].sample_rate / 1000) * time_ms * audio_data[nr].bytes_per_sample * audio_data[nr].channels;
+                long offset_bytes = (int)((double)audio_data[nr].sample_rate / 1000) * time_ms * audio_data[nr].bytes_per_sample * audio_data[nr].channels;
                 int addval = (int)(((long)((double)audio_data[nr].sample_rate / 1000 * ((double)time_ms + (double)audio_data[nr].tc_preroll_ms)) *audio_data[nr].tc_smpl_add / 80));
                 audio_data[nr].akt_tc.hour = audio_data[nr].start_tc.hour;
                 audio_data[nr].akt_tc.min = audio_data[nr].start_tc.min;
@@ -1356,12 +1356,12 @@ namespace NordeLix
                     AddFrame(ref audio_data[nr].akt_tc, audio_data[nr].tc_framerate, audio_data[nr].tc_dropframe);
                 };
 
-                if ((long)audio_data[nr].audio_data_size > bytes_per_sec)
+                if ((long)audio_data[nr].audio_data_size > offset_bytes)
                 {
 
 
                     audio_data[nr].akt_play_pos = 0;
-                    LoadNewData(nr, -1, bytes_per_sec, false, true);
+                    LoadNewData(nr, -1, offset_bytes, false, true);
                     audio_data[nr].setted_playpos = time_ms;
                 }
             }
@@ -1904,7 +1904,7 @@ namespace NordeLix
             };
         }
 
-        void InternalCallback(IntPtr waveInHandle, WAVEOUTMESSAGE message, IntPtr instance, IntPtr param1, IntPtr param2)
+        void InternalCallback(IntPtr waveOutHandle, WAVEOUTMESSAGE message, IntPtr instance, IntPtr param1, IntPtr param2)
         {
             int nr = (int)instance;
 

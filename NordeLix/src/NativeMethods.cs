@@ -1627,63 +1627,63 @@ namespace NordeLix
         private void CalcAudioData_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker bw = sender as BackgroundWorker;
-            int handle = (int)e.Argument;
+            int nr = (int)e.Argument;
             do
             {
-                audio_data[handle].calc_repeat = false;
+                audio_data[nr].calc_repeat = false;
 
 
 
                 for (int audio_nr = 0; audio_nr < 2; audio_nr++)
-                    if (audio_data[handle].calcaudio[audio_nr])
+                    if (audio_data[nr].calcaudio[audio_nr])
                     {
                         bool audio_managed = false;
-                        audio_data[handle].calcaudio[audio_nr] = false;
-                        double akt_pos = (double)audio_data[handle].calc_start_position[audio_nr] / audio_data[handle].bytes_per_sample / audio_data[handle].channels / ((double)audio_data[handle].sample_rate / 1000);
-                        double akt_pos_add = 1000d * (1d / audio_data[handle].sample_rate);
+                        audio_data[nr].calcaudio[audio_nr] = false;
+                        double akt_pos = (double)audio_data[nr].calc_start_position[audio_nr] / audio_data[nr].bytes_per_sample / audio_data[nr].channels / ((double)audio_data[nr].sample_rate / 1000);
+                        double akt_pos_add = 1000d * (1d / audio_data[nr].sample_rate);
 
-                        double calc_volume_l = Math.Pow(10d, ((double)audio_data[handle].volume_l / 20d));
-                        double calc_volume_r = Math.Pow(10d, ((double)audio_data[handle].volume_r / 20d));
+                        double calc_volume_l = Math.Pow(10d, ((double)audio_data[nr].volume_l / 20d));
+                        double calc_volume_r = Math.Pow(10d, ((double)audio_data[nr].volume_r / 20d));
 
-                        int maxval = (int)Math.Pow(2,(audio_data[handle].bits_per_sample-1)) - 1;
+                        int maxval = (int)Math.Pow(2,(audio_data[nr].bits_per_sample-1)) - 1;
                         int minval = maxval * -1;
 
 
 
-                        long count = audio_data[handle].calc_data_length[audio_nr];
+                        long count = audio_data[nr].calc_data_length[audio_nr];
 
-                        if (audio_data[handle].fade_in)
+                        if (audio_data[nr].fade_in)
                         {
                             double fadektime = akt_pos;
 
-                            double moire = 1d / audio_data[handle].fade_in_time;
+                            double moire = 1d / audio_data[nr].fade_in_time;
                             int calc_nr = 0;
 
                             do
                             {
-                                for (int i = 0; i < audio_data[handle].channels; i++)
+                                for (int i = 0; i < audio_data[nr].channels; i++)
                                 {
-                                    byte[] val = new byte[audio_data[handle].bytes_per_sample];
+                                    byte[] val = new byte[audio_data[nr].bytes_per_sample];
 
-                                    Array.Copy(audio_data[handle].audio_buffer[audio_nr], calc_nr, val, 0, audio_data[handle].bytes_per_sample);
+                                    Array.Copy(audio_data[nr].audio_buffer[audio_nr], calc_nr, val, 0, audio_data[nr].bytes_per_sample);
 
                                     int oldval = 0;
-                                    if (audio_data[handle].bytes_per_sample == 1) { oldval = Convert.ToInt32(Convert.ToUInt32(val[0])); };
-                                    if (audio_data[handle].bytes_per_sample == 2) { oldval = Convert.ToInt32(BitConverter.ToInt16(val, 0)); };
-                                    if (audio_data[handle].bytes_per_sample == 4) { oldval = Convert.ToInt32(BitConverter.ToInt32(val, 0)); };
+                                    if (audio_data[nr].bytes_per_sample == 1) { oldval = Convert.ToInt32(Convert.ToUInt32(val[0])); };
+                                    if (audio_data[nr].bytes_per_sample == 2) { oldval = Convert.ToInt32(BitConverter.ToInt16(val, 0)); };
+                                    if (audio_data[nr].bytes_per_sample == 4) { oldval = Convert.ToInt32(BitConverter.ToInt32(val, 0)); };
 
-                                    if (audio_data[handle].tc_enable == false)
+                                    if (audio_data[nr].tc_enable == false)
                                     {
-                                        if (fadektime < audio_data[handle].fade_in_time)
+                                        if (fadektime < audio_data[nr].fade_in_time)
                                         {
                                             oldval = (int)((double)oldval * moire * fadektime);
                                         }
                                     }
                                     else
                                     {
-                                        if ((fadektime > audio_data[handle].tc_preroll_ms) & (fadektime < (audio_data[handle].fade_in_time + audio_data[handle].tc_preroll_ms)))
+                                        if ((fadektime > audio_data[nr].tc_preroll_ms) & (fadektime < (audio_data[nr].fade_in_time + audio_data[nr].tc_preroll_ms)))
                                         {
-                                            oldval = (int)((double)oldval * moire * (fadektime - (double)audio_data[handle].tc_preroll_ms));
+                                            oldval = (int)((double)oldval * moire * (fadektime - (double)audio_data[nr].tc_preroll_ms));
                                         }
                                     }
                                     
@@ -1703,21 +1703,21 @@ namespace NordeLix
                                     if (oldval > maxval) oldval = maxval;
                                     if (oldval < minval) { oldval = minval; };
 
-                                    for (int j = 0; j < audio_data[handle].bytes_per_sample; j++)
+                                    for (int j = 0; j < audio_data[nr].bytes_per_sample; j++)
                                     {
                                         val[j] = Convert.ToByte(oldval & 255);
                                         oldval = oldval >> 8;
                                     }
 
 
-                                    Marshal.Copy(val, 0, audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
+                                    Marshal.Copy(val, 0, audio_data[nr].buffer[audio_nr] + calc_nr, audio_data[nr].bytes_per_sample);
 
-                                    calc_nr += audio_data[handle].bytes_per_sample;
+                                    calc_nr += audio_data[nr].bytes_per_sample;
 
                                 }
 
                                 fadektime = fadektime + akt_pos_add;
-                            } while ((((calc_nr) < count) & (audio_data[handle].calcaudio[audio_nr] == false)) & (bw.CancellationPending == false));
+                            } while ((((calc_nr) < count) & (audio_data[nr].calcaudio[audio_nr] == false)) & (bw.CancellationPending == false));
                             audio_managed = true;
 
                           
@@ -1728,12 +1728,12 @@ namespace NordeLix
                        
 
 
-                        if (audio_data[handle].fade_out)
+                        if (audio_data[nr].fade_out)
                         {
                             double calc_out_len = akt_pos;
-                            long fade_out_at = audio_data[handle].audio_lenght_in_ms - audio_data[handle].fade_out_time - (int)(((double)audio_data[handle].calc_offset[audio_nr] / (double)(audio_data[handle].bytes_per_sample * audio_data[handle].channels) / ((double)audio_data[handle].sample_rate / 1000)));
-                            if (audio_data[handle].fade_out_now) fade_out_at = audio_data[handle].fade_out_now_start - (int)(((double)audio_data[handle].calc_offset[audio_nr] / (double)(audio_data[handle].bytes_per_sample * audio_data[handle].channels) / ((double)audio_data[handle].sample_rate / 1000)));
-                            double moire = 10d / audio_data[handle].fade_out_time; 
+                            long fade_out_at = audio_data[nr].audio_lenght_in_ms - audio_data[nr].fade_out_time - (int)(((double)audio_data[nr].calc_offset[audio_nr] / (double)(audio_data[nr].bytes_per_sample * audio_data[nr].channels) / ((double)audio_data[nr].sample_rate / 1000)));
+                            if (audio_data[nr].fade_out_now) fade_out_at = audio_data[nr].fade_out_now_start - (int)(((double)audio_data[nr].calc_offset[audio_nr] / (double)(audio_data[nr].bytes_per_sample * audio_data[nr].channels) / ((double)audio_data[nr].sample_rate / 1000)));
+                            double moire = 10d / audio_data[nr].fade_out_time; 
 
                             double log_basis = 0.1;
                             double log_base = Math.Log(1 / log_basis, 0.1) * (-0.9);
@@ -1744,21 +1744,21 @@ namespace NordeLix
                             do
                             {
                                 
-                                for (int i = 0; i < audio_data[handle].channels; i++)
+                                for (int i = 0; i < audio_data[nr].channels; i++)
                                 {
-                                    byte[] val = new byte[audio_data[handle].bytes_per_sample];
+                                    byte[] val = new byte[audio_data[nr].bytes_per_sample];
                                     if (audio_managed == false)
                                     {
-                                        Array.Copy(audio_data[handle].audio_buffer[audio_nr], calc_nr, val, 0, audio_data[handle].bytes_per_sample);
+                                        Array.Copy(audio_data[nr].audio_buffer[audio_nr], calc_nr, val, 0, audio_data[nr].bytes_per_sample);
                                     }
                                     else
                                     {
-                                        Marshal.Copy(audio_data[handle].buffer[audio_nr] + calc_nr, val, 0, audio_data[handle].bytes_per_sample);
+                                        Marshal.Copy(audio_data[nr].buffer[audio_nr] + calc_nr, val, 0, audio_data[nr].bytes_per_sample);
                                     };
                                     int oldval = 0;
-                                    if (audio_data[handle].bytes_per_sample == 1) { oldval = Convert.ToInt32(Convert.ToUInt32(val[0])); };
-                                    if (audio_data[handle].bytes_per_sample == 2) { oldval = Convert.ToInt32(BitConverter.ToInt16(val, 0)); };
-                                    if (audio_data[handle].bytes_per_sample == 4) { oldval = Convert.ToInt32(BitConverter.ToInt32(val, 0)); };
+                                    if (audio_data[nr].bytes_per_sample == 1) { oldval = Convert.ToInt32(Convert.ToUInt32(val[0])); };
+                                    if (audio_data[nr].bytes_per_sample == 2) { oldval = Convert.ToInt32(BitConverter.ToInt16(val, 0)); };
+                                    if (audio_data[nr].bytes_per_sample == 4) { oldval = Convert.ToInt32(BitConverter.ToInt32(val, 0)); };
 
 
                                     fo_value = Math.Log((calc_out_len - fade_out_at) * moire, log_basis) + log_base;
@@ -1785,20 +1785,20 @@ namespace NordeLix
                                     if (oldval > maxval) oldval = maxval;
                                     if (oldval < minval) { oldval = minval; };
 
-                                    for (int j = 0; j < audio_data[handle].bytes_per_sample; j++)
+                                    for (int j = 0; j < audio_data[nr].bytes_per_sample; j++)
                                     {
                                         val[j] = Convert.ToByte(oldval & 255);
                                         oldval = oldval >> 8;
                                     }
 
-                                    Marshal.Copy(val, 0, audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
+                                    Marshal.Copy(val, 0, audio_data[nr].buffer[audio_nr] + calc_nr, audio_data[nr].bytes_per_sample);
 
-                                    calc_nr += audio_data[handle].bytes_per_sample;
+                                    calc_nr += audio_data[nr].bytes_per_sample;
 
                                 }
 
                                 calc_out_len = calc_out_len + akt_pos_add;
-                            }while (((calc_nr < count) & (audio_data[handle].calcaudio[audio_nr] == false)) & (bw.CancellationPending == false));
+                            }while (((calc_nr < count) & (audio_data[nr].calcaudio[audio_nr] == false)) & (bw.CancellationPending == false));
                             audio_managed = true;
                         }
 
@@ -1808,16 +1808,16 @@ namespace NordeLix
                             do
                             {
                                 
-                                for (int i = 0; i < audio_data[handle].channels; i++)
+                                for (int i = 0; i < audio_data[nr].channels; i++)
                                 {
-                                    byte[] val = new byte[audio_data[handle].bytes_per_sample];
+                                    byte[] val = new byte[audio_data[nr].bytes_per_sample];
 
-                                    Array.Copy(audio_data[handle].audio_buffer[audio_nr], calc_nr, val, 0, audio_data[handle].bytes_per_sample);
+                                    Array.Copy(audio_data[nr].audio_buffer[audio_nr], calc_nr, val, 0, audio_data[nr].bytes_per_sample);
 
                                     int oldval = 0;
-                                    if (audio_data[handle].bytes_per_sample == 1) { oldval = Convert.ToInt32(Convert.ToUInt32(val[0])); };
-                                    if (audio_data[handle].bytes_per_sample == 2) { oldval = Convert.ToInt32(BitConverter.ToInt16(val, 0)); };
-                                    if (audio_data[handle].bytes_per_sample == 4) { oldval = Convert.ToInt32(BitConverter.ToInt32(val, 0)); };
+                                    if (audio_data[nr].bytes_per_sample == 1) { oldval = Convert.ToInt32(Convert.ToUInt32(val[0])); };
+                                    if (audio_data[nr].bytes_per_sample == 2) { oldval = Convert.ToInt32(BitConverter.ToInt16(val, 0)); };
+                                    if (audio_data[nr].bytes_per_sample == 4) { oldval = Convert.ToInt32(BitConverter.ToInt32(val, 0)); };
 
                                     if ((i % 2) == 1)
                                     {
@@ -1831,23 +1831,23 @@ namespace NordeLix
                                     if (oldval > maxval) oldval = maxval;
                                     if (oldval < minval) { oldval = minval; };
 
-                                    for (int j = 0; j < audio_data[handle].bytes_per_sample; j++)
+                                    for (int j = 0; j < audio_data[nr].bytes_per_sample; j++)
                                     {
                                         val[j] = Convert.ToByte(oldval & 255);
                                         oldval = oldval >> 8;
                                     }
 
-                                    Marshal.Copy(val, 0, audio_data[handle].buffer[audio_nr] + calc_nr, audio_data[handle].bytes_per_sample);
+                                    Marshal.Copy(val, 0, audio_data[nr].buffer[audio_nr] + calc_nr, audio_data[nr].bytes_per_sample);
 
-                                    calc_nr += audio_data[handle].bytes_per_sample;
+                                    calc_nr += audio_data[nr].bytes_per_sample;
 
                                 }
 
                               
-                            } while (((calc_nr) < count) & (audio_data[handle].calcaudio[audio_nr] == false) & (bw.CancellationPending == false));
+                            } while (((calc_nr) < count) & (audio_data[nr].calcaudio[audio_nr] == false) & (bw.CancellationPending == false));
                         };
                     }
-            } while (audio_data[handle].calc_repeat == true);
+            } while (audio_data[nr].calc_repeat == true);
 
            
             e.Cancel = true;                

@@ -3915,22 +3915,22 @@ namespace NordeLix
 
         private unsafe void Vox_Worker_DoWork(object sender)
         {
-            VoxReaderData vox_worker = (VoxReaderData)Marshal.PtrToStructure((IntPtr)sender, typeof(VoxReaderData));
-            WaveHdr tenawe = (WaveHdr)Marshal.PtrToStructure(vox_worker.pwhdr, typeof(WaveHdr));
+            VoxReaderData voxdata = (VoxReaderData)Marshal.PtrToStructure((IntPtr)sender, typeof(VoxReaderData));
+            WaveHdr twhdr = (WaveHdr)Marshal.PtrToStructure(voxdata.pwhdr, typeof(WaveHdr));
 
 
 
 
             bool tisvox = false;
-            if (vox_worker.wex.wBitsPerSample == 16)
+            if (voxdata.wex.wBitsPerSample == 16)
             {
-                short* tacontent = (short*)vox_worker.buffer.ToPointer();
+                short* tacontent = (short*)voxdata.buffer.ToPointer();
                 int tstart = 0;
-                if (!vox_worker.left) tstart = 1;
+                if (!voxdata.left) tstart = 1;
                 tisvox = false;
                 int step = 2;
-                int end = (int)(tenawe.dwBytesRecorded / 2);
-                if (vox_worker.mono)
+                int end = (int)(twhdr.dwBytesRecorded / 2);
+                if (voxdata.mono)
                 {
                     step = 1;
                     tstart = 0;
@@ -3944,15 +3944,15 @@ namespace NordeLix
                     }
                 }
             }
-            if (vox_worker.wex.wBitsPerSample == 32)
+            if (voxdata.wex.wBitsPerSample == 32)
             {
-                int* tacontent = (int*)vox_worker.buffer.ToPointer();
+                int* tacontent = (int*)voxdata.buffer.ToPointer();
                 int tstart = 0;
-                if (!vox_worker.left) tstart = 1;
+                if (!voxdata.left) tstart = 1;
                 tisvox = false;
                 int step = 2;
-                int end = (int)(tenawe.dwBytesRecorded / 4);
-                if (vox_worker.mono)
+                int end = (int)(twhdr.dwBytesRecorded / 4);
+                if (voxdata.mono)
                 {
                     step = 1;
                     tstart = 0;
@@ -3969,15 +3969,15 @@ namespace NordeLix
 
 
 
-            Winmm.waveInAddBuffer(vox_worker.wptr, vox_worker.pwhdr, Convert.ToUInt32(Marshal.SizeOf(vox_worker.whdr)));
-            if (vox_worker.isvox != tisvox)
+            Winmm.waveInAddBuffer(voxdata.wptr, voxdata.pwhdr, Convert.ToUInt32(Marshal.SizeOf(voxdata.whdr)));
+            if (voxdata.isvox != tisvox)
             {
-                vox_worker.isvox = tisvox;
-                VoxChangedArgs args = new VoxChangedArgs(tisvox, vox_worker.handle);
+                voxdata.isvox = tisvox;
+                VoxChangedArgs args = new VoxChangedArgs(tisvox, voxdata.handle);
                 OnVoxChanged(null, args);
                 tisvox = false;
             }
-            Marshal.StructureToPtr(vox_worker, vox_worker.pvoxdata, true);
+            Marshal.StructureToPtr(voxdata, voxdata.pvoxdata, true);
         }
 
         private void NativeMethods_OnVoxChanged(object sender, VoxChangedArgs e)

@@ -1656,7 +1656,7 @@ namespace NordeLix
                         {
                             double fadektime = akt_pos;
 
-                            double moire = 1d / audio_data[nr].fade_in_time;
+                            double fade_scale = 1d / audio_data[nr].fade_in_time;
                             int calc_nr = 0;
 
                             do
@@ -1676,14 +1676,14 @@ namespace NordeLix
                                     {
                                         if (fadektime < audio_data[nr].fade_in_time)
                                         {
-                                            oldval = (int)((double)oldval * moire * fadektime);
+                                            oldval = (int)((double)oldval * fade_scale * fadektime);
                                         }
                                     }
                                     else
                                     {
                                         if ((fadektime > audio_data[nr].tc_preroll_ms) & (fadektime < (audio_data[nr].fade_in_time + audio_data[nr].tc_preroll_ms)))
                                         {
-                                            oldval = (int)((double)oldval * moire * (fadektime - (double)audio_data[nr].tc_preroll_ms));
+                                            oldval = (int)((double)oldval * fade_scale * (fadektime - (double)audio_data[nr].tc_preroll_ms));
                                         }
                                     }
                                     
@@ -1733,7 +1733,7 @@ namespace NordeLix
                             double calc_out_len = akt_pos;
                             long fade_out_at = audio_data[nr].audio_lenght_in_ms - audio_data[nr].fade_out_time - (int)(((double)audio_data[nr].calc_offset[audio_nr] / (double)(audio_data[nr].bytes_per_sample * audio_data[nr].channels) / ((double)audio_data[nr].sample_rate / 1000)));
                             if (audio_data[nr].fade_out_now) fade_out_at = audio_data[nr].fade_out_now_start - (int)(((double)audio_data[nr].calc_offset[audio_nr] / (double)(audio_data[nr].bytes_per_sample * audio_data[nr].channels) / ((double)audio_data[nr].sample_rate / 1000)));
-                            double moire = 10d / audio_data[nr].fade_out_time; 
+                            double fade_scale = 10d / audio_data[nr].fade_out_time; 
 
                             double log_basis = 0.1;
                             double log_base = Math.Log(1 / log_basis, 0.1) * (-0.9);
@@ -1761,7 +1761,7 @@ namespace NordeLix
                                     if (audio_data[nr].bytes_per_sample == 4) { oldval = Convert.ToInt32(BitConverter.ToInt32(val, 0)); };
 
 
-                                    fo_value = Math.Log((calc_out_len - fade_out_at) * moire, log_basis) + log_base;
+                                    fo_value = Math.Log((calc_out_len - fade_out_at) * fade_scale, log_basis) + log_base;
                                     if (fo_value > 1) fo_value = 1; 
                                     if (fo_value < 0) fo_value = 0; 
 
@@ -2420,8 +2420,8 @@ namespace NordeLix
             if (pos > audio_data[nr].audio_lenght_in_ms)
             {
                 int foo1 = pos % audio_data[nr].audio_lenght_in_ms;
-                int a1 = (int)((double)pos / (double)audio_data[nr].audio_lenght_in_ms);
-                pos = pos - (a1 * audio_data[nr].audio_lenght_in_ms);
+                int loops = (int)((double)pos / (double)audio_data[nr].audio_lenght_in_ms);
+                pos = pos - (loops * audio_data[nr].audio_lenght_in_ms);
             }
             if (remain)
             {

@@ -459,7 +459,7 @@ namespace Tests
             using (Form main = Harness.StartMain())
             {
                 PlayerButton a = Add(main, dir, 3000);
-                Harness.Click(a, "button3_Click");
+                Harness.Click(a, "MenuButton_Click");
                 Pick(a, "TCOutComboBox", 1);
                 Tick(a, "TCEnableCheckBox");
                 Choose(a, "RadioButton30df");
@@ -517,7 +517,7 @@ namespace Tests
                         port.Flush();
                     };
                     PlayerButton a = Add(main, dir, 3000);
-                    Harness.Click(a, "button3_Click");
+                    Harness.Click(a, "MenuButton_Click");
                     Tick(a, "SerialReadStartCheckBox");
                     send("S1");
                     Assert.True(Harness.Until(() => Ctl<TextBox>(a, "SerialStartEdit").Text == "53310000", 2000));

@@ -210,7 +210,7 @@ namespace BelmeNix
       stopbuttontimer.Tick += stopbuttontimer_Tick;
       OutPageButton.Click += OutPageButton_Click;
       Volume_Pan_Button.Click += Volume_Pan_Button_Click;
-      MenuButton.Click += button3_Click;
+      MenuButton.Click += MenuButton_Click;
       EditButton.Click += EditButton_Click;
       LoadButton.Click += LoadButton_Click;
       ChangeButton.Click += ChangeButton_Click;
@@ -261,10 +261,10 @@ namespace BelmeNix
       SecondKeyStopRadioButton.CheckedChanged += SecondKeyStopRadioButton_CheckedChanged;
       SecondKeyBreakRadioButton.CheckedChanged += SecondKeyBreakRadioButton_CheckedChanged;
       MidiEnableCheckBox.CheckedChanged += MidiEnableCheckBox_CheckedChanged;
-      MidiInDeviceCombo.SelectedIndexChanged += MidiDeviceCombo_SelectedIndexChanged;
-      PlayChannelCombo.SelectedIndexChanged += comboBox1_SelectedIndexChanged;
-      PlayValueCombo.SelectedIndexChanged += comboBox2_SelectedIndexChanged;
-      PlayDirectionCombo.SelectedIndexChanged += comboBox3_SelectedIndexChanged;
+      MidiInDeviceCombo.SelectedIndexChanged += MidiInDeviceCombo_SelectedIndexChanged;
+      PlayChannelCombo.SelectedIndexChanged += PlayChannelCombo_SelectedIndexChanged;
+      PlayValueCombo.SelectedIndexChanged += PlayValueCombo_SelectedIndexChanged;
+      PlayDirectionCombo.SelectedIndexChanged += PlayDirectionCombo_SelectedIndexChanged;
       PlayVelocityCheck.CheckedChanged += PlayVelocityCheck_CheckedChanged;
       StopChannelCombo.SelectedIndexChanged += StopChannelCombo_SelectedIndexChanged;
       StopValueCombo.SelectedIndexChanged += StopValueCombo_SelectedIndexChanged;

@@ -857,17 +857,17 @@ namespace BelmeNix
             return tmpstring;
         }
 
-        private void comboBox3_SelectedIndexChanged(object sender, EventArgs e)
+        private void PlayDirectionCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
             bsett.midi_play_direction = PlayDirectionCombo.SelectedIndex;
         }
 
-        private void comboBox2_SelectedIndexChanged(object sender, EventArgs e)
+        private void PlayValueCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
             bsett.midi_play_value = PlayValueCombo.SelectedIndex;
         }
 
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void PlayChannelCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
             // This is the inverse of the +1 applied on load. Index 0 gives -1, and index 5 gives
             // 4.
@@ -1008,7 +1008,7 @@ namespace BelmeNix
             }
         }
 
-        private void MidiDeviceCombo_SelectedIndexChanged(object sender, EventArgs e)
+        private void MidiInDeviceCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
             bsett.midi_in_device = midi_in_adr[MidiInDeviceCombo.SelectedIndex];
             bsett.midi_in_device_index = MidiInDeviceCombo.SelectedIndex;

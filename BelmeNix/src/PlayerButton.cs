@@ -1400,7 +1400,7 @@ namespace BelmeNix
       setFadeOut();
     }
 
-    private void button3_Click(object sender, EventArgs e)
+    private void MenuButton_Click(object sender, EventArgs e)
     {
       if (MenuPanel.Visible)
       {

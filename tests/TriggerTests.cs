@@ -401,7 +401,7 @@ namespace Tests
             {
                 PlayerButton a = Add(main, dir, 4000);
                 Func<bool> voice = () => Harness.Get<bool>(a, "vox_real_value");
-                Pick(a, "VoxAudioDeviceCheckBox", 0);
+                Pick(a, "VoxAudioDeviceCombo", 0);
                 Harness.Click(a, "VoxButton_Click");
                 try
                 {
@@ -436,7 +436,7 @@ namespace Tests
             using (Form main = Harness.StartMain())
             {
                 PlayerButton a = Add(main, dir, 3000);
-                Pick(a, "VoxAudioDeviceCheckBox", 0);
+                Pick(a, "VoxAudioDeviceCombo", 0);
                 Harness.Click(a, "VoxButton_Click");
                 try
                 {

@@ -27,7 +27,7 @@ namespace BelmeNix
     private ComboBox OutputCombo, TCOutComboBox, PrerollCombo, MidiInDeviceCombo, PlayChannelCombo, PlayValueCombo, PlayDirectionCombo,
       StopChannelCombo, StopValueCombo, StopDirectionCombo, BreakChannelCombo, BreakValueCombo, BreakDirectionCombo, MidiOutDeviceCombo,
       MidiOutPlayTypeCombo, MidiOutPlayChannelCombo, MidiOutPlayValueCombo, MidiOutPlayVelocityCombo,
-      MidiOutStopTypeCombo, MidiOutStopChannelCombo, MidiOutStopValueCombo, MidiOutStopVelocityCombo, VoxAudioDeviceCheckBox;
+      MidiOutStopTypeCombo, MidiOutStopChannelCombo, MidiOutStopValueCombo, MidiOutStopVelocityCombo, VoxAudioDeviceCombo;
     private CheckedListBox StartListBox, StopCheckListBox, NextCheckListBox;
 
     private void InitializeComponent()
@@ -167,7 +167,7 @@ namespace BelmeNix
       A(SerialSettingsStopClearButton = new Button(), MTCtrlSerial, 232, 81, 62, 22);
 
       A(VoxEnableCheckBox = new CheckBox(), MTCtrlVox, 4, 4, 60, 20);
-      A(VoxAudioDeviceCheckBox = new ComboBox(), MTCtrlVox, 68, 4, 226, 21);
+      A(VoxAudioDeviceCombo = new ComboBox(), MTCtrlVox, 68, 4, 226, 21);
       A(VoxChannelGroupBox = new GroupBox(), MTCtrlVox, 4, 30, 110, 44);
       A(VoxLeftRadioButton = new RadioButton(), VoxChannelGroupBox, 6, 16, 48, 20);
       A(VoxRightRadioButton = new RadioButton(), VoxChannelGroupBox, 56, 16, 50, 20);
@@ -292,7 +292,7 @@ namespace BelmeNix
       SerialSettingsBreakClearButton.Click += SerialSettingsBreakClearButton_Click;
       SerialSettingsStopClearButton.Click += SerialSettingsStopClearButton_Click;
       VoxEnableCheckBox.CheckedChanged += VoxEnableCheckBox_CheckedChanged;
-      VoxAudioDeviceCheckBox.SelectedIndexChanged += VoxAudioDeviceCheckBox_SelectedIndexChanged;
+      VoxAudioDeviceCombo.SelectedIndexChanged += VoxAudioDeviceCombo_SelectedIndexChanged;
       VoxRightRadioButton.CheckedChanged += VoxRightRadioButton_CheckedChanged;
       VoxPulseOnOff.CheckedChanged += VoxPulseOnOff_CheckedChanged;
       VoxPulseOn.CheckedChanged += VoxPulseOn_CheckedChanged;

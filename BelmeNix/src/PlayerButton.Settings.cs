@@ -331,23 +331,23 @@ namespace BelmeNix
 
             // The VOX device is matched by name first, since its index may differ between systems.
             // The stored index is used only when no name matches and that index is in range.
-            VoxAudioDeviceCheckBox.SelectedIndex = -1;
-            for (int i = 0; i < VoxAudioDeviceCheckBox.Items.Count; i++)
+            VoxAudioDeviceCombo.SelectedIndex = -1;
+            for (int i = 0; i < VoxAudioDeviceCombo.Items.Count; i++)
             {
-                string tmpstring = VoxAudioDeviceCheckBox.Items[i].ToString();
+                string tmpstring = VoxAudioDeviceCombo.Items[i].ToString();
                 if (tmpstring == vox_dev_name)
                 {
                     bsett.vox_dev_num = i;
-                    VoxAudioDeviceCheckBox.SelectedIndex = i;
+                    VoxAudioDeviceCombo.SelectedIndex = i;
                     break;
                 }
             }
 
             // The single & also evaluates the right operand, but it has no side effects, so the
             // result is the same as with &&.
-            if ((VoxAudioDeviceCheckBox.SelectedIndex == -1) & (bsett.vox_dev_num != -1) && (VoxAudioDeviceCheckBox.Items.Count > bsett.vox_dev_num))
+            if ((VoxAudioDeviceCombo.SelectedIndex == -1) & (bsett.vox_dev_num != -1) && (VoxAudioDeviceCombo.Items.Count > bsett.vox_dev_num))
             {
-                VoxAudioDeviceCheckBox.SelectedIndex = bsett.vox_dev_num;
+                VoxAudioDeviceCombo.SelectedIndex = bsett.vox_dev_num;
             }
 
             // A mono input has no channel to choose, so the left/right choice is disabled.

@@ -68,7 +68,7 @@ namespace BelmeNix
         this.vox_on_off = false;
         // Enabling without a selected input device is undone here: the checkbox is reset and the
         // handler returns early, skipping the image update below.
-        if (VoxAudioDeviceCheckBox.SelectedIndex == -1)
+        if (VoxAudioDeviceCombo.SelectedIndex == -1)
         {
           this.vox_dev_handle = -1;
           // Setting Checked to false re-enters this handler through the else branch;
@@ -101,12 +101,12 @@ namespace BelmeNix
       InvokeRepaint();
     }
 
-    private void VoxAudioDeviceCheckBox_SelectedIndexChanged(object sender, EventArgs e)
+    private void VoxAudioDeviceCombo_SelectedIndexChanged(object sender, EventArgs e)
     {
-      if (this.VoxAudioDeviceCheckBox.SelectedIndex == -1)
+      if (this.VoxAudioDeviceCombo.SelectedIndex == -1)
         return;
-      this.bsett.vox_dev_num = this.VoxAudioDeviceCheckBox.SelectedIndex;
-      this.vox_dev_name = this.VoxAudioDeviceCheckBox.Items[this.VoxAudioDeviceCheckBox.SelectedIndex].ToString();
+      this.bsett.vox_dev_num = this.VoxAudioDeviceCombo.SelectedIndex;
+      this.vox_dev_name = this.VoxAudioDeviceCombo.Items[this.VoxAudioDeviceCombo.SelectedIndex].ToString();
       // Mono inputs have no channel choice, so the left/right selection is disabled for them.
       if (nordelix.WaveInGetChannelCount(this.bsett.vox_dev_num) == 1)
       {

@@ -117,7 +117,7 @@ namespace BelmeNix
 
       ChangeLanguage(bravevia, xml_handle);
 
-      VoxAudioDeviceCheckBox.Items.AddRange(nordelix.getAudioInputDevices());
+      VoxAudioDeviceCombo.Items.AddRange(nordelix.getAudioInputDevices());
       ClearAllPlayButtons();
       SinglePlayButton.BackgroundImage = singleplayselected;
       VoxButton.BackgroundImage = voxnonselected;
@@ -267,9 +267,9 @@ namespace BelmeNix
     public void setVoxDeviceName(string name)
     {
       vox_dev_name = name;
-      int index = VoxAudioDeviceCheckBox.Items.IndexOf(name);
+      int index = VoxAudioDeviceCombo.Items.IndexOf(name);
       if (index != -1)
-        VoxAudioDeviceCheckBox.SelectedIndex = index;
+        VoxAudioDeviceCombo.SelectedIndex = index;
     }
 
     public players[] getStopPlaylist()

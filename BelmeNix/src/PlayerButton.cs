@@ -1142,17 +1142,17 @@ namespace BelmeNix
       }
       else
       {
-        bool cur__select = false;
+        bool split_cursor = false;
         // The split cursor is shown only within 2 px of a marker that is set.
         if (e.X >= sx_pixel - 2 && e.X <= sx_pixel + 2 && nordelix.getStartOffset(audio_handle) != 0)
         {
-          WaveformPicture.Cursor = Cursors.VSplit; cur__select = true;
+          WaveformPicture.Cursor = Cursors.VSplit; split_cursor = true;
         }
         if (e.X >= ex_pixel - 2 && e.X <= ex_pixel + 2 && nordelix.getEndOffset(audio_handle) != 0)
         {
-          WaveformPicture.Cursor = Cursors.VSplit; cur__select = true;
+          WaveformPicture.Cursor = Cursors.VSplit; split_cursor = true;
         }
-        if (!cur__select)
+        if (!split_cursor)
           WaveformPicture.Cursor = Cursors.IBeam;
       }
       
@@ -1205,17 +1205,17 @@ namespace BelmeNix
           StopButtonClickAddOns();
 
         // The stored start time is relative to the in point.
-        int test2 = (int)(bsett.audio_length / (double)WaveformPicture.Width * e.X) - nordelix.getStartOffset(audio_handle);
-        nordelix.setStartTime(audio_handle, test2);
+        int start_time = (int)(bsett.audio_length / (double)WaveformPicture.Width * e.X) - nordelix.getStartOffset(audio_handle);
+        nordelix.setStartTime(audio_handle, start_time);
         ClearWaveformPicture(false);
-        DrawProgressBar((int)(test2 / (bsett.audio_length / (double)WaveformPicture.Width)));
+        DrawProgressBar((int)(start_time / (bsett.audio_length / (double)WaveformPicture.Width)));
 
         if (!bsett.time_remain)
-            TimeTextBox.Text = nordelix.msInTime(test2,bsett.show_ms);
+            TimeTextBox.Text = nordelix.msInTime(start_time,bsett.show_ms);
         else
-          TimeTextBox.Text = "- " + nordelix.msInTime(nordelix.getAudioLength(audio_handle)-test2,bsett.show_ms);
+          TimeTextBox.Text = "- " + nordelix.msInTime(nordelix.getAudioLength(audio_handle)-start_time,bsett.show_ms);
 
-        bsett.start_position = test2;
+        bsett.start_position = start_time;
         // If the clip was playing, play resumes from the new click position.
         if (isplay)
           PlaySignButton_Click(null, null);
@@ -1485,9 +1485,9 @@ namespace BelmeNix
         // Invalid or too-large input keeps the earlier fade time, and the text box is reset to it.
         fadeintime = bsett.fade_in_time;
       }
-      catch (OverflowException oveframex)
+      catch (OverflowException oex)
       {
-        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (FadeInTextBox_Leave/2):\n" + oveframex.Message, 0));
+        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (FadeInTextBox_Leave/2):\n" + oex.Message, 0));
         fadeintime = bsett.fade_in_time;
       }
 
@@ -1517,9 +1517,9 @@ namespace BelmeNix
         OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (setFadeOut/1):\n" + fex.Message, 0));
         fadeouttime = bsett.fade_out_time;
       }
-      catch (OverflowException oveframex)
+      catch (OverflowException oex)
       {
-        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (setFadeOut/1):\n" + oveframex.Message, 0));
+        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (setFadeOut/1):\n" + oex.Message, 0));
         fadeouttime = bsett.fade_out_time;
       }
 
@@ -1543,15 +1543,15 @@ namespace BelmeNix
 
     private void LoadButton_Click(object sender, EventArgs e)
     {
-      OpenFileDialog reader = new OpenFileDialog();
-      reader.Filter = "wave|*.wav|mp3|*.mp3|Alle Dateien|*.*";
-      if (reader.ShowDialog() == DialogResult.OK)
+      OpenFileDialog dialog = new OpenFileDialog();
+      dialog.Filter = "wave|*.wav|mp3|*.mp3|Alle Dateien|*.*";
+      if (dialog.ShowDialog() == DialogResult.OK)
       {
-        LoadNewFile(reader.FileName, true);
+        LoadNewFile(dialog.FileName, true);
         // The stop resets the display and trim drawing for the newly loaded file.
         StopButtonClickAddOns();
       }
-      reader.Dispose();
+      dialog.Dispose();
     }
   }
 }

@@ -159,8 +159,8 @@ namespace BelmeNix
         /// Pairs a value with the control it applies to, so one signature serves any checkbox or
         /// combo box.
         /// </summary>
-        private delegate void SetInvokeCheckBoxCallback(bool value, CheckBox bo);
-        private delegate void SetInvokeComboCallback(int value, ComboBox bo);
+        private delegate void SetInvokeCheckBoxCallback(bool value, CheckBox box);
+        private delegate void SetInvokeComboCallback(int value, ComboBox box);
 
         /// <summary>
         /// A value type: assigning or passing it copies every field. Editing a copy leaves the

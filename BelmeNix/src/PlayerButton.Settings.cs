@@ -825,7 +825,7 @@ namespace BelmeNix
         /// gives "07" and ("abc", 0, 23, 2) gives "00". Values longer than the pad width are not
         /// cut.
         /// </summary>
-        private string TestNumberString(string text, int min, int max, int signs)
+        private string TestNumberString(string text, int min, int max, int digits)
         {
             int number = 0;
             try
@@ -847,9 +847,9 @@ namespace BelmeNix
 
             string tmpstring = number.ToString();
 
-            int tmpmin = signs - tmpstring.Length;
+            int zeros = digits - tmpstring.Length;
 
-            for (int i = 0; i < tmpmin; i++)
+            for (int i = 0; i < zeros; i++)
             {
                 tmpstring = "0" + tmpstring;
             }
@@ -1121,9 +1121,9 @@ namespace BelmeNix
 
             for (int i = 0; i < b.Length; i++)
             {
-                int t1 = b[i] & 0x0F;
-                int t2 = (b[i] & 0xF0) >> 4;
-                erg = erg + Convert.ToString(HexChars[t2]) + Convert.ToString(HexChars[t1]);
+                int low = b[i] & 0x0F;
+                int high = (b[i] & 0xF0) >> 4;
+                erg = erg + Convert.ToString(HexChars[high]) + Convert.ToString(HexChars[low]);
             }
             return erg;
         }

@@ -522,7 +522,7 @@ namespace BelmeNix
         
         // Percentage of the full clip length; a length below 100 ms makes the divisor below 1 and
         // a length of 0 divides by zero in double, giving infinity or NaN before the int cast.
-        playback_time_percent = (int)(time / (double)(nordelix.getAudioLength(audio_handle) / 100.0));
+        playback_time_percent = (int)(time / (nordelix.getAudioLength(audio_handle) / 100.0));
 
         // Play-Button blinken lassen wenn weniger als 10 Sekunden abspielbar sind
         bsett.play_button_flash_timer++;
@@ -818,7 +818,7 @@ namespace BelmeNix
       // pixels left of the right edge.
       int aktendxpos = 
         WaveformPicture.Width - 
-        (int)(end_offset_ms / (double)one_pixel_is_x_ms);
+        (int)(end_offset_ms / one_pixel_is_x_ms);
 
       picturegraph.FillRectangle(
         new SolidBrush(Color.FromArgb(100,Color.Gray)),
@@ -893,7 +893,7 @@ namespace BelmeNix
 
       double one_pixel_is_x_ms = bsett.audio_length / (double)WaveformPicture.Width;
       // The bar starts at the in point, so x counts pixels played since the trim start.
-      int offset_x_pixel = (int)(offset / (double)one_pixel_is_x_ms);
+      int offset_x_pixel = (int)(offset / one_pixel_is_x_ms);
 
       // No progress bar is drawn during edit preview play.
       if (!bsett.is_editplay)
@@ -1088,7 +1088,7 @@ namespace BelmeNix
     private void WaveformPicture_MouseMove(object sender, MouseEventArgs e)
     {
       // Done in double here, unlike the drawing code, so drag positions stay fine on short clips.
-      double one_pixel_is_x_ms = (double)(bsett.audio_length / (double)WaveformPicture.Width);
+      double one_pixel_is_x_ms = bsett.audio_length / (double)WaveformPicture.Width;
 
       int sx_pixel = (int)(bsett.in_position / one_pixel_is_x_ms);
       int ex_pixel = (int)((bsett.audio_length - bsett.out_position) / one_pixel_is_x_ms);
@@ -1162,7 +1162,7 @@ namespace BelmeNix
     {
       bsett.waveformpicture_m_down = true;
 
-      double one_pixel_is_x_ms = (double)(bsett.audio_length / (double)WaveformPicture.Width);
+      double one_pixel_is_x_ms = bsett.audio_length / (double)WaveformPicture.Width;
 
       int sx_pixel = (int)(bsett.in_position / one_pixel_is_x_ms);
       int ex_pixel = (int)((bsett.audio_length - bsett.out_position) / one_pixel_is_x_ms);

@@ -1481,13 +1481,13 @@ namespace BelmeNix
       }
       catch (FormatException fex)
       {
-        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (FadeInTextBox_Leave/1):\n" + fex.Message, 0));
+        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (FadeInTextBox_Leave/1):\n" + fex.Message, PrideRel.log.logType.ERROR));
         // Invalid or too-large input keeps the earlier fade time, and the text box is reset to it.
         fadeintime = bsett.fade_in_time;
       }
       catch (OverflowException oex)
       {
-        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (FadeInTextBox_Leave/2):\n" + oex.Message, 0));
+        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (FadeInTextBox_Leave/2):\n" + oex.Message, PrideRel.log.logType.ERROR));
         fadeintime = bsett.fade_in_time;
       }
 
@@ -1514,12 +1514,12 @@ namespace BelmeNix
       }
       catch (FormatException fex)
       {
-        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (setFadeOut/1):\n" + fex.Message, 0));
+        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (setFadeOut/1):\n" + fex.Message, PrideRel.log.logType.ERROR));
         fadeouttime = bsett.fade_out_time;
       }
       catch (OverflowException oex)
       {
-        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (setFadeOut/1):\n" + oex.Message, 0));
+        OnNewLog(this, new PrideRel.log.LogEventArgs("playerbutton (setFadeOut/1):\n" + oex.Message, PrideRel.log.logType.ERROR));
         fadeouttime = bsett.fade_out_time;
       }
 

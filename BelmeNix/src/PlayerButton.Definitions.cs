@@ -144,7 +144,7 @@ namespace BelmeNix
         public delegate void Del_ExternPlayNumbers(object sender, ExternPlayEventArgs e);
         public delegate void Del_ExternStopNumbers(object sender, ExternStopEventArgs e);
         public delegate void Del_OnNewLog(object sender, PrideRel.log.LogEventArgs e);
-        public delegate void Del_PlayerButton(object sender, DeleteButtonEventArgs e);
+        public delegate void Del_DeletePlayerButton(object sender, DeleteButtonEventArgs e);
         public delegate void Del_RequestMidiArgs(object sender, RequestMidiEventArgs e);
         public delegate void Del_SendMidi(object sender, SendMidiEventArgs e);
         /// <summary>

@@ -58,7 +58,7 @@ namespace BelmeNix
     public event Del_ExternPlayNumbers extplaynumbers;
     public event Del_ExternStopNumbers extstopnumbers;
     public event Del_ButtonChangeName buttonchangename;
-    public event Del_PlayerButton deleteplayerbutton;
+    public event Del_DeletePlayerButton deleteplayerbutton;
     public event Del_RequestMidiArgs ReqMidiEvent;
     public event Del_SendMidi sendmidi;
     public event Del_OnNewLog OnNewLog;

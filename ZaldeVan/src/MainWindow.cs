@@ -844,7 +844,7 @@ namespace ZaldeVan
             pb.extplaynumbers += new BelmeNix.PlayerButton.Del_ExternPlayNumbers(plb_extplaynumbers);
             pb.extstopnumbers += new BelmeNix.PlayerButton.Del_ExternStopNumbers(plb_extstopnumbers);
             pb.buttonchangename += new BelmeNix.PlayerButton.Del_ButtonChangeName(plb_buttonchangename);
-            pb.deleteplayerbutton += new BelmeNix.PlayerButton.Del_PlayerButton(plb_deleteplayerbutton);
+            pb.deleteplayerbutton += new BelmeNix.PlayerButton.Del_DeletePlayerButton(plb_deleteplayerbutton);
             pb.ReqMidiEvent += new BelmeNix.PlayerButton.Del_RequestMidiArgs(Pb_ReqMidiEvent);
             pb.sendmidi += new PlayerButton.Del_SendMidi(Plb_sendmidi);
             pb.OnNewLog += new PlayerButton.Del_OnNewLog(Pb_OnNewLog);
@@ -1496,7 +1496,7 @@ namespace ZaldeVan
             pb.extplaynumbers += new BelmeNix.PlayerButton.Del_ExternPlayNumbers(plb_extplaynumbers);
             pb.extstopnumbers += new BelmeNix.PlayerButton.Del_ExternStopNumbers(plb_extstopnumbers);
             pb.buttonchangename += new BelmeNix.PlayerButton.Del_ButtonChangeName(plb_buttonchangename);
-            pb.deleteplayerbutton += new BelmeNix.PlayerButton.Del_PlayerButton(plb_deleteplayerbutton);
+            pb.deleteplayerbutton += new BelmeNix.PlayerButton.Del_DeletePlayerButton(plb_deleteplayerbutton);
             pb.ReqMidiEvent += new BelmeNix.PlayerButton.Del_RequestMidiArgs(Pb_ReqMidiEvent);
             pb.sendmidi += new PlayerButton.Del_SendMidi(Plb_sendmidi);
             pb.OnNewLog += new PlayerButton.Del_OnNewLog(Pb_OnNewLog);

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Options > Serial and Options > TC (issue 8) as MainWindow.OptionsToolStripMenuItem_Click shows
+    // Options > Serial and Options > TC as MainWindow.OptionsToolStripMenuItem_Click shows
     // them, from the program's start. The serial line is a socat pty pair (the program uses ttyA, the
     // test writes into ttyB; needs LD_PRELOAD=stubs/bin/libmodemsig.so). The values under
     // Software\ZaldeVan are put back after each test.

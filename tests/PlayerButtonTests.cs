@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Issue 4: the player button's jobs, each from the program's start (Audio > add file, then the
+    // The player button's jobs, each from the program's start (Audio > add file, then the
     // button as MainWindow makes it). What a button played is read back from the stand-in's
     // waveout<N>.raw; the clips are 8 kHz 16-bit stereo whose samples count their frames, so a
     // played sample / 8 is its time in the clip in ms.

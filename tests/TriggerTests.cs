@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Issue 5: what sets a player button off, each from the program's start: hot keys, the start, stop
+    // What sets a player button off, each from the program's start: hot keys, the start, stop
     // and next links, MIDI in and out, serial commands, VOX and LTC timecode. Through the native
     // stand-in (LD_LIBRARY_PATH=stubs/bin); the serial test needs LD_PRELOAD=stubs/bin/libmodemsig.so.
     public class TriggerTests : IDisposable

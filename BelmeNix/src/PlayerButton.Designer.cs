@@ -32,7 +32,7 @@ namespace BelmeNix
 
     private void InitializeComponent()
     {
-      void A(Control c, Control p, int x, int y, int w, int h, string t = null)
+      void Place(Control c, Control p, int x, int y, int w, int h, string t = null)
       {
         c.SetBounds(x, y, w, h);
         c.Margin = Padding.Empty;
@@ -40,7 +40,7 @@ namespace BelmeNix
         if (c is ComboBox b) b.DropDownStyle = ComboBoxStyle.DropDownList;
         p.Controls.Add(c);
       }
-      object[] N(int from, int count)
+      object[] Numbers(int from, int count)
       {
         object[] n = new object[count];
         for (int i = 0; i < count; i++) n[i] = (from + i).ToString();
@@ -54,157 +54,157 @@ namespace BelmeNix
       BorderStyle = BorderStyle.FixedSingle;
       BackColor = Color.WhiteSmoke;
 
-      A(MenuLayoutPanel = new FlowLayoutPanel { Font = new Font(FontFamily.GenericSansSerif, 7) }, this, 0, 0, 288, 22);
-      A(OutPageButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
-      A(Volume_Pan_Button = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
-      A(MenuButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
-      A(EditButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
-      A(LoadButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
-      A(ChangeButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
-      A(DeleteButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
+      Place(MenuLayoutPanel = new FlowLayoutPanel { Font = new Font(FontFamily.GenericSansSerif, 7) }, this, 0, 0, 288, 22);
+      Place(OutPageButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
+      Place(Volume_Pan_Button = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
+      Place(MenuButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
+      Place(EditButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
+      Place(LoadButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
+      Place(ChangeButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
+      Place(DeleteButton = new Button(), MenuLayoutPanel, 0, 0, 41, 22);
 
-      A(OutputPanel = new Panel(), this, 0, 24, 250, 70);
-      A(OutputCombo = new ComboBox(), OutputPanel, 4, 8, 242, 21);
-      A(OutputButton = new Button(), OutputPanel, 4, 38, 80, 24, "OK");
+      Place(OutputPanel = new Panel(), this, 0, 24, 250, 70);
+      Place(OutputCombo = new ComboBox(), OutputPanel, 4, 8, 242, 21);
+      Place(OutputButton = new Button(), OutputPanel, 4, 38, 80, 24, "OK");
 
-      A(EditPanel = new Panel(), this, 0, 24, 250, 70);
-      A(EditIN = new Button(), EditPanel, 2, 2, 40, 32, "IN");
-      A(EditOUT = new Button(), EditPanel, 43, 2, 40, 32, "OUT");
-      A(EditPlayStart = new Button(), EditPanel, 84, 2, 40, 32, "[>");
-      A(EditPlayLoop = new Button(), EditPanel, 125, 2, 40, 32);
-      A(EditPlayEnd = new Button(), EditPanel, 166, 2, 40, 32, ">]");
-      A(EditTime = new Button(), EditPanel, 207, 2, 41, 32, "2s");
-      A(EditFastBack = new Button(), EditPanel, 2, 36, 48, 32, "<<");
-      A(EditBack = new Button(), EditPanel, 51, 36, 48, 32, "<");
-      A(EditForward = new Button(), EditPanel, 100, 36, 48, 32, ">");
-      A(EditFastForward = new Button(), EditPanel, 149, 36, 48, 32, ">>");
-      A(EditExit = new Button(), EditPanel, 198, 36, 50, 32);
+      Place(EditPanel = new Panel(), this, 0, 24, 250, 70);
+      Place(EditIN = new Button(), EditPanel, 2, 2, 40, 32, "IN");
+      Place(EditOUT = new Button(), EditPanel, 43, 2, 40, 32, "OUT");
+      Place(EditPlayStart = new Button(), EditPanel, 84, 2, 40, 32, "[>");
+      Place(EditPlayLoop = new Button(), EditPanel, 125, 2, 40, 32);
+      Place(EditPlayEnd = new Button(), EditPanel, 166, 2, 40, 32, ">]");
+      Place(EditTime = new Button(), EditPanel, 207, 2, 41, 32, "2s");
+      Place(EditFastBack = new Button(), EditPanel, 2, 36, 48, 32, "<<");
+      Place(EditBack = new Button(), EditPanel, 51, 36, 48, 32, "<");
+      Place(EditForward = new Button(), EditPanel, 100, 36, 48, 32, ">");
+      Place(EditFastForward = new Button(), EditPanel, 149, 36, 48, 32, ">>");
+      Place(EditExit = new Button(), EditPanel, 198, 36, 50, 32);
 
-      A(Vol_Pan_Panel = new Panel(), this, 0, 24, 236, 94);
-      A(VolumeTrack = new TrackBar { Minimum = -60, Maximum = 10, TickFrequency = 10 }, Vol_Pan_Panel, 0, 0, 190, 45);
-      A(VolumeText = new Label(), Vol_Pan_Panel, 192, 12, 44, 20);
-      A(BalanceTrack = new TrackBar { Minimum = -60, Maximum = 60, TickFrequency = 10 }, Vol_Pan_Panel, 0, 47, 190, 45);
-      A(BalanceText = new Label(), Vol_Pan_Panel, 192, 59, 44, 20);
+      Place(Vol_Pan_Panel = new Panel(), this, 0, 24, 236, 94);
+      Place(VolumeTrack = new TrackBar { Minimum = -60, Maximum = 10, TickFrequency = 10 }, Vol_Pan_Panel, 0, 0, 190, 45);
+      Place(VolumeText = new Label(), Vol_Pan_Panel, 192, 12, 44, 20);
+      Place(BalanceTrack = new TrackBar { Minimum = -60, Maximum = 60, TickFrequency = 10 }, Vol_Pan_Panel, 0, 47, 190, 45);
+      Place(BalanceText = new Label(), Vol_Pan_Panel, 192, 59, 44, 20);
 
-      A(MenuPanel = new Panel(), this, 0, 24, 310, 176);
-      A(MenuTabControl = new TabControl(), MenuPanel, 0, 0, 310, 176);
+      Place(MenuPanel = new Panel(), this, 0, 24, 310, 176);
+      Place(MenuTabControl = new TabControl(), MenuPanel, 0, 0, 310, 176);
       MenuTabControl.TabPages.AddRange(new[] { MTCtrlTimecode = new TabPage("TC"), MTCtrlStart = new TabPage(), MTCtrlStop = new TabPage(),
         MTCtrlNext = new TabPage(), MTCtrlFade = new TabPage(), MTCtrlMidiIn = new TabPage(), MTCtrlMidiOut = new TabPage(),
         MTCtrlSerial = new TabPage(), MTCtrlVox = new TabPage() });
 
-      A(TCEnableCheckBox = new CheckBox(), MTCtrlTimecode, 4, 4, 120, 20);
-      A(TCHourTextBox = new TextBox(), MTCtrlTimecode, 4, 28, 24, 20);
-      A(TCMinTextBox = new TextBox(), MTCtrlTimecode, 30, 28, 24, 20);
-      A(TCSecTextBox = new TextBox(), MTCtrlTimecode, 56, 28, 24, 20);
-      A(TCFrameTextBox = new TextBox(), MTCtrlTimecode, 82, 28, 24, 20);
-      A(RadioButton24 = new RadioButton(), MTCtrlTimecode, 4, 52, 44, 20, "24");
-      A(RadioButton25 = new RadioButton(), MTCtrlTimecode, 50, 52, 44, 20, "25");
-      A(RadioButton30df = new RadioButton(), MTCtrlTimecode, 96, 52, 56, 20, "30df");
-      A(RadioButton30 = new RadioButton(), MTCtrlTimecode, 154, 52, 44, 20, "30");
-      A(PrerollLabel = new Label(), MTCtrlTimecode, 210, 56, 88, 18);
-      A(TCOutComboBox = new ComboBox(), MTCtrlTimecode, 4, 76, 200, 21);
-      A(PrerollCombo = new ComboBox(), MTCtrlTimecode, 210, 76, 50, 21);
+      Place(TCEnableCheckBox = new CheckBox(), MTCtrlTimecode, 4, 4, 120, 20);
+      Place(TCHourTextBox = new TextBox(), MTCtrlTimecode, 4, 28, 24, 20);
+      Place(TCMinTextBox = new TextBox(), MTCtrlTimecode, 30, 28, 24, 20);
+      Place(TCSecTextBox = new TextBox(), MTCtrlTimecode, 56, 28, 24, 20);
+      Place(TCFrameTextBox = new TextBox(), MTCtrlTimecode, 82, 28, 24, 20);
+      Place(RadioButton24 = new RadioButton(), MTCtrlTimecode, 4, 52, 44, 20, "24");
+      Place(RadioButton25 = new RadioButton(), MTCtrlTimecode, 50, 52, 44, 20, "25");
+      Place(RadioButton30df = new RadioButton(), MTCtrlTimecode, 96, 52, 56, 20, "30df");
+      Place(RadioButton30 = new RadioButton(), MTCtrlTimecode, 154, 52, 44, 20, "30");
+      Place(PrerollLabel = new Label(), MTCtrlTimecode, 210, 56, 88, 18);
+      Place(TCOutComboBox = new ComboBox(), MTCtrlTimecode, 4, 76, 200, 21);
+      Place(PrerollCombo = new ComboBox(), MTCtrlTimecode, 210, 76, 50, 21);
 
-      A(StartListBox = new CheckedListBox(), MTCtrlStart, 4, 4, 220, 124);
-      A(StartClrAllButton = new Button(), MTCtrlStart, 228, 4, 66, 24);
-      A(StopCheckListBox = new CheckedListBox(), MTCtrlStop, 4, 4, 220, 124);
-      A(StopClrAllButton = new Button(), MTCtrlStop, 228, 4, 66, 24);
-      A(NextCheckListBox = new CheckedListBox(), MTCtrlNext, 4, 4, 220, 124);
-      A(NextClrAllButton = new Button(), MTCtrlNext, 228, 4, 66, 24);
+      Place(StartListBox = new CheckedListBox(), MTCtrlStart, 4, 4, 220, 124);
+      Place(StartClrAllButton = new Button(), MTCtrlStart, 228, 4, 66, 24);
+      Place(StopCheckListBox = new CheckedListBox(), MTCtrlStop, 4, 4, 220, 124);
+      Place(StopClrAllButton = new Button(), MTCtrlStop, 228, 4, 66, 24);
+      Place(NextCheckListBox = new CheckedListBox(), MTCtrlNext, 4, 4, 220, 124);
+      Place(NextClrAllButton = new Button(), MTCtrlNext, 228, 4, 66, 24);
 
-      A(FadeInCheckBox = new CheckBox(), MTCtrlFade, 4, 4, 88, 20);
-      A(FadeInTextBox = new TextBox(), MTCtrlFade, 94, 4, 60, 20);
-      A(FadeOutCheckBox = new CheckBox(), MTCtrlFade, 4, 28, 88, 20);
-      A(FadeOutTextBox = new TextBox(), MTCtrlFade, 94, 28, 60, 20);
-      A(FadeOutGroupBox = new GroupBox(), MTCtrlFade, 4, 52, 290, 42);
-      A(FadeOutWithRadioButton = new RadioButton(), FadeOutGroupBox, 6, 16, 130, 20);
-      A(FadeOutNextRadioButton = new RadioButton(), FadeOutGroupBox, 140, 16, 140, 20);
-      A(SecondKeyGroupBox = new GroupBox(), MTCtrlFade, 4, 96, 290, 42);
-      A(SecondKeyPlayRadioButton = new RadioButton(), SecondKeyGroupBox, 6, 16, 90, 20);
-      A(SecondKeyStopRadioButton = new RadioButton(), SecondKeyGroupBox, 100, 16, 90, 20);
-      A(SecondKeyBreakRadioButton = new RadioButton(), SecondKeyGroupBox, 194, 16, 90, 20);
+      Place(FadeInCheckBox = new CheckBox(), MTCtrlFade, 4, 4, 88, 20);
+      Place(FadeInTextBox = new TextBox(), MTCtrlFade, 94, 4, 60, 20);
+      Place(FadeOutCheckBox = new CheckBox(), MTCtrlFade, 4, 28, 88, 20);
+      Place(FadeOutTextBox = new TextBox(), MTCtrlFade, 94, 28, 60, 20);
+      Place(FadeOutGroupBox = new GroupBox(), MTCtrlFade, 4, 52, 290, 42);
+      Place(FadeOutWithRadioButton = new RadioButton(), FadeOutGroupBox, 6, 16, 130, 20);
+      Place(FadeOutNextRadioButton = new RadioButton(), FadeOutGroupBox, 140, 16, 140, 20);
+      Place(SecondKeyGroupBox = new GroupBox(), MTCtrlFade, 4, 96, 290, 42);
+      Place(SecondKeyPlayRadioButton = new RadioButton(), SecondKeyGroupBox, 6, 16, 90, 20);
+      Place(SecondKeyStopRadioButton = new RadioButton(), SecondKeyGroupBox, 100, 16, 90, 20);
+      Place(SecondKeyBreakRadioButton = new RadioButton(), SecondKeyGroupBox, 194, 16, 90, 20);
 
-      A(MidiEnableCheckBox = new CheckBox(), MTCtrlMidiIn, 4, 4, 80, 20);
-      A(MidiInDeviceCombo = new ComboBox(), MTCtrlMidiIn, 88, 4, 180, 21);
-      A(MidiInDeviceOK = new Label(), MTCtrlMidiIn, 272, 4, 22, 21);
-      A(MidiPlayLabel = new Label(), MTCtrlMidiIn, 4, 33, 44, 18);
-      A(PlayChannelCombo = new ComboBox(), MTCtrlMidiIn, 50, 30, 56, 21);
-      A(PlayValueCombo = new ComboBox(), MTCtrlMidiIn, 110, 30, 52, 21);
-      A(PlayDirectionCombo = new ComboBox(), MTCtrlMidiIn, 166, 30, 76, 21);
-      A(PlayVelocityCheck = new CheckBox(), MTCtrlMidiIn, 246, 30, 50, 20);
-      A(MidiStopLabel = new Label(), MTCtrlMidiIn, 4, 59, 44, 18);
-      A(StopChannelCombo = new ComboBox(), MTCtrlMidiIn, 50, 56, 56, 21);
-      A(StopValueCombo = new ComboBox(), MTCtrlMidiIn, 110, 56, 52, 21);
-      A(StopDirectionCombo = new ComboBox(), MTCtrlMidiIn, 166, 56, 76, 21);
-      A(MidiBreakLabel = new Label(), MTCtrlMidiIn, 4, 85, 44, 18);
-      A(BreakChannelCombo = new ComboBox(), MTCtrlMidiIn, 50, 82, 56, 21);
-      A(BreakValueCombo = new ComboBox(), MTCtrlMidiIn, 110, 82, 52, 21);
-      A(BreakDirectionCombo = new ComboBox(), MTCtrlMidiIn, 166, 82, 76, 21);
+      Place(MidiEnableCheckBox = new CheckBox(), MTCtrlMidiIn, 4, 4, 80, 20);
+      Place(MidiInDeviceCombo = new ComboBox(), MTCtrlMidiIn, 88, 4, 180, 21);
+      Place(MidiInDeviceOK = new Label(), MTCtrlMidiIn, 272, 4, 22, 21);
+      Place(MidiPlayLabel = new Label(), MTCtrlMidiIn, 4, 33, 44, 18);
+      Place(PlayChannelCombo = new ComboBox(), MTCtrlMidiIn, 50, 30, 56, 21);
+      Place(PlayValueCombo = new ComboBox(), MTCtrlMidiIn, 110, 30, 52, 21);
+      Place(PlayDirectionCombo = new ComboBox(), MTCtrlMidiIn, 166, 30, 76, 21);
+      Place(PlayVelocityCheck = new CheckBox(), MTCtrlMidiIn, 246, 30, 50, 20);
+      Place(MidiStopLabel = new Label(), MTCtrlMidiIn, 4, 59, 44, 18);
+      Place(StopChannelCombo = new ComboBox(), MTCtrlMidiIn, 50, 56, 56, 21);
+      Place(StopValueCombo = new ComboBox(), MTCtrlMidiIn, 110, 56, 52, 21);
+      Place(StopDirectionCombo = new ComboBox(), MTCtrlMidiIn, 166, 56, 76, 21);
+      Place(MidiBreakLabel = new Label(), MTCtrlMidiIn, 4, 85, 44, 18);
+      Place(BreakChannelCombo = new ComboBox(), MTCtrlMidiIn, 50, 82, 56, 21);
+      Place(BreakValueCombo = new ComboBox(), MTCtrlMidiIn, 110, 82, 52, 21);
+      Place(BreakDirectionCombo = new ComboBox(), MTCtrlMidiIn, 166, 82, 76, 21);
 
-      A(MidiOutDeviceCombo = new ComboBox(), MTCtrlMidiOut, 4, 4, 262, 21);
-      A(MidiOutDeviceOK = new Label(), MTCtrlMidiOut, 272, 4, 22, 21);
-      A(MidiOutPlayEnableCheckBox = new CheckBox(), MTCtrlMidiOut, 4, 30, 56, 20);
-      A(MidiOutPlayTypeCombo = new ComboBox(), MTCtrlMidiOut, 62, 30, 92, 21);
-      A(MidiOutPlayChannelCombo = new ComboBox(), MTCtrlMidiOut, 158, 30, 42, 21);
-      A(MidiOutPlayValueCombo = new ComboBox(), MTCtrlMidiOut, 204, 30, 44, 21);
-      A(MidiOutPlayVelocityCombo = new ComboBox(), MTCtrlMidiOut, 252, 30, 44, 21);
-      A(MidiOutStopEnableCheckBox = new CheckBox(), MTCtrlMidiOut, 4, 56, 16, 20);
-      A(MidiOutStopLabel = new Label(), MTCtrlMidiOut, 20, 59, 40, 18);
-      A(MidiOutStopTypeCombo = new ComboBox(), MTCtrlMidiOut, 62, 56, 92, 21);
-      A(MidiOutStopChannelCombo = new ComboBox(), MTCtrlMidiOut, 158, 56, 42, 21);
-      A(MidiOutStopValueCombo = new ComboBox(), MTCtrlMidiOut, 204, 56, 44, 21);
-      A(MidiOutStopVelocityCombo = new ComboBox(), MTCtrlMidiOut, 252, 56, 44, 21);
+      Place(MidiOutDeviceCombo = new ComboBox(), MTCtrlMidiOut, 4, 4, 262, 21);
+      Place(MidiOutDeviceOK = new Label(), MTCtrlMidiOut, 272, 4, 22, 21);
+      Place(MidiOutPlayEnableCheckBox = new CheckBox(), MTCtrlMidiOut, 4, 30, 56, 20);
+      Place(MidiOutPlayTypeCombo = new ComboBox(), MTCtrlMidiOut, 62, 30, 92, 21);
+      Place(MidiOutPlayChannelCombo = new ComboBox(), MTCtrlMidiOut, 158, 30, 42, 21);
+      Place(MidiOutPlayValueCombo = new ComboBox(), MTCtrlMidiOut, 204, 30, 44, 21);
+      Place(MidiOutPlayVelocityCombo = new ComboBox(), MTCtrlMidiOut, 252, 30, 44, 21);
+      Place(MidiOutStopEnableCheckBox = new CheckBox(), MTCtrlMidiOut, 4, 56, 16, 20);
+      Place(MidiOutStopLabel = new Label(), MTCtrlMidiOut, 20, 59, 40, 18);
+      Place(MidiOutStopTypeCombo = new ComboBox(), MTCtrlMidiOut, 62, 56, 92, 21);
+      Place(MidiOutStopChannelCombo = new ComboBox(), MTCtrlMidiOut, 158, 56, 42, 21);
+      Place(MidiOutStopValueCombo = new ComboBox(), MTCtrlMidiOut, 204, 56, 44, 21);
+      Place(MidiOutStopVelocityCombo = new ComboBox(), MTCtrlMidiOut, 252, 56, 44, 21);
 
-      A(SerialEnableCheckBox = new CheckBox(), MTCtrlSerial, 4, 4, 100, 20);
-      A(SerialReadStartCheckBox = new CheckBox(), MTCtrlSerial, 4, 30, 70, 20);
-      A(SerialStartEdit = new TextBox(), MTCtrlSerial, 78, 30, 150, 20);
-      A(SerialSettingsStartClearButton = new Button(), MTCtrlSerial, 232, 29, 62, 22);
-      A(SerialReadBreakCheckBox = new CheckBox(), MTCtrlSerial, 4, 56, 70, 20);
-      A(SerialBreakEdit = new TextBox(), MTCtrlSerial, 78, 56, 150, 20);
-      A(SerialSettingsBreakClearButton = new Button(), MTCtrlSerial, 232, 55, 62, 22);
-      A(SerialReadStopCheckBox = new CheckBox(), MTCtrlSerial, 4, 82, 70, 20);
-      A(SerialStopEdit = new TextBox(), MTCtrlSerial, 78, 82, 150, 20);
-      A(SerialSettingsStopClearButton = new Button(), MTCtrlSerial, 232, 81, 62, 22);
+      Place(SerialEnableCheckBox = new CheckBox(), MTCtrlSerial, 4, 4, 100, 20);
+      Place(SerialReadStartCheckBox = new CheckBox(), MTCtrlSerial, 4, 30, 70, 20);
+      Place(SerialStartEdit = new TextBox(), MTCtrlSerial, 78, 30, 150, 20);
+      Place(SerialSettingsStartClearButton = new Button(), MTCtrlSerial, 232, 29, 62, 22);
+      Place(SerialReadBreakCheckBox = new CheckBox(), MTCtrlSerial, 4, 56, 70, 20);
+      Place(SerialBreakEdit = new TextBox(), MTCtrlSerial, 78, 56, 150, 20);
+      Place(SerialSettingsBreakClearButton = new Button(), MTCtrlSerial, 232, 55, 62, 22);
+      Place(SerialReadStopCheckBox = new CheckBox(), MTCtrlSerial, 4, 82, 70, 20);
+      Place(SerialStopEdit = new TextBox(), MTCtrlSerial, 78, 82, 150, 20);
+      Place(SerialSettingsStopClearButton = new Button(), MTCtrlSerial, 232, 81, 62, 22);
 
-      A(VoxEnableCheckBox = new CheckBox(), MTCtrlVox, 4, 4, 60, 20);
-      A(VoxAudioDeviceCombo = new ComboBox(), MTCtrlVox, 68, 4, 226, 21);
-      A(VoxChannelGroupBox = new GroupBox(), MTCtrlVox, 4, 30, 110, 44);
-      A(VoxLeftRadioButton = new RadioButton(), VoxChannelGroupBox, 6, 16, 48, 20);
-      A(VoxRightRadioButton = new RadioButton(), VoxChannelGroupBox, 56, 16, 50, 20);
-      A(VoxStartGroupBox = new GroupBox(), MTCtrlVox, 120, 30, 174, 84);
-      A(VoxPulseOnOff = new RadioButton(), VoxStartGroupBox, 6, 16, 160, 20);
-      A(VoxPulseOn = new RadioButton(), VoxStartGroupBox, 6, 38, 160, 20);
-      A(VoxVoxOnOff = new RadioButton(), VoxStartGroupBox, 6, 60, 160, 20);
+      Place(VoxEnableCheckBox = new CheckBox(), MTCtrlVox, 4, 4, 60, 20);
+      Place(VoxAudioDeviceCombo = new ComboBox(), MTCtrlVox, 68, 4, 226, 21);
+      Place(VoxChannelGroupBox = new GroupBox(), MTCtrlVox, 4, 30, 110, 44);
+      Place(VoxLeftRadioButton = new RadioButton(), VoxChannelGroupBox, 6, 16, 48, 20);
+      Place(VoxRightRadioButton = new RadioButton(), VoxChannelGroupBox, 56, 16, 50, 20);
+      Place(VoxStartGroupBox = new GroupBox(), MTCtrlVox, 120, 30, 174, 84);
+      Place(VoxPulseOnOff = new RadioButton(), VoxStartGroupBox, 6, 16, 160, 20);
+      Place(VoxPulseOn = new RadioButton(), VoxStartGroupBox, 6, 38, 160, 20);
+      Place(VoxVoxOnOff = new RadioButton(), VoxStartGroupBox, 6, 60, 160, 20);
 
-      A(MovePictureBox = new PictureBox { BackColor = Color.DarkGray, Cursor = Cursors.SizeAll }, this, 0, 0, 20, 22);
-      A(TitelTextBox = new TextBox { ReadOnly = true, Cursor = Cursors.Hand }, this, 22, 0, 264, 22);
-      A(SettingsMenuButton = new Button(), this, 288, 0, 22, 22, "...");
-      A(PlaySignButton = new Button { Font = new Font(FontFamily.GenericSansSerif, 20, FontStyle.Bold) }, this, 0, 24, 250, 70);
-      A(StopButton = new Button(), this, 252, 24, 58, 34);
-      A(BreakButton = new Button(), this, 252, 60, 58, 34);
-      A(TimeTextBox = new TextBox { ReadOnly = true }, this, 0, 96, 86, 22);
-      A(PlayTimeButton = new Button(), this, 87, 96, 36, 22);
-      A(RemainTimeButton = new Button(), this, 124, 96, 36, 22);
-      A(SinglePlayButton = new Button(), this, 161, 96, 37, 22, "1x");
-      A(LoopPlayButton = new Button(), this, 199, 96, 37, 22);
-      A(NextPlayButton = new Button(), this, 237, 96, 37, 22);
-      A(VoxButton = new Button(), this, 275, 96, 35, 22);
-      A(WaveformPicture = new PictureBox(), this, 0, 120, 310, 80);
+      Place(MovePictureBox = new PictureBox { BackColor = Color.DarkGray, Cursor = Cursors.SizeAll }, this, 0, 0, 20, 22);
+      Place(TitelTextBox = new TextBox { ReadOnly = true, Cursor = Cursors.Hand }, this, 22, 0, 264, 22);
+      Place(SettingsMenuButton = new Button(), this, 288, 0, 22, 22, "...");
+      Place(PlaySignButton = new Button { Font = new Font(FontFamily.GenericSansSerif, 20, FontStyle.Bold) }, this, 0, 24, 250, 70);
+      Place(StopButton = new Button(), this, 252, 24, 58, 34);
+      Place(BreakButton = new Button(), this, 252, 60, 58, 34);
+      Place(TimeTextBox = new TextBox { ReadOnly = true }, this, 0, 96, 86, 22);
+      Place(PlayTimeButton = new Button(), this, 87, 96, 36, 22);
+      Place(RemainTimeButton = new Button(), this, 124, 96, 36, 22);
+      Place(SinglePlayButton = new Button(), this, 161, 96, 37, 22, "1x");
+      Place(LoopPlayButton = new Button(), this, 199, 96, 37, 22);
+      Place(NextPlayButton = new Button(), this, 237, 96, 37, 22);
+      Place(VoxButton = new Button(), this, 275, 96, 35, 22);
+      Place(WaveformPicture = new PictureBox(), this, 0, 120, 310, 80);
 
       MenuLayoutPanel.Visible = OutputPanel.Visible = EditPanel.Visible = Vol_Pan_Panel.Visible = MenuPanel.Visible = false;
       foreach (CheckedListBox l in new[] { StartListBox, StopCheckListBox, NextCheckListBox }) l.CheckOnClick = true;
       foreach (ComboBox c in new[] { PlayValueCombo, StopValueCombo, BreakValueCombo, MidiOutPlayValueCombo, MidiOutPlayVelocityCombo, MidiOutStopValueCombo, MidiOutStopVelocityCombo })
-        c.Items.AddRange(N(0, 128));
+        c.Items.AddRange(Numbers(0, 128));
       foreach (ComboBox c in new[] { PlayChannelCombo, StopChannelCombo, BreakChannelCombo })
       {
         c.Items.Add("any");
-        c.Items.AddRange(N(1, 16));
+        c.Items.AddRange(Numbers(1, 16));
       }
       foreach (ComboBox c in new[] { PlayDirectionCombo, StopDirectionCombo, BreakDirectionCombo }) c.Items.AddRange(new object[] { "Note On", "Note Off" });
       foreach (ComboBox c in new[] { MidiOutPlayTypeCombo, MidiOutStopTypeCombo }) c.Items.AddRange(new object[] { "Note On", "Note Off", "Control Change", "Program Change" });
-      MidiOutPlayChannelCombo.Items.AddRange(N(1, 16));
-      MidiOutStopChannelCombo.Items.AddRange(N(1, 16));
-      PrerollCombo.Items.AddRange(N(0, 11));
+      MidiOutPlayChannelCombo.Items.AddRange(Numbers(1, 16));
+      MidiOutStopChannelCombo.Items.AddRange(Numbers(1, 16));
+      PrerollCombo.Items.AddRange(Numbers(0, 11));
 
       DisplayRefreshTimer.Tick += DisplayRefreshTimer_Tick;
       stopbuttontimer.Tick += stopbuttontimer_Tick;

@@ -311,10 +311,19 @@ namespace ZaldeVan
 		private void clearTable()
 		{
 			// The slot controls are disposed once the running event is done, as it may be one of theirs.
-			foreach(Control c in PlConfigButtonTable.Controls) BeginInvoke(new MethodInvoker(c.Dispose));
+			foreach(Control c in PlConfigButtonTable.Controls) BeginInvoke(new EventHandler(DisposeSlot), c, EventArgs.Empty);
 			PlConfigButtonTable.Controls.Clear();
 			PlConfigBPPageText.Text = "";
 			PlConfigBCountText.Text = "";
+		}
+
+		// A dropped slot control that holds the mouse (an X pressed while a size box's Leave rebuilt
+		// the table) is disposed only after its mouse-up, so that its click still comes.
+		private void DisposeSlot(object sender, EventArgs e)
+		{
+			Control c = (Control)sender;
+			if(c.Capture) c.MouseUp += delegate { BeginInvoke(new EventHandler(DisposeSlot), c, EventArgs.Empty); };
+			else c.Dispose();
 		}
 
 		//------------------------------------------------------------
@@ -343,7 +352,7 @@ namespace ZaldeVan
 			// control added.
 			PlConfigButtonTable.Visible = false;
 
-			foreach(Control c in PlConfigButtonTable.Controls) BeginInvoke(new MethodInvoker(c.Dispose));
+			foreach(Control c in PlConfigButtonTable.Controls) BeginInvoke(new EventHandler(DisposeSlot), c, EventArgs.Empty);
 			PlConfigButtonTable.Controls.Clear();
 			
 			// One row per slot plus a last AutoSize filler row; the loops therefore stop at

@@ -1,7 +1,9 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using NAudio.Wave;
@@ -251,6 +253,37 @@ namespace Tests
             Harness.Get<ToolStripButton>(cfg, "PlConfigSubPlaylist").PerformClick();
             Expect("DELPLY  \u0005Stage");
             Assert.Equal(1, lv.Items.Count);
+            cfg.Close();
+        }
+
+        [DllImport("libX11")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11")] static extern int XFlush(IntPtr display);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, ulong delay);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool press, ulong delay);
+
+        // A real mouse click (through the X server) on a slot's X while a size box has the focus: the
+        // press makes the box's Leave rebuild the table, and the X that is held still gives its click.
+        [Fact]
+        public void SlotXClickedWhileASizeBoxHasTheFocusClearsTheSlot()
+        {
+            AddButton();
+            ListenAndConnect();
+            Login();
+            Harness.Click(main, "ConfigPlaylistMenuItem_Click");
+            Form cfg = Application.OpenForms["PlaylistConfigWindow"];
+            Select(Harness.Get<ListView>(cfg, "PlConfigListView"), 0);
+            Harness.Get<TextBox>(cfg, "PlConfigBPPageText").Focus();
+            Control x = Harness.Get<TableLayoutPanel>(cfg, "PlConfigButtonTable").GetControlFromPosition(2, 3);
+            Point p = x.PointToScreen(new Point(x.Width / 2, x.Height / 2));
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            XTestFakeMotionEvent(display, -1, p.X, p.Y, 0);
+            XTestFakeButtonEvent(display, 1, true, 0);
+            XFlush(display);
+            Harness.Pump(300);
+            XTestFakeButtonEvent(display, 1, false, 0);
+            XFlush(display);
+            Expect("LAYSIZE \u000c\u0006");
+            Expect("SETBTN  \u0003" + Nr(-1));
             cfg.Close();
         }
 
